@@ -1,0 +1,7 @@
+using Prism.Events;
+using Valdanix.DrareVan.Models;
+
+namespace Valdanix.DrareVan.Events
+{
+    public class GoBackToAllAppsEvent : PubSubEvent { }
+}

@@ -1,0 +1,7 @@
+using Prism.Events;
+
+namespace Valdanix.DrareVan.Events
+{
+    public class ReloadAllAppsEvent : PubSubEvent
+    { }
+}

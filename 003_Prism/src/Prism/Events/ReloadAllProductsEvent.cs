@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace Valdanix.DrareVan.Events
+{
+    public class ReloadAllProductsEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace Valdanix.DrareVan.Events
+{
+    public class ShowMessageEvent: PubSubEvent<ShowMessageEventArgs> { }
+
+    public class ShowMessageEventArgs
+    {
+        public string Message { get; set; }
+    }
+}

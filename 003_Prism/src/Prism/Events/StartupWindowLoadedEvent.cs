@@ -1,0 +1,6 @@
+using Prism.Events;
+
+namespace Valdanix.DrareVan.Events
+{
+    public class StartupWindowLoadedEvent : PubSubEvent { }
+}

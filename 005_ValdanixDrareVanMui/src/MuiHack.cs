@@ -1,0 +1,11 @@
+using System.Resources;
+using System.Windows;
+using System.Windows.Controls;
+using Ac;
+
+namespace Valdanix.DrareVan.Mui
+{
+    public class MuiHack
+    {
+    }
+}

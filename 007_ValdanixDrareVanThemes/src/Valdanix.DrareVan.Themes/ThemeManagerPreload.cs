@@ -1,0 +1,11 @@
+using Valdanix.MsiAppInstaller;
+
+namespace Valdanix.DrareVan.Themes
+{
+    public class ThemeManagerPreload
+    {
+        public ThemeManagerPreload()
+        {
+        }
+    }
+}

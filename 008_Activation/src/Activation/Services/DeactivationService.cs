@@ -1,0 +1,43 @@
+using Ac.Licensing.Models;
+using Valdanix.DrareVan.Activation.Models;
+using Valdanix.DrareVan.Repositories.Serialization;
+using System;
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Valdanix.DrareVan.Activation.Services
+{
+    public class DeactivationService
+    {
+        public async Task<bool> DeactivateLicenseAsync(ILicenseItem license, IMapper<ILicenseItem, LicenseRequestModel> mapper)
+        {
+            LicenseRequestModel requestModel = mapper.Map(license);
+
+            string url = $"https://api.licensing.example/public/trials/deactivation";
+            bool isDeactivated = false;
+
+            HttpRequestServiceProvider ss = new HttpRequestServiceProvider();
+            var response = await ss.SendClientInfoAndGetResponse(requestModel, url);
+            if (response == null)
+                return false;
+
+            string responseBody = await response.Content.ReadAsStringAsync();
+
+            using (MemoryStream stream1 = new MemoryStream(Encoding.Unicode.GetBytes(responseBody)))
+            {
+                DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(LicenseResponceModel));
+                isDeactivated = ((LicenseResponceModel)ser.ReadObject(stream1)).success == 1;
+
+
+                if (isDeactivated == true)
+                    LoggerInternal.WriteLine("InfoId:b864bd99-8ea3-48f2-8138-82275dd42260\nDeactivation request sent");
+                else
+                    LoggerInternal.WriteLine("InfoId:35aa6dc8-8363-47ff-88ed-fed02b90d87b\nDeactivation request sent error");
+            }
+
+            return isDeactivated;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Valdanix.DrareVan.Activation
+{
+    public enum ActivationResult
+    {
+        Failed,
+        Succeed
+    }
+}

@@ -1,0 +1,15 @@
+using Prism.Events;
+using System;
+
+namespace Valdanix.DrareVan.Activation.Events
+{
+    public class OpenActivationViewEvent : PubSubEvent<OpenActivationViewEventArgs>
+    {
+
+    }
+
+    public class OpenActivationViewEventArgs
+    {
+        public Type ViewModelType { get; set; }
+    }
+}

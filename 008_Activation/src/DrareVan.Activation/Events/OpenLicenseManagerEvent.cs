@@ -1,0 +1,6 @@
+using Prism.Events;
+
+namespace Valdanix.DrareVan.Activation.Events
+{
+    public class OpenLicenseManagerEvent : PubSubEvent { }
+}

@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace Valdanix.DrareVan.Activation.Events
+{
+    public class OpenNlmWindow : PubSubEvent
+    {
+
+    }
+}

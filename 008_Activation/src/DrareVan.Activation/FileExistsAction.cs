@@ -1,0 +1,11 @@
+namespace Valdanix.DrareVan.Activation
+{
+    enum FileExistsAction
+    {
+        None,
+        Delete,
+        DeleteOrAddIndex,
+        RemoveOlderLines,
+        AddIndex
+    }
+}

@@ -1,0 +1,8 @@
+namespace Valdanix.DrareVan.Activation.View.Converters
+{
+    public enum LocalizedAttributeType
+    {
+        Current,
+        AcMsiAppInstaller
+    }
+}

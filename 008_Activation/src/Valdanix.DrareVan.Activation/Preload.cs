@@ -1,0 +1,11 @@
+using System.Security.Principal;
+
+namespace Valdanix.DrareVan.Activation
+{
+    public class Preload
+    {
+        public Preload()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Valdanix.DrareVan.Style.Converters
+{
+    public enum VisibilityConverterParameter
+    {
+        NotNullToVisibilityHidden,
+        NotNullToVisibilityHiddenInvert,
+        NotNullToVisibilityCollapsed,
+        NotNullToVisibilityCollapsedInvert
+    }
+}

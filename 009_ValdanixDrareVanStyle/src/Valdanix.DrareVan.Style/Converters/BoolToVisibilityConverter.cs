@@ -1,0 +1,37 @@
+namespace Valdanix.DrareVan.Style.Converters
+{
+    using System;
+    using System.Globalization;
+    using System.Windows;
+    using System.Windows.Data;
+    using System.Windows.Markup;
+
+    public class BoolToVisibilityConverter : MarkupExtension, IValueConverter
+    {
+        public bool Inverse { get; set; }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var bvalue = value is bool && (bool)value;
+            var myvalue = Visibility.Collapsed;
+
+            if (value != DependencyProperty.UnsetValue)
+            {
+                myvalue = bvalue ? Visibility.Visible : Visibility.Collapsed;
+            }
+
+            return myvalue;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter,
+            CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            return this;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Valdanix.DrareVan.Data.Interfaces
+{
+    public interface IWelcomeDataRepository
+    {
+        Task<List<string>> GetWelcomeDataAsync();
+    }
+}

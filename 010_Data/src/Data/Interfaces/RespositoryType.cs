@@ -1,0 +1,9 @@
+namespace Valdanix.DrareVan.Data.Interfaces
+{
+    public enum RepositoryType
+    {
+        Combined,
+        Registry,
+        Web
+    }
+}

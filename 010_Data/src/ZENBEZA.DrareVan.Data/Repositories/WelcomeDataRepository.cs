@@ -1,0 +1,38 @@
+using System.Threading.Tasks;
+using Valdanix.DrareVan.Themes;
+using System.Collections.Generic;
+using System.Net.Http;
+using System;
+using Valdanix.DrareVan.Models.Constants;
+using Valdanix.DrareVan.Services.Utils;
+
+namespace Valdanix.DrareVan.Data.Repositories
+{
+    public class WelcomeDataRepository : Interfaces.IWelcomeDataRepository
+    {
+        public async Task<List<string>> GetWelcomeDataAsync()
+        {
+            try
+            {
+                var http = new HttpClient();
+                http.DefaultRequestHeaders.Add("RevitVersion", DockConstant.CurrentRevitVersion);
+                http.DefaultRequestHeaders.Add("DockVersion", DockConstant.DockVersion);
+
+                var response =await http.GetAsync(AppStoreSourceConstants.GetIntroUrl());
+
+                response.EnsureSuccessStatusCode();
+
+                var result = JsonDeserializer<List<string>>.DeserializeJson(await response.Content.ReadAsStringAsync());
+               
+
+                return result;
+            }
+            catch
+            {
+                //ignore
+            }
+
+            return null;
+        }
+    }
+}

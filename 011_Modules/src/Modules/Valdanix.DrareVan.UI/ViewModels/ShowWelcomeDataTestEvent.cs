@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace Valdanix.DrareVan.UI.ViewModels
+{
+    internal class ShowWelcomeDataTestEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Valdanix.DrareVan.UI
+{
+    public enum ToggleStatus
+    {
+        On,
+        Off
+    }
+}

@@ -1,0 +1,12 @@
+namespace Valdanix.DrareVan.UI.ViewModels
+{
+    public enum DownloadFeatureAction
+    {
+        ActivationOnly,
+        SelectNone,
+        SelectAll,
+        SelectDefault,
+        InstallSelected,
+        InstallAll
+    }
+}

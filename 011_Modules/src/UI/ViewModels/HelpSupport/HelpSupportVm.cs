@@ -1,0 +1,11 @@
+namespace Valdanix.DrareVan.UI.ViewModels
+{
+
+
+    public enum HelpSupportTemplate
+    {
+        Main,
+        HelpSupportForm,
+        HelpSupportRequestSent
+    }
+}
