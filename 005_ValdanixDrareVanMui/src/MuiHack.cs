@@ -5,7 +5,10 @@ using Ac;
 
 namespace Valdanix.DrareVan.Mui
 {
-    public class MuiHack
+    /// <summary>
+    /// Loads this assembly when the Dock starts (Start.OnStartup).
+    /// </summary>
+    public class MuiPreload
     {
     }
 }

@@ -9,5 +9,10 @@ namespace Valdanix.DrareVan.Mui
         {
             return Localization.GetString(Assembly.GetExecutingAssembly(), key, defaultValue, null, false, false);
         }
+
+        public static string TranslateText(string key)
+        {
+            return TranslateText(key, null);
+        }
     }
 }

@@ -60,6 +60,7 @@ namespace Valdanix.DockLicensing
         public static string GetDefaultConfigPath()
         {
             var cadPrimary = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PELRELIA", "TOOLS 4 BIM", "2024");
+            Directory.CreateDirectory(cadPrimary);
             var rootDirs = Directory.GetDirectories(cadPrimary, "*", SearchOption.AllDirectories);
             var key = "";
             foreach (var rootDir in rootDirs)

@@ -20,7 +20,7 @@ namespace Valdanix.DrareVan.Activation
         Task<bool> RemoveLicenseAsync(string licenseKey);
         void ManageLicenses();
         List<ILicenseItem> GetAllActiveLicenses();
-        void Refresh(object obj);
+        void Refresh(object obj = null);
         List<LicenseListItemModel> GetNetworkLicenses();
         bool ForLicenseManagementOnly { get; set; }
         void Load();

@@ -12,7 +12,7 @@ namespace Valdanix.DrareVan.Activation
 
         public static void Save(NLMViewModel model)
         {
-            string distributorUrl = model.HasValidDistributorUrl() ? model.DistributorUrl : null;
+            string distributorUrl = model.HasValidDistributorUrl(null) ? model.DistributorUrl : null;
             var config = SpDistributorConfiguration.GetConfig();
             config.UpdateServerUri(distributorUrl);
             config.Save();

@@ -98,6 +98,7 @@ namespace Valdanix.DrareVan.UI.Controllers
         public RevitEventsController(UIControlledApplication uiControlledApp)
         {
             UiControlledApp = uiControlledApp;
+            ExternalEventsController.Init(this);
         }
 
         public UIApplication UiApp

@@ -1,6 +1,7 @@
 using Valdanix.MsiAppInstaller;
 using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Models.Constants;
+using Constants = Valdanix.DrareVan.Models.Constants;
 using Valdanix.DrareVan.Services.AppUtility;
 using Valdanix.DrareVan.Services.Logger;
 using Valdanix.DrareVan.Services.Utils;

@@ -7,7 +7,7 @@ namespace Valdanix.DrareVan.UI.Converters
     public class ScrollViewerExtensions : DependencyObject
     {
         public static readonly DependencyProperty IsVerticalScrollOnWheelEnabledProperty =
-        DependencyProperty.RegisterAttached(nameof(IsVerticalScrollOnWheelEnabled),
+        DependencyProperty.RegisterAttached("IsVerticalScrollOnWheelEnabled",
             typeof(bool),
             typeof(ScrollViewerExtensions),
             new PropertyMetadata(false, OnIsVerticalScrollOnWheelEnabledChanged));

@@ -74,11 +74,12 @@ namespace Valdanix.DrareVan
                 //END ToolBar and FeatureManager Implementation
                 
                 //BEGIN Holixa Loading Hack
-                var updateRegistry = Valdanix.MsiAppInstaller.Models.SettingsModel.UpdateRegistryEntryForHolixaTools;
+                var updateRegistry = Valdanix.MsiAppInstaller.Models.SettingsModel.UpdateRegistryEntryForValrizoTools;
                 if (updateRegistry)
                     try {
                             LoggerInternal.WriteLine("InfoId:ccae24a6-24f0-498b-89f8-94ff8e1b3f2b" +
                         "\nUpdate Registry Entry For Holixa Tools");
+                            UpdateRegistryEntryForHolixaTools(appinstaller, storeAppsRepository, eventAggregator);
                             LoggerInternal.WriteLine("InfoId:ccae24a6-24f0-498b-89f8-94ff8e1b3f2b" +
                                 "\nRegistry Entry For Holixa Tools Updated");
                     }
@@ -86,12 +87,18 @@ namespace Valdanix.DrareVan
                 {
                     LoggerInternal.WriteLine("ErrId:4f5fca14-6554-45e4-b553-38440dc0f24b" +
                         "\nUnexpected error occurred", ex);
-                    OptionsController.SetHolixaToolsPathValue(string.Empty);
-                    OptionsController.SetHolixaToolsUpdateValue(false);
+                    OptionsController.SetValrizoToolsPathValue(string.Empty);
+                    OptionsController.SetValrizoToolsUpdateValue(false);
 
                 }
                 //END Holixa Loading Hack
 
+                RibbonButton dockButton = CreateDockPaneAndRibbon();
+
+                // The dock pane and the ribbon name WPF types (MainWindow, ImageSource); a local function is compiled
+                // as a method of its own, so the steps before it also run where WPF cannot be loaded.
+                RibbonButton CreateDockPaneAndRibbon()
+                {
                 //Create WPF Window
                 MainWindow mainWin = new MainWindow(new MainViewModel(eventAggregator,
                     DockLoadingSettings.ConstructRepository(),
@@ -137,6 +144,8 @@ namespace Valdanix.DrareVan
                         LargeImage = ImageUtils.BitmapToImageSource(ImageResources.About_32x32_)
                     };
                 tab.AddItem(aboutButtonData);
+                return dockButton;
+                }
 
                 //Add Show Hide Button for Dock
                 cDockVisibilityToggle.DockToggleButton = new DockablePaneToggleButton(cDockVisibilityToggle.DockDockablePaneId,
@@ -324,7 +333,7 @@ namespace Valdanix.DrareVan
             var appHolixa = product.Features.FirstOrDefault();
             if (appHolixa != null)
             {
-                appHolixa.InstallPathFinal = Valdanix.MsiAppInstaller.Models.SettingsModel.UpdateRegistryEntryForHolixaToolsPath;
+                appHolixa.InstallPathFinal = Valdanix.MsiAppInstaller.Models.SettingsModel.UpdateRegistryEntryForValrizoToolsPath;
                 appinstaller.GenerateMissingFilesForUnsupportedTool(appHolixa, out var toolfile);
                 var assembly = appinstaller.GetValueFromXml(toolfile, "Assembly").Replace(".\\", "");
                 var ClassName = appinstaller.GetValueFromXml(toolfile, "FullClassName");
@@ -338,8 +347,8 @@ namespace Valdanix.DrareVan
                 var productfeature = new ReadAppFromDtx(eventAggregator).ReadApp(appHolixa, assemblyPath_new);
                 appinstaller.RegisterInstalledApp(productfeature, product);
 
-                OptionsController.SetHolixaToolsPathValue(string.Empty);
-                OptionsController.SetHolixaToolsUpdateValue(false);
+                OptionsController.SetValrizoToolsPathValue(string.Empty);
+                OptionsController.SetValrizoToolsUpdateValue(false);
 
             }
         }

@@ -1,4 +1,4 @@
-using Ac.Dock.AppRemover.Attributes;
+
 
 namespace Valdanix.MsiAppInstaller
 {

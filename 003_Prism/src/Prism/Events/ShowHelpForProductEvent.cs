@@ -1,4 +1,4 @@
-using Valdanix.DrareVan.Models;
+using Ac.Licensing.Models;
 using Prism.Events;
 using System.Collections.Generic;
 
@@ -9,6 +9,6 @@ namespace Valdanix.DrareVan.Events
     public class ShowHelpForProductEventArgs
     {
         public List<string> ProductNameList { get; set; }
-        public List<LicenseItemModel> ActiveLicenses { get; set; }
+        public List<ILicenseItem> ActiveLicenses { get; set; }
     }
 }

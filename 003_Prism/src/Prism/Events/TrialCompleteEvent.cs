@@ -5,7 +5,11 @@ namespace Valdanix.DrareVan.Events
     public enum TrialCompletionStatus
     {
         CompletedWithConfirmation,
-        Cancelled
+        Cancelled,
+        // the names the publishers and subscribers use
+        Success = CompletedWithConfirmation,
+        Succeeded = CompletedWithConfirmation,
+        Failed = Cancelled
     }
     public class TrialCompleteEvent : PubSubEvent<TrialCompleteEventArgs> { }
 

@@ -1,3 +1,4 @@
+using Ac.Licensing.Models;
 using Valdanix.DrareVan.Models.BaseClasses;
 using Valdanix.DrareVan.Models.ExtensionMethods;
 using System;
@@ -5,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Valdanix.DrareVan.Models
 {
-    public class LicenseItemModel
+    public class LicenseItemModel : ILicenseItem
     {
         public string ActivationKey { get; set; }
         public DateTime ValidUntil { get;  set; }
@@ -15,7 +16,7 @@ namespace Valdanix.DrareVan.Models
         public IEnumerable<string> Features { get; set; }
         public string ProductName { get; set; }
         public string ProductVersion { get; set; }
-        public AppActivationStatus LicenseLifeCycle { get; set; }
+        public int LicenseLifeCycle { get; set; }
         public DateTime MaintenanceValidUntil { get;  set; }
         public string ProductGuid { get; set; }
 

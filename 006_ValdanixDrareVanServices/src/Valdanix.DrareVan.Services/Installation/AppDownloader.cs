@@ -79,7 +79,7 @@ namespace Valdanix.DrareVan.Services.Installation
                         if ((product.IsProductActivated() || app.IsAppActivated || app.AppCommerceType == AppCommercialType.Perpetual || app.AppCommerceType == AppCommercialType.Subscription) || isAutoInstall)
                         {
                             if (app.AppInstallStatus != AppStoreStatus.Installed
-                                || (app.Guid == Constants.AppGuid.HolixaForRevit
+                                || (app.Guid == AppGuid.HolixaForRevit
                                     && app.AppInstallStatus == AppStoreStatus.Installed
                                     && !ExternalToolExtension.IsHolixaVELRIVIAExternalInstalled()) || app.AppInstallStatus == AppStoreStatus.Update)
                             {
@@ -280,6 +280,8 @@ namespace Valdanix.DrareVan.Services.Installation
                 }
                 catch (WebException exception)
                 {
+                    if (exception.Status == WebExceptionStatus.RequestCanceled)
+                        throw;
                     LoggerInternal.WriteLine($"ErrId:03cc6e6ffacc469d93999b181cd7d51b\nDownload app web exception - {app} failure. Attempt nr.:{attempt}", exception);
                     await Task.Delay(500);
 
@@ -396,7 +398,7 @@ namespace Valdanix.DrareVan.Services.Installation
                     AppModel appWithProgress = _appsForDownload.Find(x => x.InstallerUrl == taksAbsoluteUri);
                     if (appWithProgress != null)
                     {
-                        _eventAggregator.GetEvent<DownloadProgressChangedEvent>().Publish(new DownloadProgressChangedEventArgs() { Value = e.ProgressPercentage, ProductName = _downloadingProduct.Name, AppName = appWithProgress.Name });
+                        _eventAggregator.GetEvent<DownloadProgressChangedEvent>().Publish(new Valdanix.DrareVan.Events.DownloadProgressChangedEventArgs() { Value = e.ProgressPercentage, ProductName = _downloadingProduct.Name, AppName = appWithProgress.Name });
                     }
 
                 }

@@ -27,7 +27,7 @@ namespace Valdanix.DrareVan.Activation
 
             IViewModel viewModel = item as IViewModel;
             // Identify available Checkouts
-            if (viewModel is NLMViewModel)
+            if (viewModel is AvailableCheckoutsViewModel)
                 return AvailableCheckoutsTemplate;
 
             // Identify current Checkouts

@@ -41,7 +41,8 @@ namespace Valdanix.DrareVan.Style.Converters
                 var remainingDays = "";
                 if (days > 30)
                 {
-                    if (IsMaintenance || productModel.ActivationStatus == AppActivationStatus.PerpetualMaintenance)
+                    if (IsMaintenance || (productModel.ActivationStatus == AppActivationStatus.PerpetualMaintenance
+                        && productModel.LicenseType != LicenseType.Network))
                     {
                         remainingDays = MuiHelper.TranslateText("textExpiresOn", "expires on") + " "
                         + productModel.MaintenanceValidUntil.ToString("dd MMM yyyy");

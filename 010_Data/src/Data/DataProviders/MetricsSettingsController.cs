@@ -116,6 +116,7 @@ public class MetricsSettingsController
         {
             _metricsConfig.AllowMetrics = true;
             _metricsConfig.WasSetByDock = true;
+            _metricsConfig.AgreementVersion = MetricsCollectionConfiguration.CurrentVersion;
 
             _repository.Save(_metricsConfig);
         }

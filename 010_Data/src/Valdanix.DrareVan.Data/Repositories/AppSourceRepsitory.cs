@@ -1,5 +1,6 @@
 using Ac.Dock.AppRemover.Model;
 using Valdanix.DrareVan.Data.Interfaces;
+using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Models.DTO;
 using Valdanix.DrareVan.Services;
 using Valdanix.DrareVan.Services.Logger;

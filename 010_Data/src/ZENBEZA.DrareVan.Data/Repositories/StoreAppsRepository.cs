@@ -7,7 +7,6 @@ using Valdanix.DrareVan.Models.DTO;
 using Valdanix.DrareVan.Services;
 using Valdanix.DrareVan.Services.Logger;
 using Valdanix.DrareVan.Themes;
-using Valdanix.DrareVan.Models.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,7 +62,8 @@ namespace Valdanix.DrareVan.Data.Repositories
             {
                 LoggerInternal.WriteLine("MessageId:eeb18436-b054-425a-bd8f-63fcb417c1d8\nHardReload Calling");
                 _allProducts = new List<ProductModel>();
-                _ = GetAllProductsInternal();
+                RepositoryOptionProvider.AppsStore = null;
+                RepositoryOptionProvider.AppsStore = GetAllProductsInternal();
             }
             catch (Exception ex)
             {

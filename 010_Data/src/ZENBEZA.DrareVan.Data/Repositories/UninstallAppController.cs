@@ -1,4 +1,5 @@
 using Ac.Dock.AppRemover.Model;
+using Ac.Dock.AppRemover.Utils;
 using Valdanix.MsiAppInstaller.Models;
 using Valdanix.MsiAppInstaller;
 using Valdanix.DrareVan.Data.Interfaces;

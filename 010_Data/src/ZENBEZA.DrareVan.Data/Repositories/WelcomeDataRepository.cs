@@ -3,12 +3,13 @@ using Valdanix.DrareVan.Themes;
 using System.Collections.Generic;
 using System.Net.Http;
 using System;
+using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Models.Constants;
 using Valdanix.DrareVan.Services.Utils;
 
 namespace Valdanix.DrareVan.Data.Repositories
 {
-    public class WelcomeDataRepository : Interfaces.IWelcomeDataRepository
+    public class WelcomeDataRepository : Data.Interfaces.IWelcomeDataRepository
     {
         public async Task<List<string>> GetWelcomeDataAsync()
         {

@@ -28,13 +28,21 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
                 wc.Headers.Add("RevitVersion", DockConstant.CurrentRevitVersion);
                 wc.Headers.Add("DockVersion", DockConstant.DockVersion);
 
-                List<ChangeLogModel> parsedData = JsonDeserializer<List<ChangeLogModel>>.DeserializeJsonFromUrl(url);
+                List<ChangeLogModel> parsedData = null;
+                try
+                {
+                    parsedData = JsonDeserializer<List<ChangeLogModel>>.DeserializeJsonFromUrl(url);
+                }
+                catch
+                {
+                    // no changelog (no url, no connection): empty text
+                }
 
                 if (parsedData != null && parsedData.Any())
                 {
                     // Get the first 5 changelogs in reverse order
                     List<ChangeLogModel> changelogs = parsedData
-                        .Where(x => x.Changelog.Any())
+                        .Where(x => x.Changelog?.Any() == true)
                         .Reverse()
                         .Take(5)
                         .ToList();

@@ -13,6 +13,9 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
             return IsExternalToolInstalled(ExternalTool.ValrizoToolsForRevit, DockConstant.CurrentRevitVersion);
         }
 
+        // Holixa is the later name of the Valrizo tool
+        public static bool IsHolixaVELRIVIAExternalInstalled() => IsValrizoVELRIVIAExternalInstalled();
+
         public static bool IsExternalToolInstalled(ExternalTool name, string currentRevitVersion)
         {
             bool installed = false;

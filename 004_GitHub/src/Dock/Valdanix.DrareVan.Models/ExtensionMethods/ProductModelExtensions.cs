@@ -131,7 +131,7 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
                                 {
                                     if (subProduct.Features?.Count > 0)
                                     {
-                                        foundApps.AddRange(subProduct.Features.FindAll(f => f.AppShortNameInternal.ToLower() == licenseFeature.ToLower()));
+                                        foundApps.AddRange(subProduct.Features.FindAll(f => f.AppShortNameInternal?.ToLower() == licenseFeature.ToLower()));
                                     }
                                 }
                             }
@@ -153,7 +153,7 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
         /// <param name="features">List of app short names to search for.</param>
         /// <param name="includeNotFoundApps">If true, includes placeholder products for apps not found.</param>
         /// <returns>List of products containing the specified features.</returns>
-        public static List<ProductModel> GetProductsByAppShortNames(this IEnumerable<ProductModel> products, IEnumerable<string> features, bool includeNotFoundApps)
+        public static List<ProductModel> GetProductsByAppShortNames(this IEnumerable<ProductModel> products, IEnumerable<string> features, bool includeNotFoundApps = false)
         {
             var rootProductsByFeatures = new List<ProductModel>();
 

@@ -34,7 +34,15 @@ namespace Valdanix.DrareVan.Services
         private static bool IsConnectionAvailable()
         {
             int desc;
-            return InternetGetConnectedState(out desc, 0);
+            try
+            {
+                return InternetGetConnectedState(out desc, 0);
+            }
+            catch (DllNotFoundException)
+            {
+                // no wininet (not Windows): the store address probe below decides
+                return true;
+            }
         }
 
 

@@ -1,4 +1,3 @@
-using Valdanix.DrareVan.Activation.ViewModels;
 using Valdanix.DrareVan.Models;
 using System.Windows;
 using System.Windows.Controls;

@@ -20,8 +20,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Valdanix.DrareVan.Mui;
-using Sp.Monitoring.CommunicationDataObjects;
-using Valdanix.DockLicensing.License;
 using Valdanix.DrareVan.Models.ExtensionMethods;
 
 namespace Valdanix.DrareVan.Activation.NLM
@@ -403,7 +401,7 @@ namespace Valdanix.DrareVan.Activation.NLM
                         LoggerInternal.WriteLine("InfoId:47c0374c-d4ff-4be3-9db3-35735ec16ff2" + "\nCall diagnostics Result");
 
 
-                        DiagnosticsResult diagRes = DistributorDiagnosticProvider.GetDiagnosticsInformation(new Uri(DistributorUrl));
+                        DiagnosticsResult diagRes = DistributorDiagnosticsHelper.GetDiagnosticsInformation(new Uri(DistributorUrl));
 
                         LoggerInternal.WriteLine("Get networkProducts List");
                         if (networkLicensesSet == null)
@@ -630,7 +628,7 @@ namespace Valdanix.DrareVan.Activation.NLM
 
         private void TestConnection(object obj)
         {
-            DiagnosticsResult diagRes = DistributorDiagnosticProvider.GetDiagnosticsInformation(new Uri(DistributorUrl));
+            DiagnosticsResult diagRes = DistributorDiagnosticsHelper.GetDiagnosticsInformation(new Uri(DistributorUrl));
             MessageBox.Show(diagRes.GetAllMessagesAsString(), MuiHelper.TranslateText("labelNlmService", "NLM Service"),
                 MessageBoxButton.OK, diagRes.AllVerificationsPassed ? MessageBoxImage.Information : MessageBoxImage.Warning);
         }
@@ -660,7 +658,7 @@ namespace Valdanix.DrareVan.Activation.NLM
         {
             if (HasValidDistributorUrl(null))
             {
-                DiagnosticsResult diagRes = DistributorDiagnosticProvider.GetDiagnosticsInformation(new Uri(DistributorUrl));
+                DiagnosticsResult diagRes = DistributorDiagnosticsHelper.GetDiagnosticsInformation(new Uri(DistributorUrl));
                 if (!diagRes.AllVerificationsPassed)
                 {
                     if (MessageBox.Show(diagRes.GetAllMessagesAsString() + "\n\n" + MuiHelper.TranslateText("messageSaveConfigurationAnyway", "Do you want to save this configuration anyway?"), MuiHelper.TranslateText("labelNlmService", "NLM Service"),

@@ -31,7 +31,7 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                 var appsFromWebSource = appRepositories.FirstOrDefault(x => x.RepositorySource == RepositoryType.Web)?.GetAllProducts().ToList();
                 if (appsFromWebSource != null && appsFromWebSource.Any())
                 {
-                    var installedApps = appsFromMSISource?.GetSingleApps(subApp: false) ?? new List<AppModel>();
+                    var installedApps = appsFromMSISource?.GetSingleApps(onlyCommercial: false) ?? new List<AppModel>();
 
                     SynchronizeInstalledFromGroupsAndProduct(installedApps, appsFromWebSource);
 
@@ -40,11 +40,11 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                         foreach (var installedApp in installedApps)
                         {
                             //Find product match
-                            var appFromWeb = webProduct?.GetSingleApps(subApp: false)?.Find(f => f.Guid.ToLower() == installedApp.Guid.ToLower());
+                            var appFromWeb = webProduct?.GetSingleApps(onlyCommercial: false)?.Find(f => f.Guid.ToLower() == installedApp.Guid.ToLower());
                             //Find commercial type match
                             if(appFromWeb == null && installedApp.AppCommerceType == AppCommercialType.RHB)
                             {
-                                appFromWeb = webProduct?.GetSingleApps(subApp: false)?.Find(f => f.AppShortNameInternal == installedApp.AppShortNameInternal);
+                                appFromWeb = webProduct?.GetSingleApps(onlyCommercial: false)?.Find(f => f.AppShortNameInternal == installedApp.AppShortNameInternal);
                             }
                             if (appFromWeb != null)
                             {

@@ -595,7 +595,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             }
             else if (!product.IsInstalled() && product.IsAnyActivated() || product.IsNetworkLicense())
             {
-                this._eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(new DownloadAndInstallSingleProductEventArgs() { ProductName = product.Name });
+                this._eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(new DownloadAndInstallSingleProductEventArgs() { ProductName = product.Name, ProductGuid = product.Guid });
             }
         }
 
@@ -603,7 +603,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
         {
             if (product.IsAnyInstalled())
             {
-                this._eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(new DownloadAndInstallSingleProductEventArgs() { ProductName = product.Name });
+                this._eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(new DownloadAndInstallSingleProductEventArgs() { ProductName = product.Name, ProductGuid = product.Guid });
             }
         }
 

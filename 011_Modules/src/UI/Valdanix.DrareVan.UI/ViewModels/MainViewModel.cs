@@ -1,4 +1,5 @@
 using Ac.Licensing.Models;
+using Ac.Dock.AppRemover.Utils;
 
 using Valdanix.AppApi.Models.Menu;
 using Valdanix.MsiAppInstaller;
@@ -578,7 +579,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     {
                         string productName = (CurrentViewModel as ProductDetailViewModel)?.CurrentProduct.Name;
                         
-                        _eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(new DownloadAndInstallSingleProductEventArgs() { ProductName = productName});
+                        _eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(new DownloadAndInstallSingleProductEventArgs() { ProductName = productName, ProductGuid = productDetailViewModel.CurrentProduct.Guid });
                     }
                 }
             }
@@ -589,7 +590,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             PreviousViewModel = CurrentViewModel;
             if (type == typeof(AppsViewModel))
             {
-                _appsViewModel.DisplayAllProducts();
+                _appsViewModel.DisplayAllProducts(null);
                 CurrentViewModel = _appsViewModel;
             }
             else if (type == typeof(UpdatesViewModel))
@@ -864,18 +865,6 @@ namespace Valdanix.DrareVan.UI.ViewModels
         {
             var product = _appsViewModel.GetProductByName(args.ProductGuid);
 
-            if (CurrentViewModel is ProductDetailViewModel)
-            {
-                (CurrentViewModel as ProductDetailViewModel).WebBrowserVisible = false;
-            }
-
-            await AskForDownloadFeatureList(product);
-
-            if (CurrentViewModel is ProductDetailViewModel)
-            {
-                (CurrentViewModel as ProductDetailViewModel).WebBrowserVisible = true;
-            }
-
             if (product == null && args.ProductGroup != null)
             {
                 product = _appsViewModel.GetProductByName(args.ProductGroup.Guid);
@@ -889,6 +878,18 @@ namespace Valdanix.DrareVan.UI.ViewModels
                         product.Features = feature;
                     }
                 }
+            }
+
+            if (CurrentViewModel is ProductDetailViewModel)
+            {
+                (CurrentViewModel as ProductDetailViewModel).WebBrowserVisible = false;
+            }
+
+            await AskForDownloadFeatureList(product);
+
+            if (CurrentViewModel is ProductDetailViewModel)
+            {
+                (CurrentViewModel as ProductDetailViewModel).WebBrowserVisible = true;
             }
 
             var productForActivation = _allAppsRepository.AllProducts.GetProductsByAppShortNames(product?.Features.Select(s => s.AppShortName)).FirstOrDefault();
@@ -1572,7 +1573,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
         {
             _appsViewModel.LoadAllAppsView();
             _appsViewModel.AllToolsVisible = false;
-            _appsViewModel.ShowMyProducts();
+            _appsViewModel.ShowMyProducts(null);
             CurrentViewModel = _appsViewModel;
         }
 
@@ -1848,7 +1849,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
         private void ShowDockUpdateAvailable()
         {
-            ModalContentModel = ModalContentUtilities.ShowDockUpdateMessage(_dockUpdateController.IsUpdateCritical);
+            ModalContentModel = ModalContentUtilities.ShowDockUpdateMessage(_dockUpdateController?.IsUpdateCritical ?? false);
         }
 
         private async Task DownloadAndInstallMultipleProducts(DownloadAndInstallMultipleProductsEventArgs args)

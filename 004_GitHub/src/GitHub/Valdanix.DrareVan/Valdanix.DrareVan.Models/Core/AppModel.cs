@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using Valdanix.DrareVan.Models.BaseClasses;
-using Ac.AppApi.Models.Menu;
+using Valdanix.AppApi.Models.Menu;
 using Valdanix.DrareVan.Models.Constants;
 using Valdanix.DrareVan.Models.ExtensionMethods;
 using Valdanix.DrareVan.Models.DTO;

@@ -28,5 +28,11 @@ namespace Valdanix.DrareVan.Models
         public string Phone { get => _phone; set => _phone = value; }
         public string Company { get => _company; set => _company = value; }
         public bool? Newsletter { get => _newsletter; set => _newsletter = value; }
+        public string WhatBestDescribesYourBusiness { get; set; }
+        public string WhatBestDescribesYourBusinessCode { get; set; }
+        public string CompanySizeBasedOnRevenue { get; set; }
+        public string CompanySizeBasedOnRevenueCode { get; set; }
+        public string NumberOfRevitUsersAtYourCompany { get; set; }
+        public string NumberOfRevitUsersAtYourCompanyCode { get; set; }
     }
 }

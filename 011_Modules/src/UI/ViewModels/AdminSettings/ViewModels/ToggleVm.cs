@@ -5,6 +5,8 @@ namespace Valdanix.DrareVan.UI
     public enum ToggleStatus
     {
         On,
-        Off
+        Off,
+        Show = On,
+        Hidden = Off
     }
 }

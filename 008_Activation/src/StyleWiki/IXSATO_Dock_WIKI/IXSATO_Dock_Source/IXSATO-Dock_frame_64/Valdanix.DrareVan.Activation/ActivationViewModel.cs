@@ -23,12 +23,13 @@ using Valdanix.DrareVan.Events;
 using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Models.BaseClasses;
 using Valdanix.DrareVan.Models.ExtensionMethods;
-using Valdanix.DrareVan.Models.Helper;
+using Valdanix.DrareVan.Models.Constants;
 using Valdanix.DrareVan.Mui;
 using Valdanix.DrareVan.Repositories;
 using Valdanix.DrareVan.Services;
 using Valdanix.DrareVan.Services.Utils;
 using Valdanix.DrareVan.Services.WebServices;
+using Ac.Dock.AppRemover.Utils;
 using Valdanix.DrareVan.Style.ValidationUtils;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -522,7 +523,7 @@ namespace Valdanix.DrareVan.Activation
 
             List<ILicenseItem> licBeforeActivation = _activatedAppsRepository.AllLicenses ;
             ActivationByKeyResult activationResult =  await this.ActivateAppsAsync(ActivationKey);
-            if (activationResult.State == ActivationResult.Failed)
+            if (activationResult.State == Services.ActivationResult.Failed)
             {
                 string errorMessage = activationResult.Message.ToLower() == "The License associated with the provided Activation Key is not for the expected product.".ToLower() ?
                         MuiHelper.TranslateText("messageCodeNotForExpectedVersion", "The code that you trying to activate is not for the expected Revit version.."):
@@ -547,7 +548,7 @@ namespace Valdanix.DrareVan.Activation
                         LoggerInternal.WriteLine(
                                 $"InfoId:4f76a297-a1a0-477c-abbb-489211e417e1\nduring activation {lic.LicenseLifeCycle} key has been deactivated");
 
-                        if ((await this.ActivateAppsAsync(lic.ActivationKey)).State == ActivationResult.Succeed)
+                        if ((await this.ActivateAppsAsync(lic.ActivationKey)).State == Services.ActivationResult.Succeed)
                         {
                             LoggerInternal.WriteLine(
                                 $"InfoId:0186a194-d0d2-47b0-8994-1516a392fe6d\n{lic.LicenseLifeCycle} key has been reactivated successfully");
@@ -649,16 +650,18 @@ namespace Valdanix.DrareVan.Activation
         {
             try
             {
-                List<string> deactivatedFeatures = _licenseListViewModel.SelectedLicenses.SelectMany(f => f.Features).ToList();
+                List<string> deactivatedFeatures = new List<string>();
 
-                foreach (var key in _licenseListViewModel.SelectedLicenses.Select(s => s.LicenseKey))
+                foreach (var license in _licenseListViewModel.SelectedLicenses)
                 {
-                    Task.Run(async () =>
+                    if (Task.Run(async () =>
                    {
-                       await RemoveLicenseAsync(key);
+                       return await RemoveLicenseAsync(license.LicenseKey);
                    }
-                    );
-
+                    ).Result)
+                    {
+                        deactivatedFeatures.AddRange(license.Features);
+                    }
                 }
                 _licenseListViewModel.LoadAllActiveLicenses();
                 return deactivatedFeatures;
@@ -678,7 +681,7 @@ namespace Valdanix.DrareVan.Activation
             {
                 DeactivationService deactService = new DeactivationService();
                 ILicenseItem licenseModel = _activatedAppsRepository.GetLicenceByActivationKey(licenseKey);
-                if (licenseKey != null)
+                if (licenseModel != null)
                 {
                     if (await deactService.DeactivateLicenseAsync(licenseModel, new LicenseMapper(_clientInfoProvider)))
                     {
@@ -781,13 +784,13 @@ namespace Valdanix.DrareVan.Activation
                             ProductModel product = _allAppsRepo.GetProductByName(_packToBeActivatedGuid, _packToBeActivatedName, _packToBeActivatedShortName);
                             IEnumerable<AppModel> appsAvailableForTrial =
                                 product.Features.Where(
-                                    f => f.AppCommerceType != AppCommercialType.Commercial && (f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == Constants.AppGuid.BimaxonIcs)));
+                                    f => f.AppCommerceType != AppCommercialType.Commercial && (f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == AppGuid.BimaxonIcs)));
 
                             if (!appsAvailableForTrial.Any() && isAutoactivation)
                             {
                                 appsAvailableForTrial =
                                 product.Features.Where(
-                                    f =>  f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == Constants.AppGuid.BimaxonIcs));
+                                    f =>  f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == AppGuid.BimaxonIcs));
                             }
 
                             IEnumerable<string> appsNames = appsAvailableForTrial
@@ -860,12 +863,12 @@ namespace Valdanix.DrareVan.Activation
 
                                 if (isSuccess)
                                 {
-                                    if (_packToBeActivatedGuid == Constants.AppGuid.BimaxonIcs)
+                                    if (_packToBeActivatedGuid == AppGuid.BimaxonIcs)
                                     {
                                         _eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(
                                             new DownloadAndInstallSingleProductEventArgs
                                             {
-                                                ProductGuid = Constants.AppGuid.BimaxonIcs
+                                                ProductGuid = AppGuid.BimaxonIcs
                                             });
                                     }
                                     else
@@ -1222,15 +1225,15 @@ namespace Valdanix.DrareVan.Activation
                     if (task.IsFaulted)
                     {
                       return new ActivationByKeyResult(
-                          ActivationResult.Failed,
+                          Services.ActivationResult.Failed,
                           CollectActivationExceptionMessage(task.Exception.Flatten()));
                     }
-                    return new ActivationByKeyResult(ActivationResult.Succeed, string.Empty);
+                    return new ActivationByKeyResult(Services.ActivationResult.Succeed, string.Empty);
                 });
             }
             catch (Exception e)
             {
-                return new ActivationByKeyResult(ActivationResult.Failed, e.ToString());
+                return new ActivationByKeyResult(Services.ActivationResult.Failed, e.ToString());
             }
         }
 

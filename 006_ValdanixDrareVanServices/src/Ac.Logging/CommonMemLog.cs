@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ac.Logging
+{
+    /// <summary>
+    /// Log kept in memory for the session.
+    /// </summary>
+    public static class CommonMemLog
+    {
+        private static readonly List<string> _lines = new List<string>();
+
+        public static IList<string> Lines
+        {
+            get { lock (_lines) return _lines.ToArray(); }
+        }
+
+        public static void WriteLine(string message)
+        {
+            lock (_lines)
+                _lines.Add($"{DateTime.Now:HH:mm:ss.fff} {message}");
+        }
+    }
+}

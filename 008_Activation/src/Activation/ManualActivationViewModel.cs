@@ -1,0 +1,117 @@
+using Valdanix.DockLicensing;
+using Valdanix.DrareVan.Models.BaseClasses;
+using Valdanix.DrareVan.Mui;
+using System;
+using System.IO;
+using System.Windows.Input;
+
+namespace Valdanix.DrareVan.Activation
+{
+    /// <summary>
+    /// Offline activation: the licence file obtained for the activation key is installed into the licence store.
+    /// </summary>
+    public class ManualActivationViewModel : ModelBase, IViewModel
+    {
+        #region Fields
+
+        private ActivatedAppsRepository _activatedAppsRepository;
+        private string _activationKey;
+        private string _licenseFilePath;
+        private string _message;
+        private bool _isActivated;
+
+        #endregion
+
+        public ManualActivationViewModel(ActivatedAppsRepository activatedAppsRepository, string activationKey)
+        {
+            _activatedAppsRepository = activatedAppsRepository;
+            _activationKey = activationKey;
+
+            BrowseLicenseFileCommand = new RelayCommand(BrowseLicenseFile);
+            InstallLicenseCommand = new RelayCommandWithRS(InstallLicense, CanInstallLicense);
+        }
+
+        #region Properties
+
+        public string ActivationKey
+        {
+            get { return _activationKey; }
+            set
+            {
+                _activationKey = value;
+                OnPropertyChanged(nameof(ActivationKey));
+            }
+        }
+
+        public string LicenseFilePath
+        {
+            get { return _licenseFilePath; }
+            set
+            {
+                _licenseFilePath = value;
+                OnPropertyChanged(nameof(LicenseFilePath));
+            }
+        }
+
+        public string Message
+        {
+            get { return _message; }
+            private set
+            {
+                _message = value;
+                OnPropertyChanged(nameof(Message));
+            }
+        }
+
+        public bool IsActivated
+        {
+            get { return _isActivated; }
+            private set
+            {
+                _isActivated = value;
+                OnPropertyChanged(nameof(IsActivated));
+            }
+        }
+
+        public ICommand BrowseLicenseFileCommand { get; private set; }
+        public RelayCommandWithRS InstallLicenseCommand { get; private set; }
+
+        #endregion
+
+        #region Methods
+
+        private void BrowseLicenseFile(object obj)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                LicenseFilePath = dialog.FileName;
+            }
+        }
+
+        private bool CanInstallLicense(object obj)
+        {
+            return !string.IsNullOrWhiteSpace(LicenseFilePath) && File.Exists(LicenseFilePath);
+        }
+
+        private void InstallLicense(object obj)
+        {
+            try
+            {
+                SpAgentDecorator.InstallLicenseManually(File.ReadAllBytes(LicenseFilePath));
+                LoggerInternal.WriteLine("InfoId:3c1f0d52-8a77-4d0e-9f55-52b8e0f2a6d1\nLicense file installed manually");
+                _activatedAppsRepository?.ReadLicenses();
+                IsActivated = true;
+                Message = MuiHelper.TranslateText("messageActivationSuccessfull", "Activation successful");
+            }
+            catch (Exception ex)
+            {
+                LoggerInternal.WriteLine("ErrId:9d6e1c4b-2f1a-4b7e-8c3d-1e5f7a9b0c2d" + "\nUnexpected error occurred", ex);
+                IsActivated = false;
+                Message = ex.Message;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valdanix.DrareVan.Style
+{
+    public class StylesPreload
+    {
+        public StylesPreload()
+        {
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ac.Licensing.Models;
+using Valdanix.DrareVan.Models;
+using Valdanix.DrareVan.Models.DTO;
+using Valdanix.DrareVan.Models.ExtensionMethods;
+using Valdanix.DrareVan.Repositories;
+using Valdanix.DrareVan.Repositories.Serialization;
+using Xunit;
+
+namespace Valdanix.DrareVan.Tests
+{
+    [Collection(WebStandIn.Collection)]
+    public class ModelsTests
+    {
+        private static AppModel App(string guid, string shortName, AppCommercialType type = AppCommercialType.Commercial)
+            => new AppModel { Guid = guid, AppShortName = shortName, AppCommerceType = type };
+
+        private static ProductModel Product(string guid, string name, bool root, params AppModel[] apps)
+        {
+            var product = new ProductModel { Guid = guid, Name = name, Type = ProductType.Product, IsRootProduct = root };
+            product.Features.AddRange(apps);
+            return product;
+        }
+
+        [Fact]
+        public void StoreDescriptionBecomesProductWithTypedValues()
+        {
+            var product = new ProductModel(new ProductDescription
+            {
+                Guid = "ABC-DEF", Type = "productgroup", ProductCommerceType = "Free", TrialType = "Paid",
+                IsRootProduct = "true", Hidden = "true", Size = "12.5", Name = "Pack"
+            });
+
+            Assert.Equal("abc-def", product.Guid);
+            Assert.Equal(ProductType.ProductGroup, product.Type);
+            Assert.Equal(ProductType.Master, product.Type);
+            Assert.True(product.IsFree());
+            Assert.Equal(TrialType.Paid, product.TrialType);
+            Assert.True(product.IsRootProduct && product.Hiden);
+            Assert.Equal(12.5, product.Size);
+            Assert.Empty(product.Features);
+            Assert.Empty(product.Products);
+            Assert.Equal(ProductType.Product, new ProductModel(new ProductDescription { Type = "Suite" }).Type);
+            Assert.Equal(AppCommercialType.ThirdPartyActivation, new ProductModel(new ProductDescription { ProductCommerceType = "other" }).ProductCommerceType);
+        }
+
+        [Fact]
+        public void InstallAndUpdateStateAsTheMergerSetsIt()
+        {
+            var app = App("a1", "AAA");
+            var product = Product("p1", "P", true, app);
+            Assert.False(app.IsInstalled());
+            Assert.False(product.IsInstalled());
+
+            // AppsRepositoryMergerByWeb marks an outdated app with AppStoreStatus.Update
+            app.AppInstallStatus = AppStoreStatus.Update;
+            Assert.True(app.NeedsUpdate() && app.IsInstalled());
+            Assert.True(product.NeedsUpdate() && product.IsInstalled() && product.IsAnyInstalled());
+
+            app.AppInstallStatus = AppStoreStatus.Installed;
+            Assert.False(product.NeedsUpdate());
+            Assert.True(product.IsInstalled());
+        }
+
+        [Fact]
+        public void ActivationFollowsTheLicenceLifeCycle()
+        {
+            var app = App("a1", "AAA");
+            var product = Product("p1", "P", true, app);
+            Assert.False(app.IsAppActivated);
+            Assert.False(product.IsAnyActivated());
+
+            app.ActivationStatus = (AppActivationStatus)(int)LicenseLifeCycle.Trial;
+            Assert.True(app.IsAppTrial() && app.IsAppActivated);
+            Assert.True(product.IsAnyActivated() && !product.IsProductActivated());
+
+            app.ActivationStatus = (AppActivationStatus)(int)LicenseLifeCycle.Ended;
+            Assert.False(app.IsAppActivated);
+            Assert.Equal(AppActivationStatus.Expired, app.ActivationStatus);
+
+            // a free app's activation does not make the product activated
+            var free = App("f1", "FFF", AppCommercialType.Free);
+            free.ActivationStatus = AppActivationStatus.Active;
+            Assert.False(Product("p2", "Free", true, free).IsAnyActivated());
+        }
+
+        [Fact]
+        public void LicenceFeaturesFindTheRootProductsThatHoldThem()
+        {
+            var a = App("a", "AAA");
+            var b = App("b", "BBB");
+            var c = App("c", "CCC");
+            var free = App("f", "FFF", AppCommercialType.Free);
+            var ab = Product("ab", "AB", true, a, b, free);
+            var cOnly = Product("c", "C", true, c);
+            var products = new List<ProductModel> { ab, cOnly };
+
+            Assert.Equal(new[] { "a", "b" }, ab.GetSingleApps(onlyCommercial: true).Select(x => x.Guid));
+
+            var found = products.GetProductsByAppShortNames(new[] { "aaa", "BBB" });
+            Assert.Equal(new[] { "ab" }, found.Select(p => p.Guid));
+
+            var withUnknown = products.GetProductsByAppShortNames(new[] { "CCC", "ZZZ" }, true);
+            Assert.Contains(withUnknown, p => p.Guid == "c");
+            Assert.Contains(withUnknown, p => p.Type == ProductType.LicenseOnly && p.Name == "ZZZ");
+        }
+
+        [Fact]
+        public void DuplicateProductsLeaveOneOfEachAppSet()
+        {
+            var a = App("a", "AAA");
+            var b = App("b", "BBB");
+            var single = Product("p1", "Single", true, a);
+            var same = new ProductModel { Guid = "g1", Name = "Group", Type = ProductType.ProductGroup };
+            same.Products.Add(Product("p1b", "Single copy", false, a));
+            var bigger = Product("p2", "Both", true, a, b);
+            var placeholder = new ProductModel { Name = "ZZZ", Type = ProductType.LicenseOnly };
+
+            var list = new List<ProductModel> { single, same, placeholder };
+            list.RemoveDuplicateProducts();
+            Assert.Equal(2, list.Count);
+            Assert.Contains(placeholder, list);
+
+            list = new List<ProductModel> { single, bigger };
+            list.RemoveDuplicateProducts();
+            Assert.Equal(new[] { bigger }, list);
+        }
+
+        [Fact]
+        public void ChangelogShowsTheFiveNewestVersions()
+        {
+            using (var web = new WebStandIn())
+            {
+                var entries = Enumerable.Range(1, 6).Select(i => $"{{\"version\":\"1.{i}\",\"date\":\"2024-0{i}-01T00:00:00Z\",\"changelog\":[\"change {i}\"]}}");
+                web.Write("files/changelog.json", "[" + string.Join(",", entries) + "]");
+
+                string text = new ChangeLogHelper().BuildChangeLog(web.FileUrl("changelog.json") + "?product=x");
+
+                Assert.StartsWith("06/01/2024 -  v.1.6\nchange 6\n", text);
+                Assert.Contains("v.1.2\nchange 2", text);
+                Assert.DoesNotContain("v.1.1", text);
+                Assert.Equal("", new ChangeLogHelper().BuildChangeLog(web.FileUrl("missing.json") + "?product=x"));
+            }
+        }
+
+        public class Key
+        {
+            public string Name { get; set; }
+            public string Guid { get; set; }
+        }
+
+        public class Settings
+        {
+            public bool FirstStart { get; set; }
+            public SerializableDictionary<Key, int> Order { get; set; } = new SerializableDictionary<Key, int>();
+        }
+
+        private class DefaultSettings : IFactory<Settings>
+        {
+            public Settings Construct() => new Settings { FirstStart = true };
+        }
+
+        [Fact]
+        public void XmlRepositoryRoundTripAndDefaults()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "h2-" + Guid.NewGuid().ToString("N"), "sub", "settings.xml");
+            IRepository<Settings> repository = new XmlFileRepository<Settings>(path, new XmlFullReader<Settings>(path), new DefaultSettings());
+
+            Assert.True(repository.Load().FirstStart);
+
+            var settings = new Settings();
+            settings.Order.Add(new Key { Name = "Tool", Guid = "g1" }, 3);
+            settings.Order.Add(new Key { Name = "Other", Guid = "g2" }, 1);
+            repository.Save(settings);
+
+            var loaded = repository.Load();
+            Assert.False(loaded.FirstStart);
+            Assert.Equal(new[] { "Tool:3", "Other:1" }, loaded.Order.Select(x => x.Key.Name + ":" + x.Value));
+
+            File.WriteAllText(path, "<broken");
+            Assert.True(repository.Load().FirstStart);
+            Assert.Null(new XmlFileRepository<Settings>(path, new XmlFullReader<Settings>(path)).Load());
+
+            Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(path)), true);
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Valdanix.DrareVan.Themes;
+using WebServicesStandIn;
+using Xunit;
+
+namespace Valdanix.DrareVan.Tests
+{
+    /// <summary>
+    /// Shared test fixture: the web services stand-in on a fresh temp data folder, with the "WebServicesUrl" setting
+    /// (Valdanix.DrareVan.Themes.dll.config beside ThemeManager) pointed at it until Dispose.
+    /// Test classes using it carry [Collection(WebStandIn.Collection)], so they run one after the other.
+    /// </summary>
+    public sealed class WebStandIn : IDisposable
+    {
+        public const string Collection = "WebStandIn";
+
+        private readonly WebServicesServer _server = new WebServicesServer();
+        private readonly string _previousUrl;
+
+        public WebStandIn()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "WebStandIn-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataFolder);
+            BaseAddress = _server.Start(DataFolder);
+            _previousUrl = SetWebServicesUrl(BaseAddress);
+        }
+
+        /// <summary>The data folder the server serves (file names: see stubs/WebServices/WebServicesServer.cs).</summary>
+        public string DataFolder { get; }
+
+        /// <summary>http://127.0.0.1:PORT/</summary>
+        public string BaseAddress { get; }
+
+        /// <summary>Writes a data file (e.g. "appstore.json", "maintenance/KEY.json", "files/tool.zip") and returns its full path.</summary>
+        public string Write(string relativePath, string text)
+        {
+            return Write(relativePath, System.Text.Encoding.UTF8.GetBytes(text));
+        }
+
+        public string Write(string relativePath, byte[] bytes)
+        {
+            var path = Path.Combine(DataFolder, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        /// <summary>The address of a file served from "files/" (for InstallerUrl, IconUrl, ChangeLogUrl).</summary>
+        public string FileUrl(string name)
+        {
+            return BaseAddress + "files/" + name;
+        }
+
+        /// <summary>The bodies posted so far of one kind: "support", "activation", "trial", "deactivation".</summary>
+        public string[] Posted(string kind)
+        {
+            var folder = Path.Combine(DataFolder, "posted");
+            return Directory.Exists(folder)
+                ? Directory.GetFiles(folder, kind + "-*.txt").OrderBy(f => f).Select(File.ReadAllText).ToArray()
+                : new string[0];
+        }
+
+        public void Dispose()
+        {
+            SetWebServicesUrl(_previousUrl);
+            _server.Stop();
+            try
+            {
+                Directory.Delete(DataFolder, true);
+            }
+            catch
+            {
+            }
+        }
+
+        private static string SetWebServicesUrl(string url)
+        {
+            var path = typeof(ThemeManager).Assembly.Location + ".config";
+            var document = XDocument.Load(path);
+            var setting = document.Root.Element("appSettings").Elements("add").First(e => (string)e.Attribute("key") == "WebServicesUrl");
+            var previous = (string)setting.Attribute("value");
+            setting.SetAttributeValue("value", url);
+            var temp = path + "." + Guid.NewGuid().ToString("N");
+            document.Save(temp);
+            File.Copy(temp, path, true);
+            File.Delete(temp);
+            return previous;
+        }
+    }
+
+    [CollectionDefinition(WebStandIn.Collection)]
+    public class WebStandInCollection
+    {
+    }
+}
