@@ -25,7 +25,7 @@ namespace RevitHostRun
             var manifest = Path.Combine(folder, "Valdanix.DrareVan.addin");
             var webServicesUrl = args.Length > 0 ? args[0] : "http://127.0.0.1:1/";
             SetWebServicesUrl(Path.Combine(folder, "Valdanix.DrareVan.Themes.dll.config"), webServicesUrl);
-            Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+            Trace.Listeners.Add(new LogListener());
             bool wpf = WpfAvailable();
             Console.WriteLine("WebServicesUrl: " + webServicesUrl + "; WPF " + (wpf ? "available" : "not available here: the Dock pane, its window and the ribbon images cannot be built"));
 
@@ -34,6 +34,9 @@ namespace RevitHostRun
             Step("Revit reads " + Path.GetFileName(manifest) + " and calls OnStartup", () =>
                 Console.WriteLine("OnStartup: " + string.Join(", ", revit.LoadAddInManifest(manifest))));
             PrintRegistered(revit);
+            if (!wpf)
+                Console.WriteLine("(Without WPF, OnStartup stops at the Dock pane (MainWindow) and logs it; the ribbon, the toggle button,"
+                    + " the installed tools' start and the document event handlers come after it and are not set up here.)");
 
             var buttons = revit.RibbonPanels.SelectMany(p => p.GetItems()).OfType<PushButton>().ToList();
             foreach (var className in new[] { "Valdanix.DrareVan.Commands.cDockVisibilityToggle", "Valdanix.DrareVan.Commands.cAbout" })
@@ -102,6 +105,22 @@ namespace RevitHostRun
                 System.Windows.Forms.Application.DoEvents();
                 Console.WriteLine("Window open: \"" + form.Text + "\"; closing it");
                 form.Close();
+            }
+        }
+
+        /// <summary>Prints what the add-in logs (LoggerInternal writes to Trace), without stack traces.</summary>
+        private class LogListener : TraceListener
+        {
+            public override void Write(string message)
+            {
+                WriteLine(message);
+            }
+
+            public override void WriteLine(string message)
+            {
+                foreach (var line in (message ?? string.Empty).Split('\n'))
+                    if (!line.TrimStart().StartsWith("at ") && !line.TrimStart().StartsWith("---") && line.Trim().Length > 0)
+                        Console.WriteLine("  log| " + line.TrimEnd());
             }
         }
 

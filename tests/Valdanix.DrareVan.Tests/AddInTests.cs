@@ -10,6 +10,7 @@ namespace Valdanix.DrareVan.Tests
     /// The add-in (012) in the Revit stand-in: start and stop, the Hide/Show Dock toggle, the About box,
     /// installed tools' OnStartup/OnShutdown.
     /// </summary>
+    [Collection(WebStandIn.Collection)]
     public class AddInTests
     {
         #region J2 the toggle follows the pane

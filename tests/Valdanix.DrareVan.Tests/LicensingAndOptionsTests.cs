@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Valdanix.DrareVan.Tests
 {
-    [Collection("DockSettings")]
+    [Collection(WebStandIn.Collection)] // shares SettingsModel and the Dock registry keys with the tests there
     public class LicensingAndOptionsTests
     {
         [Fact]

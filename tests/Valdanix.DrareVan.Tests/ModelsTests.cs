@@ -36,7 +36,6 @@ namespace Valdanix.DrareVan.Tests
 
             Assert.Equal("abc-def", product.Guid);
             Assert.Equal(ProductType.ProductGroup, product.Type);
-            Assert.Equal(ProductType.Master, product.Type);
             Assert.True(product.IsFree());
             Assert.Equal(TrialType.Paid, product.TrialType);
             Assert.True(product.IsRootProduct && product.Hiden);

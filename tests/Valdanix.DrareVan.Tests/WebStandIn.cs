@@ -9,8 +9,8 @@ using Xunit;
 namespace Valdanix.DrareVan.Tests
 {
     /// <summary>
-    /// Shared test fixture: the web services stand-in on a fresh temp data folder, with the "WebServicesUrl" setting
-    /// (Valdanix.DrareVan.Themes.dll.config beside ThemeManager) pointed at it until Dispose.
+    /// Shared test fixture: the web services stand-in on a fresh temp data folder, with the "WebServicesUrl" and
+    /// "LicensingServicesUrl" settings (Valdanix.DrareVan.Themes.dll.config beside ThemeManager) pointed at it until Dispose.
     /// Test classes using it carry [Collection(WebStandIn.Collection)], so they run one after the other.
     /// </summary>
     public sealed class WebStandIn : IDisposable
@@ -18,14 +18,14 @@ namespace Valdanix.DrareVan.Tests
         public const string Collection = "WebStandIn";
 
         private readonly WebServicesServer _server = new WebServicesServer();
-        private readonly string _previousUrl;
+        private readonly string[] _previousUrls;
 
         public WebStandIn()
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "WebStandIn-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
             BaseAddress = _server.Start(DataFolder);
-            _previousUrl = SetWebServicesUrl(BaseAddress);
+            _previousUrls = SetServicesUrls(BaseAddress, BaseAddress);
         }
 
         /// <summary>The data folder the server serves (file names: see stubs/WebServices/WebServicesServer.cs).</summary>
@@ -65,7 +65,7 @@ namespace Valdanix.DrareVan.Tests
 
         public void Dispose()
         {
-            SetWebServicesUrl(_previousUrl);
+            SetServicesUrls(_previousUrls);
             _server.Stop();
             try
             {
@@ -76,13 +76,17 @@ namespace Valdanix.DrareVan.Tests
             }
         }
 
-        private static string SetWebServicesUrl(string url)
+        private static string[] SetServicesUrls(params string[] urls)
         {
             var path = typeof(ThemeManager).Assembly.Location + ".config";
             var document = XDocument.Load(path);
-            var setting = document.Root.Element("appSettings").Elements("add").First(e => (string)e.Attribute("key") == "WebServicesUrl");
-            var previous = (string)setting.Attribute("value");
-            setting.SetAttributeValue("value", url);
+            var settings = new[] { "WebServicesUrl", "LicensingServicesUrl" }
+                .Select(key => document.Root.Element("appSettings").Elements("add").First(e => (string)e.Attribute("key") == key)).ToArray();
+            var previous = settings.Select(setting => (string)setting.Attribute("value")).ToArray();
+            for (var i = 0; i < settings.Length; i++)
+            {
+                settings[i].SetAttributeValue("value", urls[i]);
+            }
             var temp = path + "." + Guid.NewGuid().ToString("N");
             document.Save(temp);
             File.Copy(temp, path, true);

@@ -10,11 +10,6 @@ namespace Ac.Logging
     {
         private static readonly List<string> _lines = new List<string>();
 
-        public static IList<string> Lines
-        {
-            get { lock (_lines) return _lines.ToArray(); }
-        }
-
         public static void WriteLine(string message)
         {
             lock (_lines)

@@ -1,7 +1,7 @@
 namespace Valdanix.DrareVan.Themes
 {
     /// <summary>
-    /// Addresses of the vendor's web services, built on the "WebServicesUrl" setting (see <see cref="ThemeManager"/>).
+    /// Addresses of the vendor's web services, built on the "WebServicesUrl" and "LicensingServicesUrl" settings (see <see cref="ThemeManager"/>).
     /// </summary>
     public static class AppStoreSourceConstants
     {
@@ -40,6 +40,21 @@ namespace Valdanix.DrareVan.Themes
             return GetWebServicesUrl("public/guidmap");
         }
 
+        public static string GetTrialsUrl()
+        {
+            return GetWebServicesUrl("public/trials");
+        }
+
+        public static string GetActivationReportUrl()
+        {
+            return GetServicesUrl("LicensingServicesUrl", "public/trials/activation");
+        }
+
+        public static string GetDeactivationUrl()
+        {
+            return GetServicesUrl("LicensingServicesUrl", "public/trials/deactivation");
+        }
+
         public static string GetContactUsEmail()
         {
             return ThemeManager.GetValue("ContactUsEmail");
@@ -51,7 +66,12 @@ namespace Valdanix.DrareVan.Themes
 
         internal static string GetWebServicesUrl(string path)
         {
-            return (ThemeManager.GetValue("WebServicesUrl") ?? string.Empty).TrimEnd('/') + "/" + path;
+            return GetServicesUrl("WebServicesUrl", path);
+        }
+
+        private static string GetServicesUrl(string settingKey, string path)
+        {
+            return (ThemeManager.GetValue(settingKey) ?? string.Empty).TrimEnd('/') + "/" + path;
         }
 
         #endregion Internal Methods

@@ -159,12 +159,13 @@ namespace Valdanix.DrareVan.Activation
             }
 
             _eventAggregator.GetEvent<ReloadActivatedAppsEvent>().Publish();
+            _eventAggregator.GetEvent<OpenNlmWindow>().Publish();
             Close(null);
         }
 
         private void Close(object obj)
         {
-            _eventAggregator.GetEvent<OpenNlmWindow>().Publish();
+            _eventAggregator.GetEvent<ShowNlmMainViewEvent>().Publish();
             if (_productToBorrow != null)
             {
                 _eventAggregator.GetEvent<CloseLicenseBorrowingEvent>().Publish();

@@ -20,7 +20,7 @@ using System.Windows.Threading;
 
 namespace Valdanix.DrareVan.Activation
 {
-    public class ClientInfoViewModel : ViewModelBaseWithUIValidation, IDataErrorInfo
+    public class ClientInfoViewModel : ViewModelBaseWithUIValidation, IDataErrorInfo, IViewModel
     {
         ClientInfoModel _clientInfo;
 

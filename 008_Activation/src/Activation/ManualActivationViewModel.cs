@@ -1,6 +1,7 @@
 using Valdanix.DockLicensing;
 using Valdanix.DrareVan.Models.BaseClasses;
 using Valdanix.DrareVan.Mui;
+using Microsoft.Win32;
 using System;
 using System.IO;
 using System.Windows.Input;
@@ -82,7 +83,7 @@ namespace Valdanix.DrareVan.Activation
 
         private void BrowseLicenseFile(object obj)
         {
-            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            OpenFileDialog dialog = new OpenFileDialog();
             if (dialog.ShowDialog() == true)
             {
                 LicenseFilePath = dialog.FileName;

@@ -71,7 +71,8 @@ namespace Autodesk.Revit.UI
 
         public static bool PaneIsRegistered(DockablePaneId id)
         {
-            return UIControlledApplication.Current?.FindDockablePane(id) != null;
+            lock (UIControlledApplication.RegisteredPaneIds)
+                return UIControlledApplication.RegisteredPaneIds.Contains(id);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Autodesk.Revit.UI
         private readonly List<RibbonPanel> _ribbonPanels = new List<RibbonPanel>();
         private readonly List<IExternalApplication> _externalApplications = new List<IExternalApplication>();
 
-        /// <summary>Host side: starts a Revit session; the latest one is the one ExternalEvent and DockablePane use.</summary>
+        /// <summary>Host side: starts a Revit session; the latest one is the one ExternalEvent.Raise hands to its handler.</summary>
         public UIControlledApplication()
         {
             ControlledApplication = new ControlledApplication();
@@ -31,6 +31,9 @@ namespace Autodesk.Revit.UI
         }
 
         internal static UIControlledApplication Current { get; private set; }
+
+        // Revit's registry of dockable panes is process-wide
+        internal static readonly HashSet<DockablePaneId> RegisteredPaneIds = new HashSet<DockablePaneId>();
 
         #region API the add-ins call
         public event EventHandler<IdlingEventArgs> Idling;
@@ -44,6 +47,8 @@ namespace Autodesk.Revit.UI
             var pane = new DockablePane(id, title, provider);
             provider?.SetupDockablePane(pane.ProviderData);
             _dockablePanes.Add(pane);
+            lock (RegisteredPaneIds)
+                RegisteredPaneIds.Add(id);
         }
 
         public void CreateRibbonTab(string tabName)

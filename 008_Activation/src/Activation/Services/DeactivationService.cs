@@ -15,7 +15,7 @@ namespace Valdanix.DrareVan.Activation.Services
         {
             LicenseRequestModel requestModel = mapper.Map(license);
 
-            string url = $"https://api.licensing.example/public/trials/deactivation";
+            string url = Themes.AppStoreSourceConstants.GetDeactivationUrl();
             bool isDeactivated = false;
 
             HttpRequestServiceProvider ss = new HttpRequestServiceProvider();

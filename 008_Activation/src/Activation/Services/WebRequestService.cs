@@ -51,7 +51,7 @@ namespace Valdanix.DrareVan.Activation.Services
                     }
                     HttpRequestServiceProvider ss = new HttpRequestServiceProvider();
 
-                    string url = $"https://api.licensing.example/public/trials/activation";
+                    string url = Themes.AppStoreSourceConstants.GetActivationReportUrl();
                     var response = await ss.SendClientInfoAndGetResponse(tr, url);
 
                     if (response != null)

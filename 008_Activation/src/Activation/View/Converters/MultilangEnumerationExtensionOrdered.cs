@@ -65,7 +65,7 @@ namespace Valdanix.DrareVan.Activation.View.Converters
                                 if (attributes.Length == 0 || string.IsNullOrEmpty(attributes[0].Description))
                                     return enumValue.ToString();
                                 else
-                                    return attributes[0].Description;
+                                    return MuiHelper.TranslateText(attributes[0].Key, attributes[0].Description);
                             }
                     }
                 }

@@ -127,13 +127,13 @@ namespace Valdanix.DrareVan.UI.ViewModels
                 _eventAggregator.GetEvent<ShowDockUpdateAvailableEvent>().Publish();
                 return;
             }
-            _activationViewModel.Refresh(null);
+            _activationViewModel.Refresh();
             ContentViewModel = _activationViewModel;
         }
 
         private void GoToAnotherView(Type type)
         {
-            _activationViewModel.Refresh(null);
+            _activationViewModel.Refresh();
             _eventAggregator.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs
             {
                 ViewModelType = type
@@ -167,7 +167,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
         private void ManageLicenses(object obj)
         {
-            _activationViewModel.Refresh(null);
+            _activationViewModel.Refresh();
             GoToAnotherView(typeof(ActivationViewModel));
         }
     }

@@ -23,7 +23,7 @@ using Valdanix.DrareVan.Events;
 using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Models.BaseClasses;
 using Valdanix.DrareVan.Models.ExtensionMethods;
-using Valdanix.DrareVan.Models.Constants;
+using Constants = Valdanix.DrareVan.Models.Constants;
 using Valdanix.DrareVan.Mui;
 using Valdanix.DrareVan.Repositories;
 using Valdanix.DrareVan.Services;
@@ -784,13 +784,13 @@ namespace Valdanix.DrareVan.Activation
                             ProductModel product = _allAppsRepo.GetProductByName(_packToBeActivatedGuid, _packToBeActivatedName, _packToBeActivatedShortName);
                             IEnumerable<AppModel> appsAvailableForTrial =
                                 product.Features.Where(
-                                    f => f.AppCommerceType != AppCommercialType.Commercial && (f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == AppGuid.BimaxonIcs)));
+                                    f => f.AppCommerceType != AppCommercialType.Commercial && (f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == Constants.AppGuid.BimaxonIcs)));
 
                             if (!appsAvailableForTrial.Any() && isAutoactivation)
                             {
                                 appsAvailableForTrial =
                                 product.Features.Where(
-                                    f =>  f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == AppGuid.BimaxonIcs));
+                                    f =>  f.AppCommerceType != AppCommercialType.ForLicensedUsers || (f.Guid == Constants.AppGuid.BimaxonIcs));
                             }
 
                             IEnumerable<string> appsNames = appsAvailableForTrial
@@ -801,7 +801,7 @@ namespace Valdanix.DrareVan.Activation
                             request.Code = product.Code;
                             try
                             {
-                                request.DockLanguage = Localization.Language;
+                                request.DockLanguage = Ac.Mui.Localization.Language;
                             }
                             catch
                             {
@@ -813,7 +813,7 @@ namespace Valdanix.DrareVan.Activation
 
                         }
 
-                        string trialUrl = "https://api.dock.example/public/trials";
+                        string trialUrl = Themes.AppStoreSourceConstants.GetTrialsUrl();
                         WebRequestService webService = new WebRequestService();
                         HttpRequestServiceProvider webProvider = new HttpRequestServiceProvider();
                         LoggerInternal.WriteLine("ACTIVATION: Sending client info.");
@@ -863,12 +863,12 @@ namespace Valdanix.DrareVan.Activation
 
                                 if (isSuccess)
                                 {
-                                    if (_packToBeActivatedGuid == AppGuid.BimaxonIcs)
+                                    if (_packToBeActivatedGuid == Constants.AppGuid.BimaxonIcs)
                                     {
                                         _eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(
                                             new DownloadAndInstallSingleProductEventArgs
                                             {
-                                                ProductGuid = AppGuid.BimaxonIcs
+                                                ProductGuid = Constants.AppGuid.BimaxonIcs
                                             });
                                     }
                                     else

@@ -224,7 +224,7 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 				List<MaintenanceLicenseModel> licsKeysInfos = _activatedAppsRepository.LinensesInformation?.LicsKeysInfos;
 				if (licsKeysInfos == null)
 				{
-					new LicenseMaintenanceDatesWebRequestService().GetMaintenanceDates(_activatedAppsRepository.Licenses.Select((ILicenseItem x) => x.ActivationKey).ToList());
+					licsKeysInfos = new LicenseMaintenanceDatesWebRequestService().GetMaintenanceDates(_activatedAppsRepository.Licenses.Select((ILicenseItem x) => x.ActivationKey).ToList());
 				}
 				{
 					foreach (ILicenseItem license in _activatedAppsRepository.Licenses)
@@ -363,7 +363,7 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 				LicenseListItemModel licenseListItemModel = new LicenseListItemModel();
 				licenseListItemModel.LicenseKey = license.ActivationKey;
 				licenseListItemModel.Features = license.Features.ToList();
-				if (license.LicenseLifeCycle == LicenseLifeCycleType.Maintenance)
+				if (license.LicenseLifeCycle == (int)LicenseLifeCycleType.Maintenance)
 				{
 					licenseListItemModel.ExpirationDate = license.MaintenanceValidUntil.ToString("dd MMM yyyy");
 					licenseListItemModel.LicExpirationDate = license.MaintenanceValidUntil;
@@ -389,11 +389,11 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 				{
 					licenseListItemModel.ActivationStatus = ((result < 60 && !license.IsTrial) ? AppActivationStatus.SubscriptionExpired : AppActivationStatus.Maintenance);
 				}
-				if (license.LicenseLifeCycle == LicenseLifeCycleType.PastMain || license.LicenseLifeCycle == LicenseLifeCycleType.Maintenance)
+				if (license.LicenseLifeCycle == (int)LicenseLifeCycleType.PastMain || license.LicenseLifeCycle == (int)LicenseLifeCycleType.Maintenance)
 				{
 					licenseListItemModel.LicenseType = LicenseType.Maintenance;
 				}
-				else if (license.LicenseLifeCycle == LicenseLifeCycleType.Evaluation)
+				else if (license.LicenseLifeCycle == (int)LicenseLifeCycleType.Evaluation)
 				{
 					licenseListItemModel.ActivationStatus = AppActivationStatus.Evaluation;
 					licenseListItemModel.LicenseType = LicenseType.Maintenance;
@@ -403,7 +403,7 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 					licenseListItemModel.LicenseType = LicenseType.Network;
 					licenseListItemModel.ProductFull.LicenseType = LicenseType.Network;
 				}
-				else if (license.LicenseLifeCycle == LicenseLifeCycleType.Permanent)
+				else if (license.LicenseLifeCycle == (int)LicenseLifeCycleType.Permanent)
 				{
 					licenseListItemModel.ActivationStatus = AppActivationStatus.Expired;
 				}

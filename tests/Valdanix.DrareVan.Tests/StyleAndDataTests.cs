@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Ac.Dock.AppRemover.Model;
+using Ac.Dock.AppRemover.Utils;
+using Prism.Events;
+using Valdanix.DrareVan.Data.DataProviders;
+using Valdanix.DrareVan.Data.Interfaces;
+using Valdanix.DrareVan.Data.Repositories;
+using Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge;
+using Valdanix.DrareVan.Models;
+using Valdanix.DrareVan.Services;
+using Valdanix.MsiAppInstaller;
+using Valdanix.MsiAppInstaller.Models;
+using Xunit;
+
+namespace Valdanix.DrareVan.Tests
+{
+    [Collection(WebStandIn.Collection)]
+    public class StyleAndDataTests
+    {
+        #region J5 catalogue merged with the installed apps
+
+        [Fact]
+        public void InstalledAppShowsInstalledOlderOneNeedsUpdateAfterHardReload()
+        {
+            using (var web = new WebStandIn())
+            {
+                var current = Registered("Current", "1.0");
+                var older = Registered("Older", "1.0");
+                var other = new AppModel { Guid = Guid.NewGuid().ToString(), Name = "Other", Version = "1.0" };
+                try
+                {
+                    web.Write("appstore.json", Catalogue(current, older, other));
+                    InternetConnectionService.WasChecked = false;
+                    var store = new StoreAppsRepository();
+                    store.HardAppStoreReload();
+                    var all = new AllAppsRepository(new List<IAppRepository> { new InstalledAppRepository(new EventAggregator()), store }, new AppsRepositoryMergerByWeb());
+
+                    Assert.False(all.GetAllProducts().Single(p => p.Guid == older.Guid).NeedsUpdate());
+
+                    // the vendor publishes a new version: the update list refresh reloads the catalogue
+                    older.Version = "2.0";
+                    web.Write("appstore.json", Catalogue(current, older, other));
+                    store.HardAppStoreReload();
+                    var products = all.GetAllProducts().ToList();
+
+                    Assert.True(products.Single(p => p.Guid == current.Guid).IsInstalled());
+                    Assert.False(products.Single(p => p.Guid == current.Guid).NeedsUpdate());
+                    Assert.True(products.Single(p => p.Guid == older.Guid).NeedsUpdate());
+                    Assert.False(products.Single(p => p.Guid == other.Guid).IsInstalled());
+                }
+                finally
+                {
+                    RepositoryOptionProvider.AppsStore = null;
+                    Unregister(current);
+                    Unregister(older);
+                }
+            }
+        }
+
+        #endregion
+
+        #region J9 uninstall
+
+        [Fact]
+        public void UninstallRemovesTheRegistrationAndTheFolder()
+        {
+            var app = Registered("Removed", "1.0");
+            var folder = Path.Combine(AppInstallConstants.GetRootFolderForInstall(false, Environment.SpecialFolderOption.Create), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion, app.Name);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var installed = new InstalledAppRepository(new EventAggregator());
+                Assert.NotNull(installed.GetInstalledAppByAppGuid(app.Guid));
+
+                new UninstallAppController(installed, new EventAggregator()).UninstallApp(app.Guid);
+
+                installed.Reload();
+                Assert.Null(installed.GetInstalledAppByAppGuid(app.Guid));
+                Assert.False(Directory.Exists(folder));
+            }
+            finally
+            {
+                Unregister(app);
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+        }
+
+        #endregion
+
+        #region J12, J21, J1 settings saved and loaded
+
+        [Fact]
+        public void SettingsAreSavedAndLoadedAndDefaultWhenMissing()
+        {
+            var recent = RecentlyUsedAppsOrderProvider.ConstructRepository();
+            var news = NewsFeedIdProvider.ConstructRepository();
+            var loading = DockLoadingSettings.ConstructRepository();
+            var startup = DockStartupSettings.ConstructRepository();
+            var folder = Path.Combine(AppInstallConstants.GetRootFolderForInstall(false, Environment.SpecialFolderOption.Create), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion);
+            var files = new[] { "RecentlyUsedAppsOrder.xml", "newsids.xml", "DockLoadingSettings.xml", "DockStartupSettings.xml" }.Select(f => Path.Combine(folder, f)).ToList();
+            files.ForEach(File.Delete);
+            try
+            {
+                Assert.True(loading.Load().DockOpenFirstTime);
+                Assert.True(startup.Load().ShowDockOnStartup);
+
+                var order = new RecentlyUsedAppsOrderProvider();
+                order.RecentlyUsedApps.Add(new AppNameAndGuid("g1", "First"), 2);
+                order.RecentlyUsedApps.Add(new AppNameAndGuid("g2", "Second"), 1);
+                recent.Save(order);
+                news.Save(new NewsFeedIdProvider { NewsfeedIds = { "n1", "n2" } });
+                loading.Save(new DockLoadingSettings { DockOpenFirstTime = false });
+                startup.Save(new DockStartupSettings { ShowDockOnStartup = false });
+
+                Assert.Equal(new[] { "g1:First:2", "g2:Second:1" }, RecentlyUsedAppsOrderProvider.ConstructRepository().Load().RecentlyUsedApps.Select(p => p.Key.Guid + ":" + p.Key.Name + ":" + p.Value));
+                Assert.Equal(new[] { "n1", "n2" }, NewsFeedIdProvider.ConstructRepository().Load().NewsfeedIds);
+                Assert.False(DockLoadingSettings.ConstructRepository().Load().DockOpenFirstTime);
+                Assert.False(DockStartupSettings.ConstructRepository().Load().ShowDockOnStartup);
+            }
+            finally
+            {
+                files.ForEach(File.Delete);
+            }
+        }
+
+        #endregion
+
+        #region J20 welcome pages, licence agreement and metrics consent
+
+        [Fact]
+        public async Task WelcomePagesComeFromTheWeb()
+        {
+            using (var web = new WebStandIn())
+            {
+                Assert.Null(await new WelcomeDataRepository().GetWelcomeDataAsync());
+
+                web.Write("welcome.json", "[\"page1.html\",\"page2.html\"]");
+
+                Assert.Equal(new[] { "page1.html", "page2.html" }, await new WelcomeDataRepository().GetWelcomeDataAsync());
+            }
+        }
+
+        [Fact]
+        public void AgreementIsShownUntilAcceptedAndAgainForANewVersion()
+        {
+            using (var web = new WebStandIn())
+            {
+                File.Delete(MetricsSettingsRepositoryProvider.UserConfigFullPath);
+                web.Write("agreement.html", "<html>agreement</html>");
+                web.Write("agreement-version.txt", "3");
+                try
+                {
+                    MetricsSettingsController.InitSettings();
+                    Assert.True(MetricsSettingsController.AgreementShouldBeShown());
+
+                    MetricsSettingsController.SetWasSetByDock();
+                    MetricsSettingsController.InitSettings();
+                    Assert.False(MetricsSettingsController.AgreementShouldBeShown());
+
+                    web.Write("agreement-version.txt", "4");
+                    MetricsSettingsController.InitSettings();
+                    Assert.True(MetricsSettingsController.AgreementShouldBeShown());
+                }
+                finally
+                {
+                    File.Delete(MetricsSettingsRepositoryProvider.UserConfigFullPath);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Helpers
+
+        private static AppModel Registered(string name, string version)
+        {
+            var app = new AppModel { Guid = Guid.NewGuid().ToString(), Name = name + " h6", Version = version, AppCommerceType = AppCommercialType.Free };
+            new RegistryController().CreateUpdateAppRegistryValues(app, app.Name, new List<string>());
+            return app;
+        }
+
+        private static void Unregister(AppModel app)
+        {
+            string error = "";
+            RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), RegistyConstants.CurrentRevitVersion, true, ref error)?.DeleteSubKeyTree(app.Guid, false);
+        }
+
+        private static string Catalogue(params AppModel[] apps)
+        {
+            var products = apps.Select(a => $"{{\"Guid\":\"{a.Guid}\",\"Type\":\"Product\",\"Name\":\"{a.Name}\",\"Version\":\"{a.Version}\",\"ProductCommerceType\":\"Free\",\"Features\":[],\"Products\":[]}}");
+            return "{\"Products\":[" + string.Join(",", products) + "]}";
+        }
+
+        #endregion
+    }
+}

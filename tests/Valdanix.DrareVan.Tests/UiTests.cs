@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Ac.Licensing.Models;
+using System.IO;
+using System.Linq;
+using Ac.Dock.AppRemover.Model;
+using Ac.Dock.AppRemover.Utils;
+using Autodesk.Revit.UI;
+using Autodesk.Windows;
+using Microsoft.Win32;
+using Prism.Events;
+using Valdanix.DrareVan.Data.DataProviders;
+using Valdanix.DrareVan.Data.Repositories;
+using Valdanix.DrareVan.Events;
+using Valdanix.DrareVan.Models;
+using Valdanix.DrareVan.Repositories.Serialization;
+using Valdanix.DrareVan.Services;
+using Valdanix.DrareVan.Services.WebServices;
+using Valdanix.DrareVan.UI.Controllers;
+using Valdanix.DrareVan.UI.Services;
+using Valdanix.DrareVan.UI.ViewModels;
+using Valdanix.DrareVan.UI.ViewModels.Notification;
+using Valdanix.MsiAppInstaller;
+using Valdanix.MsiAppInstaller.Controllers;
+using Valdanix.MsiAppInstaller.Models;
+using Xunit;
+
+namespace Valdanix.DrareVan.Tests
+{
+    /// <summary>Jobs of the Dock's view models and controllers (011) whose paths use no WPF type.</summary>
+    [Collection(WebStandIn.Collection)]
+    public class UiTests
+    {
+        [Fact]
+        public void ToolCommandQueuedForTheExternalEventRunsAtRevitsNextIdling()
+        {
+            var revit = new UIControlledApplication();
+            var controller = new RevitEventsController(revit);
+            controller.RegisterEvents(revit);
+            UIApplication ranWith = null;
+
+            controller.ExecuteWithExternalEvent(() => ranWith = controller.UiApp);
+            Assert.Null(ranWith);
+
+            revit.RaiseIdling();
+            Assert.Same(revit.UIApplication, ranWith);
+        }
+
+        [Fact]
+        public void TogglingAShownToolbarHidesItsPanelsAndTheEmptyTab()
+        {
+            var revit = new UIControlledApplication();
+            var tabName = "UiTests " + Guid.NewGuid();
+            revit.CreateRibbonTab(tabName);
+            revit.CreateRibbonPanel(tabName, "Ui Tool");
+            var app = new AppModel { Guid = Guid.NewGuid().ToString(), Name = "Ui Tool", RevitToolbarTabName = tabName, RevitToolbarPanelName = "Ui Tool", CreateRevitToolbar = true };
+            try
+            {
+                new RevitToolbarController(new RevitEventsController(revit), new RegistryController(), new EventAggregator()).CreateOrHideToolbar(app);
+
+                var tab = ComponentManager.Ribbon.Tabs.Single(t => t.Id == tabName);
+                Assert.False(tab.Panels.Single().IsVisible);
+                Assert.False(tab.IsVisible);
+                Assert.False(app.CreateRevitToolbar);
+            }
+            finally
+            {
+                string error = "";
+                RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), RegistyConstants.CurrentRevitVersion, true, ref error).DeleteSubKeyTree(app.Guid, false);
+            }
+        }
+
+        [Fact]
+        public void NewsBadgeShowsUnseenNewsUntilTheFeedIsOpened()
+        {
+            using (var web = new WebStandIn())
+            {
+                web.Write("appstore.json", "{}");
+                InternetConnectionService.WasChecked = false;
+                web.Write("newsfeed.json", "[{\"id\":\"1\",\"title\":\"Old\"},{\"id\":\"2\",\"title\":\"New\"}]");
+                var file = Path.Combine(web.DataFolder, "newsids.xml");
+                var seenIds = new XmlFileRepository<NewsFeedIdProvider>(file, new XmlFullReader<NewsFeedIdProvider>(file), new DefaultNewsfeedIdsProvider());
+                seenIds.Save(new NewsFeedIdProvider { NewsfeedIds = { "1" } });
+
+                var badge = new NewsFeedViewModel(new EventAggregator(), seenIds);
+                badge.CheckIfNewsAvailable();
+                Assert.True(badge.NewsAvailable);
+
+                badge.SaveNewsFeedList();
+                var afterOpening = new NewsFeedViewModel(new EventAggregator(), seenIds);
+                afterOpening.CheckIfNewsAvailable();
+                Assert.False(afterOpening.NewsAvailable);
+            }
+        }
+
+        [Fact]
+        public void TrialNotificationClosedWithRemindLaterStaysHiddenForTheSession()
+        {
+            var validUntil = DateTime.Now.AddDays(2);
+            var product = "Trial tool " + Guid.NewGuid();
+            var notification = new TrialNotificationViewModel(new EventAggregator(), validUntil, product);
+            Assert.True(notification.IsNotificationVisible);
+
+            notification.Button2Command.Execute(null);
+
+            Assert.False(notification.IsNotificationVisible);
+            Assert.False(new TrialNotificationViewModel(new EventAggregator(), validUntil, product).IsNotificationVisible);
+        }
+
+        [Fact]
+        public async Task DialogsHandTheUsersAnswerToTheWaitingCaller()
+        {
+            ModalContentUtilities.Init(new EventAggregator());
+            var question = ModalContentUtilities.ShowYesNoMessage("Uninstall?");
+            var answer = ModalContentUtilities.GetYesNoResult(question);
+            Assert.False(answer.IsCompleted);
+            question.YesNoCommand.Execute("True");
+            Assert.True(await answer);
+            Assert.False(question.IsVisible);
+
+            var product = new ProductModel { Name = "Pack", Features = { new AppModel { Guid = "a", Name = "A" }, new AppModel { Guid = "b", Name = "B" } } };
+            var featureList = ModalContentUtilities.ShowDownloadFeatureList(product);
+            var chosen = ModalContentUtilities.GetInstallAppsListResult(featureList);
+            product.Features[1].IsSelectedForInstall = false;
+            featureList.DownloadFeatureActionCommand.Execute(DownloadFeatureAction.InstallSelected);
+            Assert.Equal(new[] { "a" }, await chosen);
+        }
+
+        [Fact]
+        public async Task SupportRequestFromTheHelpPageReachesTheSupportService()
+        {
+            using (var web = new WebStandIn())
+            {
+                var help = new HelpAndSupportViewModel(new EventAggregator(), new List<string> { "Ui Tool" }, new List<ILicenseItem>(), new EmailService())
+                {
+                    FirstName = "Ada", LastName = "Lovelace", Email = "ada@example.com", Company = "Engines", UserMessage = "The tool does not start", SelectedIssueType = "Usability", SelectedProblemApp = "Ui Tool"
+                };
+
+                help.SendHelpRequestCommand.Execute(null);
+                for (int i = 0; i < 100 && help.CurrentViewTemplate != HelpSupportTemplate.HelpSupportRequestSent; i++)
+                {
+                    await Task.Delay(100);
+                }
+
+                Assert.Equal(HelpSupportTemplate.HelpSupportRequestSent, help.CurrentViewTemplate);
+                var posted = Uri.UnescapeDataString(web.Posted("support").Single());
+                Assert.Contains("The tool does not start", posted);
+                Assert.Contains("ada@example.com", posted);
+            }
+        }
+
+        [Fact]
+        public void DockSettingsChangedInTheDockAreWrittenToTheRegistry()
+        {
+            var events = new EventAggregator();
+            var revitEvents = new RevitEventsController(new UIControlledApplication());
+            var registry = new RegistryController();
+            new MainViewModel(events, DockLoadingSettings.ConstructRepository(), revitEvents, RecentlyUsedAppsOrderProvider.ConstructRepository(),
+                new InstalledAppRepository(events), NewsFeedIdProvider.ConstructRepository(), registry, new RevitToolbarController(revitEvents, registry, events));
+            try
+            {
+                SettingsModel.UseNetworkLicences = true;
+                events.GetEvent<UpdateDockSettingsEvent>().Publish();
+
+                SettingsModel.UseNetworkLicences = false;
+                OptionsController.RetrieveOptionsFromRegister();
+                Assert.True(SettingsModel.UseNetworkLicences);
+            }
+            finally
+            {
+                SettingsModel.UseNetworkLicences = false;
+                var path = string.Join("\\", "Software", RegistyConstants.Owner, RegistyConstants.LauncherName, AppInstallConstants.CurrentRevitVersion);
+                Registry.CurrentUser.OpenSubKey(path, true)?.DeleteSubKeyTree("Dock", false);
+            }
+        }
+    }
+}
