@@ -3,7 +3,8 @@
 // commands (Hide/Show Dock, About), opens and closes a document with a few Idling ticks between, calls
 // OnShutdown, and prints what the add-in registered and logged. Where a step reaches WPF, which does not
 // run under Mono, it says so and goes on.
-//   mono RevitHostRun.exe [WebServicesUrl]   (default http://127.0.0.1:1/, where nothing answers)
+//   mono RevitHostRun.exe [WebServicesUrl]   (default http://127.0.0.1:1/, where nothing answers; the
+//   licensing services address is set to the same, so the run calls no vendor host)
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -127,7 +128,9 @@ namespace RevitHostRun
         private static void SetWebServicesUrl(string configFile, string url)
         {
             var config = XDocument.Load(configFile);
-            config.Root.Element("appSettings").Elements("add").First(e => (string)e.Attribute("key") == "WebServicesUrl").SetAttributeValue("value", url);
+            foreach (var setting in config.Root.Element("appSettings").Elements("add")
+                .Where(e => (string)e.Attribute("key") == "WebServicesUrl" || (string)e.Attribute("key") == "LicensingServicesUrl"))
+                setting.SetAttributeValue("value", url);
             config.Save(configFile);
         }
 

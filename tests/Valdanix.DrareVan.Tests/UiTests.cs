@@ -174,5 +174,33 @@ namespace Valdanix.DrareVan.Tests
                 Registry.CurrentUser.OpenSubKey(path, true)?.DeleteSubKeyTree("Dock", false);
             }
         }
+
+        [Fact]
+        public async Task DockUpdateIsDownloadedWithProgressAndItsInstallerRun()
+        {
+            using (var web = new WebStandIn())
+            {
+                web.Write("appstore.json", "{\"Dock\":{\"Version\":\"99.0.0.0\",\"IsCriticalUpdate\":\"true\"}}");
+                web.Write("files/DockSetup.msi", new byte[256 * 1024]);
+                var events = new EventAggregator();
+                var progress = new List<int>();
+                events.GetEvent<DownloadProgressChangedEvent>().Subscribe(p => progress.Add(p.Value));
+
+                var dock = new DockUpdateController(events);
+                Assert.False(dock.IsUpdateCritical); // builds here are 0.0.0.0, for which no update is reported, so nothing is blocked
+
+                var installer = await dock.DownloadDockUpdate(web.FileUrl("DockSetup.msi"));
+                try
+                {
+                    Assert.Equal(256 * 1024, new FileInfo(installer).Length);
+                    Assert.NotEmpty(progress);
+                    Assert.Equal(0, dock.InstallDockUpdate(installer));
+                }
+                finally
+                {
+                    File.Delete(installer);
+                }
+            }
+        }
     }
 }

@@ -41,8 +41,8 @@ namespace Valdanix.DrareVan.UI.Controllers
             {
                 _latestDock = appDetailFromStore.Dock;
                 CheckForDockUpdates();
-                Boolean.TryParse(_latestDock.IsCriticalUpdate, out bool isCriticalUpdate);
-                IsUpdateCritical = isCriticalUpdate;
+                Boolean.TryParse(_latestDock?.IsCriticalUpdate, out bool isCriticalUpdate);
+                IsUpdateCritical = isCriticalUpdate && DockUpdateAvailable;
             }
 
             _eventAggregator.GetEvent<CancelDownloadEvent>().Subscribe(CancelDownload);

@@ -80,6 +80,7 @@ namespace Valdanix.DrareVan.Models
             IsRootProduct = bool.TryParse(productDescription.IsRootProduct, out bool isRoot) && isRoot;
             Hiden = bool.TryParse(productDescription.Hidden, out bool hidden) && hidden;
             Size = ConvertToMb(productDescription.Size);
+            InstallByDefault = productDescription.InstallByDefault?.Select(g => g?.ToLower()).ToList() ?? new List<string>();
         }
 
         #endregion
@@ -114,6 +115,9 @@ namespace Valdanix.DrareVan.Models
 
         /// <summary>Products of this product group.</summary>
         public List<ProductModel> Products { get; set; } = new List<ProductModel>();
+
+        /// <summary>GUIDs (lower case) of the apps installed by default with this product.</summary>
+        public List<string> InstallByDefault { get; set; } = new List<string>();
 
         /// <summary>Groups this product belongs to.</summary>
         public List<ProductModel> ProductGroups { get; set; } = new List<ProductModel>();

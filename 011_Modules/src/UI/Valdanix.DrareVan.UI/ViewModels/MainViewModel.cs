@@ -1391,7 +1391,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     deactivatedProducts.RemoveDuplicateProducts();
 
                     var deactivatedProductGroups = deactivatedProducts.Where(p => p.Type == ProductType.Product
-                    && deactivatedProducts.Any(a => a.ProductGroups.Any(g => g.Name == p.Name)));
+                    && deactivatedProducts.Any(a => a.ProductGroups.Any(g => g.Name == p.Name))).ToList();
 
                     if (deactivatedProducts != null)
                     {
@@ -2083,8 +2083,8 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
             _appsViewModel.LoadAllAppsView();
 
-            NeedsUpdate = _appsViewModel.AllProducts.Any(a => a.NeedsUpdate() ||
-            _dockUpdateController.DockUpdateAvailable);
+            NeedsUpdate = _appsViewModel.AllProducts.Any(a => a.NeedsUpdate()) ||
+            _dockUpdateController.DockUpdateAvailable;
 
             _recentProductsViewModel = new RecentProductsViewModel(_eventAggregator, _appsViewModel, _recentlyUsedAppsOrderProvider, _activationViewModel);
         }
