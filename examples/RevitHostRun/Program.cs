@@ -20,6 +20,7 @@ namespace RevitHostRun
     {
         private const string DockAssembly = "Valdanix.DrareVan.dll";
 
+        [STAThread] // Revit's main thread is STA, which WPF and Windows Forms need
         public static int Main(string[] args)
         {
             var folder = AppDomain.CurrentDomain.BaseDirectory;

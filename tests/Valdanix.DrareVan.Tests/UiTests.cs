@@ -16,6 +16,7 @@ using Valdanix.DrareVan.Events;
 using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Repositories.Serialization;
 using Valdanix.DrareVan.Services;
+using Valdanix.DrareVan.Services.Utils;
 using Valdanix.DrareVan.Services.WebServices;
 using Valdanix.DrareVan.UI.Controllers;
 using Valdanix.DrareVan.UI.Services;
@@ -119,12 +120,11 @@ namespace Valdanix.DrareVan.Tests
             Assert.True(await answer);
             Assert.False(question.IsVisible);
 
-            var product = new ProductModel { Name = "Pack", Features = { new AppModel { Guid = "a", Name = "A" }, new AppModel { Guid = "b", Name = "B" } } };
+            var product = new ProductModel { Name = "Pack", InstallByDefault = { "b" }, Features = { new AppModel { Guid = "a", Name = "A" }, new AppModel { Guid = "b", Name = "B" } } };
             var featureList = ModalContentUtilities.ShowDownloadFeatureList(product);
             var chosen = ModalContentUtilities.GetInstallAppsListResult(featureList);
-            product.Features[1].IsSelectedForInstall = false;
             featureList.DownloadFeatureActionCommand.Execute(DownloadFeatureAction.InstallSelected);
-            Assert.Equal(new[] { "a" }, await chosen);
+            Assert.Equal(new[] { "b" }, await chosen);
         }
 
         [Fact]
@@ -176,19 +176,24 @@ namespace Valdanix.DrareVan.Tests
         }
 
         [Fact]
-        public async Task DockUpdateIsDownloadedWithProgressAndItsInstallerRun()
+        public async Task DockUpdateIsFoundThenDownloadedWithProgressAndItsInstallerRun()
         {
             using (var web = new WebStandIn())
             {
-                web.Write("appstore.json", "{\"Dock\":{\"Version\":\"99.0.0.0\",\"IsCriticalUpdate\":\"true\"}}");
-                web.Write("files/DockSetup.msi", new byte[256 * 1024]);
+                InternetConnectionService.WasChecked = false;
                 var events = new EventAggregator();
+                web.Write("appstore.json", StoreWithDock(AssemblyAttributeUtils.AssemblyVersion));
+                Assert.False(new DockUpdateController(events).IsUpdateCritical); // the critical version is the one installed: nothing is blocked
+
+                var found = false;
+                events.GetEvent<DockUpdateAvailableEvent>().Subscribe(() => found = true);
+                web.Write("appstore.json", StoreWithDock("99.0.0.0"));
+                var dock = new DockUpdateController(events);
+                Assert.True(found && dock.DockUpdateAvailable && dock.IsUpdateCritical);
+
                 var progress = new List<int>();
                 events.GetEvent<DownloadProgressChangedEvent>().Subscribe(p => progress.Add(p.Value));
-
-                var dock = new DockUpdateController(events);
-                Assert.False(dock.IsUpdateCritical); // builds here are 0.0.0.0, for which no update is reported, so nothing is blocked
-
+                web.Write("files/DockSetup.msi", new byte[256 * 1024]);
                 var installer = await dock.DownloadDockUpdate(web.FileUrl("DockSetup.msi"));
                 try
                 {
@@ -201,6 +206,11 @@ namespace Valdanix.DrareVan.Tests
                     File.Delete(installer);
                 }
             }
+        }
+
+        private static string StoreWithDock(string version)
+        {
+            return "{\"Dock\":{\"Version\":\"" + version + "\",\"IsCriticalUpdate\":\"true\"}}";
         }
     }
 }

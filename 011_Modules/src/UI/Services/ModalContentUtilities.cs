@@ -78,12 +78,14 @@ namespace Valdanix.DrareVan.UI.Services
             return Create(WindowType.DeactivationMessage, message);
         }
 
-        /// <summary>Lets the user choose the features of a product to install; all are selected at first.</summary>
+        /// <summary>Lets the user choose the features of a product to install; its default features (all when it names none) are selected at first.</summary>
         public static ModalContentViewModel ShowDownloadFeatureList(ProductModel product)
         {
             var modalContent = Create(WindowType.DownloadFeatureList, MuiHelper.TranslateText("messageSelectFeaturesToInstall", "Select the features to install"));
             modalContent.Title = product?.Name;
             modalContent.ActivatedApps = product?.Features;
+            modalContent.DefaultFeatures = product?.InstallByDefault;
+            modalContent.MarkAppsToInstall(DownloadFeatureAction.SelectNone);
             modalContent.MarkAppsToInstall(DownloadFeatureAction.SelectDefault);
             return modalContent;
         }
