@@ -30,6 +30,7 @@ namespace Valdanix.DrareVan.Tests
         [Fact]
         public async Task J14_KeyIsCheckedAndTheRefusalReachesTheUser()
         {
+            using var web = new WebStandIn();
             var ea = new EventAggregator();
             var errors = new List<string>();
             ea.GetEvent<ErrorOccuredEvent>().Subscribe(e => errors.Add(e.Message));
@@ -140,6 +141,7 @@ namespace Valdanix.DrareVan.Tests
         [Fact]
         public void J18_DistributorUrlIsValidatedSavedAndTestedAndNothingIsBorrowed()
         {
+            using var web = new WebStandIn();
             string savedUrl = DistributorConfigurationRepository.Load();
             bool useNetwork = SettingsModel.UseNetworkLicences;
             try

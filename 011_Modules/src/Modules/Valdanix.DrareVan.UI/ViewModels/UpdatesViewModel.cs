@@ -148,7 +148,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             }
             else
             {
-                _eventAggregator.GetEvent<StartUpdateEvent>().Publish(new StartUpdateEventArgs { ProductsToUpdate = AppsWithUpdates });
+                _eventAggregator.GetEvent<StartUpdateEvent>().Publish(new StartUpdateEventArgs { ProductsToUpdate = AppsWithUpdates.ToList() });
             }
 
             RefreshUpdateListCommandExecute(null);

@@ -863,7 +863,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
         private async Task DownloadAndInstallSingleProductAsync(DownloadAndInstallSingleProductEventArgs args)
         {
-            var product = _appsViewModel.GetProductByName(args.ProductGuid);
+            var product = _appsViewModel.GetProductByName(args.ProductGuid, args.ProductName);
 
             if (product == null && args.ProductGroup != null)
             {
@@ -1385,7 +1385,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             {
                 var deactivatedFeatures = _activationViewModel.Deactivate();
 
-                if (deactivatedFeatures.Count > 0)
+                if (deactivatedFeatures != null)
                 {
                     List<ProductModel> deactivatedProducts = _allAppsRepository.AllProducts.GetProductsFromLicKeyWithCompleteListOfFeatures(deactivatedFeatures);
                     deactivatedProducts.RemoveDuplicateProducts();
@@ -1518,10 +1518,11 @@ namespace Valdanix.DrareVan.UI.ViewModels
             else
             {
                 ShowProgress(String.Empty);
+                var progress = ModalContentModel;
                 LoggerInternal.WriteLine("MAIN: Before sending trial request");
                 await _activationViewModel.SendTrialRequest(false);
 
-                if (productGuid != AppGuid.BimaxonIcs)
+                if (productGuid != AppGuid.BimaxonIcs && ModalContentModel == progress)
                 {
                     HideModalContent();
                 }
