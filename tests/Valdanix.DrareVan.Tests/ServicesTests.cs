@@ -38,14 +38,14 @@ namespace Valdanix.DrareVan.Tests
                 web.Write("files/tool.zip", ToolZip(app.Guid));
                 var product = new ProductModel { Name = app.Name, Features = new List<AppModel> { app } };
                 var events = new EventAggregator();
-                var progress = new List<int>();
-                events.GetEvent<DownloadProgressChangedEvent>().Subscribe(a => progress.Add(a.Value));
+                var progress = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                events.GetEvent<DownloadProgressChangedEvent>().Subscribe(a => progress.TrySetResult(a.AppName == app.Name));
                 try
                 {
                     var downloaded = await new AppDownloader(events).DownloadSingleProduct(product, true);
 
                     Assert.Equal(app, downloaded.Single());
-                    Assert.NotEmpty(progress);
+                    Assert.True(await Task.WhenAny(progress.Task, Task.Delay(10000)) == progress.Task && progress.Task.Result);
                     var installed = new AppInstaller(events, new RegistryController()).InstallProduct(product).Single();
                     Assert.Equal("24.3.1.0", installed.Version);
                     Assert.Equal("TOOL", installed.AppShortName);

@@ -88,8 +88,8 @@ namespace Valdanix.DrareVan.Services
                 var def = group.GetType().GetProperty("Definition")?.GetValue(group);
                 if (def != null)
                 {
-                    targetMenuGroup.Definition.Name = Member(def, "Name") as string;
-                    targetMenuGroup.Definition.Text = Member(def, "Text") as string;
+                    targetMenuGroup.Definition.Name = def.GetType().GetField("Name")?.GetValue(def) as string;
+                    targetMenuGroup.Definition.Text = def.GetType().GetField("Text")?.GetValue(def) as string;
                 }
 
                 var sourceMenuItems = group.GetType().GetProperty("MenuItems")?.GetValue(group) as IEnumerable;
@@ -99,16 +99,16 @@ namespace Valdanix.DrareVan.Services
                     {
                         var targetMenuItem = new DockableMenuItem
                         {
-                            Name = Member(item, "Name") as string,
-                            Text = Member(item, "Text") as string,
-                            AssemblyPath = Member(item, "AssemblyPath") as string,
-                            ClassName = Member(item, "ClassName") as string,
-                            ToolTip = Member(item, "ToolTip") as string,
-                            LongDescription = Member(item, "LongDescription") as string,
-                            SmallImage = Member(item, "SmallImage") as Bitmap,
-                            LargeImage = Member(item, "LargeImage") as Bitmap,
-                            ToolTipImage = Member(item, "ToolTipImage") as Bitmap,
-                            Enabled = Member(item, "Enabled") is bool enabled ? enabled : true
+                            Name = item.GetType().GetField("Name")?.GetValue(item) as string,
+                            Text = item.GetType().GetField("Text")?.GetValue(item) as string,
+                            AssemblyPath = item.GetType().GetField("AssemblyPath")?.GetValue(item) as string,
+                            ClassName = item.GetType().GetField("ClassName")?.GetValue(item) as string,
+                            ToolTip = item.GetType().GetField("ToolTip")?.GetValue(item) as string,
+                            LongDescription = item.GetType().GetField("LongDescription")?.GetValue(item) as string,
+                            SmallImage = item.GetType().GetField("SmallImage")?.GetValue(item) as Bitmap,
+                            LargeImage = item.GetType().GetField("LargeImage")?.GetValue(item) as Bitmap,
+                            ToolTipImage = item.GetType().GetField("ToolTipImage")?.GetValue(item) as Bitmap,
+                            Enabled = item.GetType().GetField("Enabled")?.GetValue(item) is bool enabled ? enabled : true
                         };
                         targetMenuGroup.MenuItems.Add(targetMenuItem);
                     }
@@ -118,14 +118,6 @@ namespace Valdanix.DrareVan.Services
             }
 
             return target;
-        }
-
-        /// <summary>
-        /// A member of the tool's menu object: its property of that name, or its public field.
-        /// </summary>
-        private static object Member(object source, string name)
-        {
-            return source.GetType().GetProperty(name)?.GetValue(source) ?? source.GetType().GetField(name)?.GetValue(source);
         }
     }
 }
