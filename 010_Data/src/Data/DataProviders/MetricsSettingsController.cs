@@ -110,11 +110,11 @@ public class MetricsSettingsController
         return false;
     }
 
-    public static void SetWasSetByDock()
+    public static void SetWasSetByDock(bool allowMetrics = true)
     {
         try
         {
-            _metricsConfig.AllowMetrics = true;
+            _metricsConfig.AllowMetrics = allowMetrics;
             _metricsConfig.WasSetByDock = true;
             _metricsConfig.AgreementVersion = MetricsCollectionConfiguration.CurrentVersion;
 

@@ -57,6 +57,7 @@ namespace Valdanix.DrareVan.Data.Repositories
                     {
                         using RegistryKey appKey = appsKey.OpenSubKey(appGuid);
                         var app = ReadApp(appGuid, appKey);
+                        app.Assembly = _allProducts.SelectMany(p => p.Features).FirstOrDefault(a => a.Guid == app.Guid)?.Assembly;
                         var productName = RegistryUtils.RetrieveRegisterValue(appKey, "ProductName");
 
                         var product = products.FirstOrDefault(p => p.Name == productName);

@@ -122,6 +122,7 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                 appFromWeb.BelongsToProducts = installedApp.BelongsToProducts;
                 appFromWeb.BelongsToProductGroups = installedApp.BelongsToProductGroups;
                 appFromWeb.AppInstallStatus = installedApp.AppInstallStatus;
+                appFromWeb.Uninstall = installedApp.Uninstall;
                 appFromWeb.Assembly = installedApp.Assembly;
                 appFromWeb.AssemblyLocation = installedApp.AssemblyLocation;
                 appFromWeb.ClassName = installedApp.ClassName;

@@ -67,7 +67,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
         private void AgreeAndGoToDockMainWindow(object obj)
         {
             ConfigAppDomain.SetAllowMetricsDomainValue(_metricsCollectionAgreementAccepted);
-            MetricsSettingsController.SetWasSetByDock();
+            MetricsSettingsController.SetWasSetByDock(_metricsCollectionAgreementAccepted);
             _eventAggregator.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs
             {
                 ViewModelType = typeof(AppsViewModel)
