@@ -3,9 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using Autodesk.Revit.UI;
 using Prism.Events;
+using Valdanix.DrareVan.Data.DataProviders;
 using Valdanix.DrareVan.Events;
 using Valdanix.DrareVan.Services.Logger;
 using Valdanix.DrareVan.UI.ViewModels;
+using Valdanix.MsiAppInstaller.Models;
 
 namespace Valdanix.DrareVan.UI.Views
 {
@@ -38,6 +40,8 @@ namespace Valdanix.DrareVan.UI.Views
         public void SetupDockablePane(DockablePaneProviderData data)
         {
             data.FrameworkElement = this;
+            // the Dock option "show the Dock when Revit starts" and the pane's state saved at the last shutdown
+            data.VisibleByDefault = SettingsModel.RunDockOnRevitStartup && DockStartupSettings.ConstructRepository().Load().ShowDockOnStartup;
         }
 
         /// <summary>

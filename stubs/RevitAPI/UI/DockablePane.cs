@@ -30,6 +30,9 @@ namespace Autodesk.Revit.UI
             get { return (FrameworkElement)_frameworkElement; }
             set { _frameworkElement = value; }
         }
+
+        /// <summary>Whether the pane is shown when it is first registered.</summary>
+        public bool VisibleByDefault { get; set; } = true;
     }
 
     public class DockablePane

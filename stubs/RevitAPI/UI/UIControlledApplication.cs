@@ -46,6 +46,8 @@ namespace Autodesk.Revit.UI
                 throw new ArgumentException("A dockable pane with this id is already registered.", nameof(id));
             var pane = new DockablePane(id, title, provider);
             provider?.SetupDockablePane(pane.ProviderData);
+            if (!pane.ProviderData.VisibleByDefault)
+                pane.Hide();
             _dockablePanes.Add(pane);
             lock (RegisteredPaneIds)
                 RegisteredPaneIds.Add(id);
