@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using Valdanix.DrareVan.Mui;
+using Valdanix.DrareVan.Services.Utils;
 
 namespace Valdanix.DrareVan.UI.Views
 {
@@ -26,7 +27,7 @@ namespace Valdanix.DrareVan.UI.Views
             okButton.Click += (s, e) => Close();
             var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, Padding = new Padding(10) };
             layout.Controls.Add(new Label { Name = "labelProductName", Text = AssemblyProduct, AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
-            layout.Controls.Add(new Label { Name = "labelVersion", Text = MuiHelper.TranslateText("labelVersion", "Version") + " " + AssemblyVersion, AutoSize = true });
+            layout.Controls.Add(new Label { Name = "labelVersion", Text = MuiHelper.TranslateText("labelVersion", "Version") + " " + AssemblyAttributeUtils.AssemblyVersion, AutoSize = true });
             layout.Controls.Add(new Label { Name = "labelCompanyName", Text = AssemblyCompany, AutoSize = true });
             layout.Controls.Add(okButton);
             Controls.Add(layout);
@@ -36,8 +37,6 @@ namespace Valdanix.DrareVan.UI.Views
         #endregion
 
         #region Assembly Attribute Accessors
-
-        public string AssemblyVersion => Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
         public string AssemblyProduct => GetAttribute<AssemblyProductAttribute>()?.Product ?? string.Empty;
 

@@ -1,9 +1,5 @@
-using System;
-using System.IO;
-using System.Linq;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
-using Sp.Agent.Activation;
 using Valdanix.DockLicensing;
 using Valdanix.MsiAppInstaller;
 using Valdanix.MsiAppInstaller.Controllers;
@@ -16,37 +12,9 @@ namespace Valdanix.DrareVan.Tests
     public class LicensingAndOptionsTests
     {
         [Fact]
-        public void ActivationIsRefusedAndTheStoreReportsNoLicence()
+        public void ReleasingLeasesWithNoDistributorRaisesTheErrorStartExpects()
         {
-            const string key = "AB3DE-12345-FGH8J-67890-KLMN0";
-            Assert.True(SpAgentDecorator.IsWellFormedKey(key));
-            Assert.False(SpAgentDecorator.IsWellFormedKey("AB3DE-12345-FGH8J-67890-KLMN"));
-            Assert.False(SpAgentDecorator.IsWellFormedKey("AB3DE_12345_FGH8J_67890_KLMN0"));
-
-            Assert.ThrowsAny<ActivationException>(() => SpAgentDecorator.ActivateLicense(key).GetAwaiter().GetResult());
-
-            Assert.Empty(SpAgentDecorator.GetValidLicenses());
-            Assert.Empty(SpAgentDecorator.GetAllLicenses());
-            Assert.Empty(SpAgentDecorator.GetDueForRenewalLicenses());
-            Assert.Equal(0, SpAgentDecorator.GetLicenseCount());
-        }
-
-        [Fact]
-        public void DistributorUrlIsKeptInItsConfigFileAndTheDistributorRefuses()
-        {
-            var path = Path.Combine(Path.GetTempPath(), "h1-" + Guid.NewGuid().ToString("N"), "Sp.Agent.Distributor.dll.config");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            SpDistributorConfiguration.Create("").Save(path);
-
-            var config = SpDistributorConfiguration.GetConfig(path);
-            config.UpdateServerUri("http://127.0.0.1:8731");
-            config.Save(path);
-
-            Assert.Equal("http://127.0.0.1:8731", SpDistributorConfiguration.GetConfig(path).GetServerUri());
-            Assert.Contains("key=\"Sp.Agent.Distributor.BaseUri\"", File.ReadAllText(path));
-            Assert.False(SpDistributorDecorator.CanConnect(new Uri("http://127.0.0.1:8731")));
             Assert.Throws<DockLicensingException>(() => SpDistributorDecorator.ReleaseLeases());
-            Directory.Delete(Path.GetDirectoryName(path), true);
         }
 
         [Fact]

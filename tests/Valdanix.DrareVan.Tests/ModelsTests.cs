@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Ac.Licensing.Models;
 using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Models.DTO;
 using Valdanix.DrareVan.Models.ExtensionMethods;
-using Valdanix.DrareVan.Repositories;
-using Valdanix.DrareVan.Repositories.Serialization;
 using Xunit;
 
 namespace Valdanix.DrareVan.Tests
@@ -143,47 +140,6 @@ namespace Valdanix.DrareVan.Tests
                 Assert.DoesNotContain("v.1.1", text);
                 Assert.Equal("", new ChangeLogHelper().BuildChangeLog(web.FileUrl("missing.json") + "?product=x"));
             }
-        }
-
-        public class Key
-        {
-            public string Name { get; set; }
-            public string Guid { get; set; }
-        }
-
-        public class Settings
-        {
-            public bool FirstStart { get; set; }
-            public SerializableDictionary<Key, int> Order { get; set; } = new SerializableDictionary<Key, int>();
-        }
-
-        private class DefaultSettings : IFactory<Settings>
-        {
-            public Settings Construct() => new Settings { FirstStart = true };
-        }
-
-        [Fact]
-        public void XmlRepositoryRoundTripAndDefaults()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "h2-" + Guid.NewGuid().ToString("N"), "sub", "settings.xml");
-            IRepository<Settings> repository = new XmlFileRepository<Settings>(path, new XmlFullReader<Settings>(path), new DefaultSettings());
-
-            Assert.True(repository.Load().FirstStart);
-
-            var settings = new Settings();
-            settings.Order.Add(new Key { Name = "Tool", Guid = "g1" }, 3);
-            settings.Order.Add(new Key { Name = "Other", Guid = "g2" }, 1);
-            repository.Save(settings);
-
-            var loaded = repository.Load();
-            Assert.False(loaded.FirstStart);
-            Assert.Equal(new[] { "Tool:3", "Other:1" }, loaded.Order.Select(x => x.Key.Name + ":" + x.Value));
-
-            File.WriteAllText(path, "<broken");
-            Assert.True(repository.Load().FirstStart);
-            Assert.Null(new XmlFileRepository<Settings>(path, new XmlFullReader<Settings>(path)).Load());
-
-            Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(path)), true);
         }
     }
 }

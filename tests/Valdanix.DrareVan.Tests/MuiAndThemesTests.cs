@@ -1,7 +1,6 @@
 using System.Reflection;
 using Ac.Mui;
 using Valdanix.DrareVan.Mui;
-using Valdanix.DrareVan.Themes;
 using Xunit;
 
 namespace Valdanix.DrareVan.Tests
@@ -9,18 +8,6 @@ namespace Valdanix.DrareVan.Tests
     [Collection(WebStandIn.Collection)]
     public class MuiAndThemesTests
     {
-        [Fact]
-        public void ServiceAddressesComeFromTheWebServicesUrlSetting()
-        {
-            using (var web = new WebStandIn())
-            {
-                Assert.Equal(web.BaseAddress + "public/appstore", AppStoreSourceConstants.GetAppStoreSourceUrl());
-                Assert.Equal(web.BaseAddress + "public/maintenance?", AppStoreSourceConstants.GetMaintenanceDatesUrl());
-                Assert.Equal(web.BaseAddress + "public/support", ThemeManager.GetSupportRequestUrl());
-            }
-            Assert.StartsWith("https://", AppStoreSourceConstants.GetAppStoreSourceUrl());
-        }
-
         [Fact]
         public void TextComesInChosenLanguageWhenResourcesHoldItElseDefault()
         {

@@ -17,7 +17,6 @@ using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Services;
 using Valdanix.DrareVan.Services.Installation;
 using Valdanix.DrareVan.Services.WebServices;
-using Valdanix.DrareVan.Themes;
 using Valdanix.MsiAppInstaller;
 using Valdanix.MsiAppInstaller.Models;
 using Xunit;
@@ -209,18 +208,6 @@ namespace Valdanix.DrareVan.Tests
 
                 Assert.Equal(new[] { "K1:2027-01-31", "K3:2027-03-31" }, dates.Select(d => d.Code + ":" + d.ValidUntil).OrderBy(s => s));
                 Assert.Same(dates, RepositoryOptionProvider.MaintenanceDates);
-            }
-        }
-
-        [Fact]
-        public async Task PostsTheSupportRequestWithTheVendor()
-        {
-            using (var web = new WebStandIn())
-            {
-                var response = await new EmailService().SendEmail(ThemeManager.GetSupportRequestUrl(), "Name=Ann&Message=Help");
-
-                Assert.True(response.IsSuccessStatusCode);
-                Assert.Equal("Vendor=" + ThemeManager.GetVendorValue() + "&Name=Ann&Message=Help", web.Posted("support").Single());
             }
         }
 

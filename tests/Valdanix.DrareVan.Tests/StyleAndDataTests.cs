@@ -121,6 +121,9 @@ namespace Valdanix.DrareVan.Tests
                 Assert.Equal(new[] { "n1", "n2" }, NewsFeedIdProvider.ConstructRepository().Load().NewsfeedIds);
                 Assert.False(DockLoadingSettings.ConstructRepository().Load().DockOpenFirstTime);
                 Assert.False(DockStartupSettings.ConstructRepository().Load().ShowDockOnStartup);
+
+                File.WriteAllText(files[2], "<broken");
+                Assert.True(DockLoadingSettings.ConstructRepository().Load().DockOpenFirstTime);
             }
             finally
             {

@@ -22,6 +22,7 @@ using Valdanix.DrareVan.UI.Controllers;
 using Valdanix.DrareVan.UI.Services;
 using Valdanix.DrareVan.UI.ViewModels;
 using Valdanix.DrareVan.UI.ViewModels.Notification;
+using Valdanix.DrareVan.Themes;
 using Valdanix.MsiAppInstaller;
 using Valdanix.MsiAppInstaller.Controllers;
 using Valdanix.MsiAppInstaller.Models;
@@ -145,6 +146,7 @@ namespace Valdanix.DrareVan.Tests
 
                 Assert.Equal(HelpSupportTemplate.HelpSupportRequestSent, help.CurrentViewTemplate);
                 var posted = Uri.UnescapeDataString(web.Posted("support").Single());
+                Assert.StartsWith("Vendor=" + ThemeManager.GetVendorValue() + "&", posted);
                 Assert.Contains("The tool does not start", posted);
                 Assert.Contains("ada@example.com", posted);
             }

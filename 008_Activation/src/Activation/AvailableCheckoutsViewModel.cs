@@ -24,7 +24,6 @@ namespace Valdanix.DrareVan.Activation
         #region Fields
 
         private IEventAggregator _eventAggregator;
-        private IAllAppsRepository _allAppsRepo;
         private ProductModel _productToBorrow;
         private AvailableCheckoutDetails _selectedCheckout;
         private DateTime _checkoutUntil = DateTime.Today.AddDays(1);
@@ -59,7 +58,6 @@ namespace Valdanix.DrareVan.Activation
         public AvailableCheckoutsViewModel(IEventAggregator eventAggregator, IAllAppsRepository allAppsRepo)
         {
             _eventAggregator = eventAggregator;
-            _allAppsRepo = allAppsRepo;
             Initialize();
         }
 

@@ -16,7 +16,6 @@ namespace Valdanix.DrareVan.Activation
         #region Fields
 
         private ActivatedAppsRepository _activatedAppsRepository;
-        private string _activationKey;
         private string _licenseFilePath;
         private string _message;
         private bool _isActivated;
@@ -26,7 +25,7 @@ namespace Valdanix.DrareVan.Activation
         public ManualActivationViewModel(ActivatedAppsRepository activatedAppsRepository, string activationKey)
         {
             _activatedAppsRepository = activatedAppsRepository;
-            _activationKey = activationKey;
+            ActivationKey = activationKey;
 
             BrowseLicenseFileCommand = new RelayCommand(BrowseLicenseFile);
             InstallLicenseCommand = new RelayCommandWithRS(InstallLicense, CanInstallLicense);
@@ -34,15 +33,7 @@ namespace Valdanix.DrareVan.Activation
 
         #region Properties
 
-        public string ActivationKey
-        {
-            get { return _activationKey; }
-            set
-            {
-                _activationKey = value;
-                OnPropertyChanged(nameof(ActivationKey));
-            }
-        }
+        public string ActivationKey { get; }
 
         public string LicenseFilePath
         {

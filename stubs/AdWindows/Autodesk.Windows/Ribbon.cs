@@ -12,12 +12,9 @@ namespace Autodesk.Windows
 
         public RibbonTab ActiveTab { get; set; }
 
-        /// <summary>Number of times the ribbon was given the focus.</summary>
-        public int FocusCount { get; private set; }
-
         public void Focus()
         {
-            FocusCount++;
+            // the stand-in draws no ribbon: nothing to focus
         }
     }
 

@@ -39,20 +39,16 @@ namespace Autodesk.Revit.UI
     {
         private bool _isShown = true;
 
-        internal DockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
+        internal DockablePane(DockablePaneId id, string title)
         {
             Id = id;
             Title = title;
-            Provider = provider;
         }
 
         public DockablePaneId Id { get; }
 
         /// <summary>Host side: the title the pane was registered with.</summary>
         public string Title { get; }
-
-        /// <summary>Host side: what was registered as the pane's content.</summary>
-        public IDockablePaneProvider Provider { get; }
 
         /// <summary>Host side: what the provider set up when it was registered.</summary>
         public DockablePaneProviderData ProviderData { get; } = new DockablePaneProviderData();

@@ -120,16 +120,12 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<RibbonItem> _items = new List<RibbonItem>();
 
-        internal RibbonPanel(string tabName, Autodesk.Windows.RibbonPanel ribbonPanel)
+        internal RibbonPanel(Autodesk.Windows.RibbonPanel ribbonPanel)
         {
-            TabName = tabName;
             AdWindowsPanel = ribbonPanel;
         }
 
         public string Name => AdWindowsPanel.Source.Title;
-
-        /// <summary>Host side: the tab the panel was created on.</summary>
-        public string TabName { get; }
 
         /// <summary>Host side: the panel as it stands in ComponentManager.Ribbon.</summary>
         public Autodesk.Windows.RibbonPanel AdWindowsPanel { get; }

@@ -1,7 +1,6 @@
 // Stand-in of the Revit API (host program Autodesk Revit): not the real library.
 // The running Revit as handed to Idling handlers, external events and commands.
 using System;
-using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
@@ -9,7 +8,6 @@ namespace Autodesk.Revit.UI
     public class UIApplication
     {
         private readonly UIControlledApplication _host;
-        private readonly List<string> _loadedAddIns = new List<string>();
 
         internal UIApplication(UIControlledApplication host)
         {
@@ -28,12 +26,8 @@ namespace Autodesk.Revit.UI
         /// <summary>Loads an .addin manifest into the running session, as Revit does.</summary>
         public void LoadAddIn(string addinFilePath)
         {
-            _loadedAddIns.Add(addinFilePath);
             _host.LoadAddInManifest(addinFilePath);
         }
-
-        /// <summary>Host side: the manifests loaded with LoadAddIn.</summary>
-        public IList<string> LoadedAddIns => _loadedAddIns.AsReadOnly();
     }
 
     public class UIDocument

@@ -44,7 +44,7 @@ namespace Autodesk.Revit.UI
         {
             if (FindDockablePane(id) != null)
                 throw new ArgumentException("A dockable pane with this id is already registered.", nameof(id));
-            var pane = new DockablePane(id, title, provider);
+            var pane = new DockablePane(id, title);
             provider?.SetupDockablePane(pane.ProviderData);
             if (!pane.ProviderData.VisibleByDefault)
                 pane.Hide();
@@ -71,7 +71,7 @@ namespace Autodesk.Revit.UI
                 Source = new RibbonPanelSource { Id = "CustomCtrl_%" + tabName + "%" + panelName, Name = panelName, Title = panelName }
             };
             tab.Panels.Add(adPanel);
-            var panel = new RibbonPanel(tabName, adPanel);
+            var panel = new RibbonPanel(adPanel);
             _ribbonPanels.Add(panel);
             return panel;
         }
@@ -86,9 +86,6 @@ namespace Autodesk.Revit.UI
 
         /// <summary>Host side: the ribbon panels created so far (their tabs are in ComponentManager.Ribbon.Tabs).</summary>
         public IList<RibbonPanel> RibbonPanels => _ribbonPanels.AsReadOnly();
-
-        /// <summary>Host side: the external applications started from .addin manifests.</summary>
-        public IList<IExternalApplication> ExternalApplications => _externalApplications.AsReadOnly();
 
         internal DockablePane FindDockablePane(DockablePaneId id)
         {
