@@ -48,6 +48,7 @@ namespace Valdanix.DrareVan.Tests
                     var products = all.GetAllProducts().ToList();
 
                     Assert.True(products.Single(p => p.Guid == current.Guid).IsInstalled());
+                    Assert.Equal(current.Name, products.Single(p => p.Guid == current.Guid).AppShortName); // a single-app product keeps its app's values
                     Assert.False(products.Single(p => p.Guid == current.Guid).NeedsUpdate());
                     Assert.True(products.Single(p => p.Guid == older.Guid).NeedsUpdate());
                     Assert.False(products.Single(p => p.Guid == other.Guid).IsInstalled());
@@ -195,7 +196,7 @@ namespace Valdanix.DrareVan.Tests
 
         private static string Catalogue(params AppModel[] apps)
         {
-            var products = apps.Select(a => $"{{\"Guid\":\"{a.Guid}\",\"Type\":\"Product\",\"Name\":\"{a.Name}\",\"Version\":\"{a.Version}\",\"ProductCommerceType\":\"Free\",\"Features\":[],\"Products\":[]}}");
+            var products = apps.Select(a => $"{{\"Guid\":\"{a.Guid}\",\"Type\":\"Product\",\"Name\":\"{a.Name}\",\"AppShortName\":\"{a.Name}\",\"Version\":\"{a.Version}\",\"ProductCommerceType\":\"Free\",\"Features\":[],\"Products\":[]}}");
             return "{\"Products\":[" + string.Join(",", products) + "]}";
         }
 

@@ -187,11 +187,9 @@ namespace Valdanix.DrareVan.Tests
                 web.Write("appstore.json", StoreWithDock(AssemblyAttributeUtils.AssemblyVersion));
                 Assert.False(new DockUpdateController(events).IsUpdateCritical); // the critical version is the one installed: nothing is blocked
 
-                var found = false;
-                events.GetEvent<DockUpdateAvailableEvent>().Subscribe(() => found = true);
                 web.Write("appstore.json", StoreWithDock("99.0.0.0"));
                 var dock = new DockUpdateController(events);
-                Assert.True(found && dock.DockUpdateAvailable && dock.IsUpdateCritical);
+                Assert.True(dock.DockUpdateAvailable && dock.IsUpdateCritical);
 
                 var progress = new List<int>();
                 events.GetEvent<DownloadProgressChangedEvent>().Subscribe(p => progress.Add(p.Value));

@@ -68,7 +68,6 @@ namespace Valdanix.DrareVan.UI.Controllers
                     if (isLatestParsed && isCurrentParsed && current.CompareTo(latest) != 0 && current != Version.Parse("0.0.0.0"))
                     {
                         DockUpdateAvailable = true;
-                        _eventAggregator.GetEvent<DockUpdateAvailableEvent>().Publish();
                     }
                 }
             }

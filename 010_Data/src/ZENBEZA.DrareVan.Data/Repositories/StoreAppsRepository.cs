@@ -228,6 +228,10 @@ namespace Valdanix.DrareVan.Data.Repositories
 
             product.Guid = appModel.Guid;
             product.Name = appModel.Name;
+            product.AppShortName = appModel.AppShortName;
+            product.ShortDescription = appModel.ShortDescription;
+            product.TrialType = appModel.TrialType;
+            product.Code = appModel.Code;
             product.Type = ProductType.Product;
             product.Description = appModel.Description;
             product.Version = appModel.Version;

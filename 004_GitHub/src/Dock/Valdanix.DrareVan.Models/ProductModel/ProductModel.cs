@@ -225,10 +225,10 @@ namespace Valdanix.DrareVan.Models
             return ProductCommerceType == AppCommercialType.Free;
         }
 
-        /// <summary>The product itself carries an activation (same rule as <see cref="AppModel.IsAppActivated"/>).</summary>
+        /// <summary>The product itself carries an activation (same rule as <see cref="AppModel.IsAppActivated"/>; a free tool carries none).</summary>
         public bool IsProductActivated()
         {
-            return (ActivationStatus != AppActivationStatus.NotActivated && ActivationStatus != AppActivationStatus.Expired)
+            return (ActivationStatus != AppActivationStatus.NotActivated && ActivationStatus != AppActivationStatus.Expired && ActivationStatus != AppActivationStatus.Free)
                 || LicenseType == LicenseType.Network;
         }
 

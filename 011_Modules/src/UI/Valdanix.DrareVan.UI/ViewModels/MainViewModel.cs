@@ -391,6 +391,11 @@ namespace Valdanix.DrareVan.UI.ViewModels
                 LoadCurrentViewModel();
                 HideModalContent();
             });
+
+            if (_dockUpdateController?.DockUpdateAvailable ?? false)
+            {
+                _eventAggregator.GetEvent<DockUpdateAvailableEvent>().Publish();
+            }
         }
 
         private void LoadGenericToolsAddins()
@@ -483,7 +488,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                             WelcomeDataRepository welcomeData = new WelcomeDataRepository();
                             List<string> welcomeDataCollection = await welcomeData.GetWelcomeDataAsync();
 
-                            if (welcomeDataCollection.Any())
+                            if (welcomeDataCollection?.Any() == true)
                             {
                                 WelcomeViewModel welcomeViewModel = new WelcomeViewModel(welcomeDataCollection, _eventAggregator, _dockLoadingSettingsProvider);
 
@@ -1195,7 +1200,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                 ModalContentModel = ModalContentUtilities.ShowDownloadProgressBar();
                 var downloadedApps = await _appDownloader.DownloadSingleProduct(product, false, true);
 
-                if (downloadedApps != null)
+                if (downloadedApps != null && downloadedApps.Count != 0)
                 {
                     ShowProgress(MuiHelper.TranslateText("messageUpdating", "Updating..."));
                     await Task.Run(() =>
@@ -1767,7 +1772,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
                 List<string> welcomeDataCollection = await welcomeData.GetWelcomeDataAsync();
 
-                if (welcomeDataCollection.Any())
+                if (welcomeDataCollection?.Any() == true)
                 {
                     CurrentViewModel = new WelcomeViewModel(welcomeDataCollection, _eventAggregator, _dockLoadingSettingsProvider);
                 }
@@ -1857,6 +1862,15 @@ namespace Valdanix.DrareVan.UI.ViewModels
         {
             List<ProductModel> productsToInstall = args.ProductsToInstall;
             bool installationSuccess = false;
+
+            if (productsToInstall.Count == 1)
+            {
+                await AskForDownloadFeatureList(productsToInstall[0]);
+            }
+            else if (productsToInstall.Any())
+            {
+                await AskForDownloadAllFeaturesList(productsToInstall);
+            }
 
             ModalContentModel = ModalContentUtilities.ShowDownloadProgressBar();
 
