@@ -60,10 +60,12 @@ namespace Valdanix.DrareVan.Tests
             ea.GetEvent<StartTrialActivationEvent>().Subscribe(a => asked = a);
             ea.GetEvent<TrialCompleteEvent>().Subscribe(a => completed = a);
             var activation = new ActivationViewModel(ea, NoProducts());
+            activation.Load();
             string guid = Guid.NewGuid().ToString();
 
+            activation.ManageLicenses(); // the view left open before
             activation.StartTrial("Trial h7", guid, TrialType.Paid);
-            Assert.True(activation.IsTrialMode);
+            Assert.True(activation.IsTrialMode && !activation.IsLicenseManagementMode);
             Assert.NotNull(activation.ClientInfoViewModel);
             activation.GetTrialCodeCommand.Execute(null);
             activation.CancelTrialCommand.Execute(null);

@@ -13,6 +13,8 @@ using Valdanix.DrareVan.Themes;
 using Valdanix.DrareVan.UI;
 using Valdanix.DrareVan.UI.AppExternalBehaviour;
 using Valdanix.DrareVan.UI.Views;
+using Valdanix.MsiAppInstaller.Controllers;
+using Valdanix.MsiAppInstaller.Models;
 using Xunit;
 
 namespace Valdanix.DrareVan.Tests
@@ -68,8 +70,12 @@ namespace Valdanix.DrareVan.Tests
                 loadingSettings.Save(new DockLoadingSettings { DockOpenFirstTime = true });
                 var revit = new UIControlledApplication();
                 var start = new Start();
+                OptionsController.SetValrizoToolsUpdateValue(true); // a Holixa registration asked: with no catalogue it waits
 
                 Assert.Equal(Result.Succeeded, start.OnStartup(revit));
+                OptionsController.RetrieveOptionsFromRegister();
+                Assert.True(SettingsModel.UpdateRegistryEntryForValrizoTools);
+                OptionsController.SetValrizoToolsUpdateValue(SettingsModel.UpdateRegistryEntryForValrizoTools = false);
                 Assert.Equal(ThemeManager.GetVendorValue(), AppDomain.CurrentDomain.GetData("DockVendor"));
                 Assert.Equal(new Guid("{368ED4C7-2B65-4BE0-9025-B9E37DA93C1C}"), cDockVisibilityToggle.DockDockablePaneId.Guid);
 

@@ -111,6 +111,17 @@ namespace Valdanix.DrareVan.Tests
         }
 
         [Fact]
+        public void SubscriptionEndingNotificationSaysWhetherMaintenanceOrSubscriptionEnds()
+        {
+            var maintenance = new SubscriptionEndingNotificationViewModel(new EventAggregator(), DateTime.Now.AddDays(30), AppActivationStatus.Maintenance, LicenseType.Standalone, "Tool");
+            var subscription = new SubscriptionEndingNotificationViewModel(new EventAggregator(), DateTime.Now.AddDays(1), AppActivationStatus.ExpirationSoon, LicenseType.Standalone, "Tool");
+
+            Assert.True(maintenance.IsNotificationVisible && subscription.IsNotificationVisible);
+            Assert.Equal("Please note that maintenance of Tool is about to expire in 30 days. ", maintenance.Message);
+            Assert.Equal("Expiring subscription", subscription.Title);
+        }
+
+        [Fact]
         public async Task DialogsHandTheUsersAnswerToTheWaitingCaller()
         {
             ModalContentUtilities.Init(new EventAggregator());
@@ -135,9 +146,14 @@ namespace Valdanix.DrareVan.Tests
             {
                 var help = new HelpAndSupportViewModel(new EventAggregator(), new List<string> { "Ui Tool" }, new List<ILicenseItem>(), new EmailService())
                 {
-                    FirstName = "Ada", LastName = "Lovelace", Email = "ada@example.com", Company = "Engines", UserMessage = "The tool does not start", SelectedIssueType = "Usability", SelectedProblemApp = "Ui Tool"
+                    FirstName = "Ada", LastName = "Lovelace", Email = "ada-at-example", Company = "Engines", UserMessage = "The tool does not start", SelectedIssueType = "Usability", SelectedProblemApp = "Ui Tool"
                 };
+                web.Write("appstore.json", "{}"); // the store answers
+                InternetConnectionService.WasChecked = false;
+                Assert.False(help.SendHelpRequestCommand.CanExecute(null)); // the form says "Enter valid email"
 
+                help.Email = "ada@example.com";
+                Assert.True(help.SendHelpRequestCommand.CanExecute(null));
                 help.SendHelpRequestCommand.Execute(null);
                 for (int i = 0; i < 100 && help.CurrentViewTemplate != HelpSupportTemplate.HelpSupportRequestSent; i++)
                 {

@@ -154,7 +154,8 @@ namespace Valdanix.DrareVan
                     MuiHelper.TranslateText("buttonHideDock", "Hide Dock"),
                     ImageResources.show__32x32_,
                     MuiHelper.TranslateText("buttonShowDock", "Show Dock"), 
-                    ToggleStatus.Show);
+                    Valdanix.MsiAppInstaller.Models.SettingsModel.RunDockOnRevitStartup && DockStartupSettings.ConstructRepository().Load().ShowDockOnStartup ? ToggleStatus.Show : ToggleStatus.Hidden);
+                cDockVisibilityToggle.DockToggleButton.SwitchButtonContent();
 
                 cDockVisibilityToggle.DockToggleButton.RegisterEvents(application);
                 cDockVisibilityToggle.DockToggleButton.EventAggregator = eventAggregator;
@@ -330,7 +331,7 @@ namespace Valdanix.DrareVan
         private void UpdateRegistryEntryForHolixaTools(AppInstaller appinstaller, IEnumerable<ProductModel> storeAppsRepository, EventAggregator eventAggregator)
         {
             var product = storeAppsRepository.ToList().FirstOrDefault(x => x.Guid == Models.Constants.AppGuid.HolixaForRevit);
-            var appHolixa = product.Features.FirstOrDefault();
+            var appHolixa = product?.Features.FirstOrDefault();
             if (appHolixa != null)
             {
                 appHolixa.InstallPathFinal = Valdanix.MsiAppInstaller.Models.SettingsModel.UpdateRegistryEntryForValrizoToolsPath;

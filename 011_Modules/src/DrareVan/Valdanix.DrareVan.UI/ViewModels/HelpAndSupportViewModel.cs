@@ -220,7 +220,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             return !string.IsNullOrWhiteSpace(ClientInfo.Firstname)
                 && !string.IsNullOrWhiteSpace(ClientInfo.Surname)
                 && !string.IsNullOrWhiteSpace(ClientInfo.Company)
-                && !string.IsNullOrWhiteSpace(ClientInfo.Email)
+                && EmailValidationUtils.IsValidEmail(ClientInfo.Email)
                 && !string.IsNullOrWhiteSpace(UserMessage)
                 && !string.IsNullOrEmpty(SelectedIssueType)
                 && !string.IsNullOrEmpty(SelectedProblemApp)

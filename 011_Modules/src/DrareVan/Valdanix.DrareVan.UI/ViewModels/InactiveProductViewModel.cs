@@ -169,6 +169,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
         {
             _activationViewModel.Refresh();
             GoToAnotherView(typeof(ActivationViewModel));
+            _activationViewModel.ManageLicenses();
         }
     }
 }

@@ -35,12 +35,12 @@ namespace Valdanix.DrareVan.UI.ViewModels.Notification
             _notificationKey = productName + validUntilDate.ToString();
             SetNotificationVisibility(validUntilDate);            
 
-            if (activationStatus == AppActivationStatus.ServerMaintenance && licenseType == LicenseType.NetworkProduct)
+            if (activationStatus == AppActivationStatus.Maintenance || activationStatus == AppActivationStatus.ServerMaintenance && licenseType == LicenseType.NetworkProduct)
             {
                 Title = MuiHelper.TranslateText("titleMaintenanceExpiring", "Expiring maintentance");
                 Message = string.Format(MuiHelper.TranslateText("notificationMaintenanceEnding", "Please note that maintenance of {0} is about to expire in {1} days. "), productName, _subscriptionDaysLeft);
             }
-            else if(activationStatus == AppActivationStatus.ServerSubscription && licenseType == LicenseType.NetworkProduct)
+            else if(activationStatus == AppActivationStatus.ExpirationSoon || activationStatus == AppActivationStatus.ServerSubscription && licenseType == LicenseType.NetworkProduct)
             {
                 Title = MuiHelper.TranslateText("titleSubscriptionExpiring", "Expiring subscription");
                 Message = string.Format(MuiHelper.TranslateText("messageSubscriptionExpiring", "Please note that subscription of {0} is about to expire in {1} days. "), productName, _subscriptionDaysLeft);

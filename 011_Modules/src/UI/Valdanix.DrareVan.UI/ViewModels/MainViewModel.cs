@@ -1656,7 +1656,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             else
             {
                 LoggerInternal.WriteLine($"ErrId:9ef4878d2a384d51943401e30ae9b594\nProduct was not found");
-                ModalContentModel = ModalContentUtilities.ShowMessage(MuiHelper.TranslateText("messageCouldNotFindProduct"));
+                ModalContentModel = ModalContentUtilities.ShowMessage(MuiHelper.TranslateText("messageCouldNotFindProduct", "Could not find the product."));
             }
         }
 

@@ -706,6 +706,7 @@ namespace Valdanix.DrareVan.Activation
         public void StartTrial(string packForTrialName, string packForTrialGuid, TrialType trialType)
         {
             LoggerInternal.WriteLine("ACTIVATION: Start trial clicked.");
+            Refresh(null);
             IsTrialMode = true;
             IsFreeToolRegistration = false;
             if (_clientInfoProvider == null)
