@@ -78,15 +78,9 @@ namespace Sp.Agent.Distributor
 
     public class NoLongerAvailableException : Exception
     {
-        public NoLongerAvailableException(string message) : base(message)
-        {
-        }
     }
 
     public class DistributorIntegrityException : Exception
     {
-        public DistributorIntegrityException(string message) : base(message)
-        {
-        }
     }
 }

@@ -76,7 +76,7 @@ namespace Valdanix.DrareVan.Tests
         }
 
         [Fact]
-        public void J16_FreeToolRegistrationSavesTheClientInfoAndInstallsTheTool()
+        public void J16_FreeToolRegistrationSavesTheClientInfoAndAsksToInstallTheTool()
         {
             string clientInfoFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DockConstant.FolderDockTools, "Dock", "ClientInfo.xml");
             string previous = File.Exists(clientInfoFile) ? File.ReadAllText(clientInfoFile) : null;
@@ -204,7 +204,6 @@ namespace Valdanix.DrareVan.Tests
                 manual.LicenseFilePath = licenceFile;
                 manual.InstallLicenseCommand.Execute(null);
                 var refusal = Assert.ThrowsAny<Exception>(() => SpAgentDecorator.InstallLicenseManually(new byte[0]));
-                Assert.False(manual.IsActivated);
                 Assert.Equal(refusal.Message, manual.Message);
 
                 activation.ShowAdvancedOptionsCommand.Execute(null);

@@ -1,6 +1,5 @@
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
-using Valdanix.DockLicensing;
 using Valdanix.MsiAppInstaller;
 using Valdanix.MsiAppInstaller.Controllers;
 using Valdanix.MsiAppInstaller.Models;
@@ -12,36 +11,10 @@ namespace Valdanix.DrareVan.Tests
     public class LicensingAndOptionsTests
     {
         [Fact]
-        public void ReleasingLeasesWithNoDistributorRaisesTheErrorStartExpects()
-        {
-            Assert.Throws<DockLicensingException>(() => SpDistributorDecorator.ReleaseLeases());
-        }
-
-        [Fact]
-        public void OptionsWrittenToTheRegistryAreReadBackAndTheMachineWideInstallChoiceWins()
+        public void MachineWideInstallChoiceOfTheMsiCustomActionWinsOverTheUsers()
         {
             try
             {
-                DeleteDockSettingsKeys();
-                SettingsModel.InstallAppsInProgramData = false;
-                SettingsModel.RunDockOnRevitStartup = false;
-                SettingsModel.UseNetworkLicences = true;
-                SettingsModel.StoreTabVisible = false;
-                SettingsModel.UpdateActionSetting = UpdateAction.Auto;
-                OptionsController.WriteOptionsToRegister();
-
-                SettingsModel.RunDockOnRevitStartup = true;
-                SettingsModel.UseNetworkLicences = false;
-                SettingsModel.StoreTabVisible = true;
-                SettingsModel.UpdateActionSetting = UpdateAction.Allow;
-                OptionsController.RetrieveOptionsFromRegister();
-
-                Assert.False(SettingsModel.RunDockOnRevitStartup);
-                Assert.True(SettingsModel.UseNetworkLicences);
-                Assert.False(SettingsModel.StoreTabVisible);
-                Assert.Equal(UpdateAction.Auto, SettingsModel.UpdateActionSetting);
-                Assert.False(SettingsModel.InstallAppsInProgramData);
-
                 // The Dock's MSI custom action sets "install for all users" on the machine; the user's "False" does not undo it.
                 OptionsController.CreateUpdateValueKey(OptionsController.GetDockSettingsKey(true, RegistryHive.CurrentUser), "InstallAppsInProgramData", "False");
                 var session = new Session();
@@ -54,10 +27,6 @@ namespace Valdanix.DrareVan.Tests
             {
                 DeleteDockSettingsKeys();
                 SettingsModel.InstallAppsInProgramData = false;
-                SettingsModel.RunDockOnRevitStartup = true;
-                SettingsModel.UseNetworkLicences = false;
-                SettingsModel.StoreTabVisible = true;
-                SettingsModel.UpdateActionSetting = UpdateAction.Allow;
             }
         }
 

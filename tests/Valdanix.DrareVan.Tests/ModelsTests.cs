@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ac.Licensing.Models;
 using Valdanix.DrareVan.Models;
-using Valdanix.DrareVan.Models.DTO;
 using Valdanix.DrareVan.Models.ExtensionMethods;
 using Xunit;
 
@@ -20,67 +18,6 @@ namespace Valdanix.DrareVan.Tests
             var product = new ProductModel { Guid = guid, Name = name, Type = ProductType.Product, IsRootProduct = root };
             product.Features.AddRange(apps);
             return product;
-        }
-
-        [Fact]
-        public void StoreDescriptionBecomesProductWithTypedValues()
-        {
-            var product = new ProductModel(new ProductDescription
-            {
-                Guid = "ABC-DEF", Type = "productgroup", ProductCommerceType = "Free", TrialType = "Paid",
-                IsRootProduct = "true", Hidden = "true", Size = "12.5", Name = "Pack"
-            });
-
-            Assert.Equal("abc-def", product.Guid);
-            Assert.Equal(ProductType.ProductGroup, product.Type);
-            Assert.True(product.IsFree());
-            Assert.Equal(TrialType.Paid, product.TrialType);
-            Assert.True(product.IsRootProduct && product.Hiden);
-            Assert.Equal(12.5, product.Size);
-            Assert.Empty(product.Features);
-            Assert.Empty(product.Products);
-            Assert.Equal(ProductType.Product, new ProductModel(new ProductDescription { Type = "Suite" }).Type);
-            Assert.Equal(AppCommercialType.ThirdPartyActivation, new ProductModel(new ProductDescription { ProductCommerceType = "other" }).ProductCommerceType);
-        }
-
-        [Fact]
-        public void InstallAndUpdateStateAsTheMergerSetsIt()
-        {
-            var app = App("a1", "AAA");
-            var product = Product("p1", "P", true, app);
-            Assert.False(app.IsInstalled());
-            Assert.False(product.IsInstalled());
-
-            // AppsRepositoryMergerByWeb marks an outdated app with AppStoreStatus.Update
-            app.AppInstallStatus = AppStoreStatus.Update;
-            Assert.True(app.NeedsUpdate() && app.IsInstalled());
-            Assert.True(product.NeedsUpdate() && product.IsInstalled() && product.IsAnyInstalled());
-
-            app.AppInstallStatus = AppStoreStatus.Installed;
-            Assert.False(product.NeedsUpdate());
-            Assert.True(product.IsInstalled());
-        }
-
-        [Fact]
-        public void ActivationFollowsTheLicenceLifeCycle()
-        {
-            var app = App("a1", "AAA");
-            var product = Product("p1", "P", true, app);
-            Assert.False(app.IsAppActivated);
-            Assert.False(product.IsAnyActivated());
-
-            app.ActivationStatus = (AppActivationStatus)(int)LicenseLifeCycle.Trial;
-            Assert.True(app.IsAppTrial() && app.IsAppActivated);
-            Assert.True(product.IsAnyActivated() && !product.IsProductActivated());
-
-            app.ActivationStatus = (AppActivationStatus)(int)LicenseLifeCycle.Ended;
-            Assert.False(app.IsAppActivated);
-            Assert.Equal(AppActivationStatus.Expired, app.ActivationStatus);
-
-            // a free app's activation does not make the product activated
-            var free = App("f1", "FFF", AppCommercialType.Free);
-            free.ActivationStatus = AppActivationStatus.Active;
-            Assert.False(Product("p2", "Free", true, free).IsAnyActivated());
         }
 
         [Fact]

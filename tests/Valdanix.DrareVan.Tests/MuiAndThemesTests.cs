@@ -1,6 +1,6 @@
-using System.Reflection;
 using Ac.Mui;
-using Valdanix.DrareVan.Mui;
+using Valdanix.DrareVan.Data.DataProviders;
+using Valdanix.DrareVan.Models;
 using Xunit;
 
 namespace Valdanix.DrareVan.Tests
@@ -9,21 +9,24 @@ namespace Valdanix.DrareVan.Tests
     public class MuiAndThemesTests
     {
         [Fact]
-        public void TextComesInChosenLanguageWhenResourcesHoldItElseDefault()
+        public void TextsComeInTheLanguageChosenInTheDockSettings()
         {
-            var assembly = typeof(MuiAndThemesTests).Assembly;
+            var settings = DockSettingsProvider.ConstructRepository();
+            var previous = settings.Load();
             var language = Localization.Language;
+            var languages = WebStandIn.SetSettings(new[] { "LanguagesCommaSeparated" }, "en,fr");
             try
             {
-                Localization.Language = "de";
-                Assert.Equal("Über", Localization.GetString(assembly, "buttonAbout", "About", null, false, false));
-                Assert.Equal("Close", Localization.GetString(assembly, "buttonClose", "Close", null, false, false));
-                Assert.Equal("Close", MuiHelper.TranslateText("buttonClose", "Close"));
-                Localization.Language = "fr";
-                Assert.Equal("About", Localization.GetString(assembly, "buttonAbout", "About", null, false, false));
+                settings.Save(new DockSettingsProvider { DockSettings = new DockSettingsModel { LanguageTwoLetters = "fr" } });
+
+                new Start().SetAcMuiLanguage();
+
+                Assert.Equal("fr", Localization.Language);
             }
             finally
             {
+                WebStandIn.SetSettings(new[] { "LanguagesCommaSeparated" }, languages);
+                settings.Save(previous);
                 Localization.Language = language;
             }
         }

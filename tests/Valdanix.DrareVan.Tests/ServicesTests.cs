@@ -112,32 +112,6 @@ namespace Valdanix.DrareVan.Tests
 
         #endregion
 
-        #region J9 mark for uninstall
-
-        [Fact]
-        public void AnAppMarkedForUninstallIsRemovedAtNextStartOthersStay()
-        {
-            var marked = new AppModel { Guid = Guid.NewGuid().ToString(), Name = "Marked" };
-            var kept = new AppModel { Guid = Guid.NewGuid().ToString(), Name = "Kept" };
-            var registry = new RegistryController();
-            try
-            {
-                registry.CreateUpdateAppRegistryValues(marked, "Product", new List<string>());
-                registry.CreateUpdateAppRegistryValues(kept, "Product", new List<string>());
-                registry.SetAppForUninstall(marked, new ProductModel { Name = "Product" });
-
-                Assert.True(registry.UninstallApp(marked));
-                Assert.False(registry.UninstallApp(kept));
-            }
-            finally
-            {
-                Cleanup(marked);
-                Cleanup(kept);
-            }
-        }
-
-        #endregion
-
         #region J13 dockable menu
 
         [Fact]

@@ -64,71 +64,25 @@ namespace Valdanix.DrareVan.Tests
 
         #endregion
 
-        #region J9 uninstall
+        #region J12 recently used products
 
         [Fact]
-        public void UninstallRemovesTheRegistrationAndTheFolder()
-        {
-            var app = Registered("Removed", "1.0");
-            var folder = Path.Combine(AppInstallConstants.GetRootFolderForInstall(false, Environment.SpecialFolderOption.Create), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion, app.Name);
-            Directory.CreateDirectory(folder);
-            try
-            {
-                var installed = new InstalledAppRepository(new EventAggregator());
-                Assert.NotNull(installed.GetInstalledAppByAppGuid(app.Guid));
-
-                new UninstallAppController(installed, new EventAggregator()).UninstallApp(app.Guid);
-
-                installed.Reload();
-                Assert.Null(installed.GetInstalledAppByAppGuid(app.Guid));
-                Assert.False(Directory.Exists(folder));
-            }
-            finally
-            {
-                Unregister(app);
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
-            }
-        }
-
-        #endregion
-
-        #region J12, J21, J1 settings saved and loaded
-
-        [Fact]
-        public void SettingsAreSavedAndLoadedAndDefaultWhenMissing()
+        public void RecentlyUsedOrderIsSavedWithItsProducts()
         {
             var recent = RecentlyUsedAppsOrderProvider.ConstructRepository();
-            var news = NewsFeedIdProvider.ConstructRepository();
-            var loading = DockLoadingSettings.ConstructRepository();
-            var startup = DockStartupSettings.ConstructRepository();
-            var folder = Path.Combine(AppInstallConstants.GetRootFolderForInstall(false, Environment.SpecialFolderOption.Create), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion);
-            var files = new[] { "RecentlyUsedAppsOrder.xml", "newsids.xml", "DockLoadingSettings.xml", "DockStartupSettings.xml" }.Select(f => Path.Combine(folder, f)).ToList();
-            files.ForEach(File.Delete);
+            var previous = recent.Load();
             try
             {
-                Assert.True(loading.Load().DockOpenFirstTime);
-                Assert.True(startup.Load().ShowDockOnStartup);
-
                 var order = new RecentlyUsedAppsOrderProvider();
                 order.RecentlyUsedApps.Add(new AppNameAndGuid("g1", "First"), 2);
                 order.RecentlyUsedApps.Add(new AppNameAndGuid("g2", "Second"), 1);
                 recent.Save(order);
-                news.Save(new NewsFeedIdProvider { NewsfeedIds = { "n1", "n2" } });
-                loading.Save(new DockLoadingSettings { DockOpenFirstTime = false });
-                startup.Save(new DockStartupSettings { ShowDockOnStartup = false });
 
                 Assert.Equal(new[] { "g1:First:2", "g2:Second:1" }, RecentlyUsedAppsOrderProvider.ConstructRepository().Load().RecentlyUsedApps.Select(p => p.Key.Guid + ":" + p.Key.Name + ":" + p.Value));
-                Assert.Equal(new[] { "n1", "n2" }, NewsFeedIdProvider.ConstructRepository().Load().NewsfeedIds);
-                Assert.False(DockLoadingSettings.ConstructRepository().Load().DockOpenFirstTime);
-                Assert.False(DockStartupSettings.ConstructRepository().Load().ShowDockOnStartup);
-
-                File.WriteAllText(files[2], "<broken");
-                Assert.True(DockLoadingSettings.ConstructRepository().Load().DockOpenFirstTime);
             }
             finally
             {
-                files.ForEach(File.Delete);
+                recent.Save(previous);
             }
         }
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Ac.Licensing.Models;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Ac.Dock.AppRemover.Model;
 using Ac.Dock.AppRemover.Utils;
 using Autodesk.Revit.UI;
@@ -172,10 +173,7 @@ namespace Valdanix.DrareVan.Tests
         public void DockSettingsChangedInTheDockAreWrittenToTheRegistry()
         {
             var events = new EventAggregator();
-            var revitEvents = new RevitEventsController(new UIControlledApplication());
-            var registry = new RegistryController();
-            new MainViewModel(events, DockLoadingSettings.ConstructRepository(), revitEvents, RecentlyUsedAppsOrderProvider.ConstructRepository(),
-                new InstalledAppRepository(events), NewsFeedIdProvider.ConstructRepository(), registry, new RevitToolbarController(revitEvents, registry, events));
+            Dock(events, new InstalledAppRepository(events), new RegistryController());
             try
             {
                 SettingsModel.UseNetworkLicences = true;
@@ -220,6 +218,66 @@ namespace Valdanix.DrareVan.Tests
                 finally
                 {
                     File.Delete(installer);
+                }
+            }
+        }
+
+        [Fact]
+        public void UninstalledProductIsMarkedThenRemovedAtTheNextStart()
+        {
+            var events = new EventAggregator();
+            var registry = new RegistryController();
+            var app = new AppModel { Guid = Guid.NewGuid().ToString(), Name = "Removed h9", Version = "1.0", AppCommerceType = AppCommercialType.Free };
+            registry.CreateUpdateAppRegistryValues(app, app.Name, new List<string>());
+            var folder = Path.Combine(AppInstallConstants.GetRootFolderForInstall(false, Environment.SpecialFolderOption.Create), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion, app.Name);
+            Directory.CreateDirectory(folder);
+            var installed = new InstalledAppRepository(events);
+            var dock = Dock(events, installed, registry);
+            var previousContext = SynchronizationContext.Current;
+            var context = new InlineContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                events.GetEvent<UninstallProductEvent>().Publish(new UninstallProductEventArgs { Product = new ProductModel { Name = app.Name, Features = { installed.GetInstalledAppByAppGuid(app.Guid) } } });
+                dock.ModalContentModel.YesNoCommand.Execute("True");
+                Assert.IsType<FileNotFoundException>(context.Errors.Single()); // the product list after the uninstall is WPF: the run stops there
+
+                Dock(events, installed, registry); // the next start
+                installed.Reload();
+                Assert.Null(installed.GetInstalledAppByAppGuid(app.Guid));
+                Assert.False(Directory.Exists(folder));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previousContext);
+                string error = "";
+                RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), RegistyConstants.CurrentRevitVersion, true, ref error)?.DeleteSubKeyTree(app.Guid, false);
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+        }
+
+        private static MainViewModel Dock(EventAggregator events, InstalledAppRepository installed, RegistryController registry)
+        {
+            var revitEvents = new RevitEventsController(new UIControlledApplication());
+            return new MainViewModel(events, DockLoadingSettings.ConstructRepository(), revitEvents, RecentlyUsedAppsOrderProvider.ConstructRepository(),
+                installed, NewsFeedIdProvider.ConstructRepository(), registry, new RevitToolbarController(revitEvents, registry, events));
+        }
+
+        /// <summary>Runs what the Dock posts back at once, on the caller's thread, and keeps the errors of what cannot run here.</summary>
+        private sealed class InlineContext : SynchronizationContext
+        {
+            public List<Exception> Errors { get; } = new List<Exception>();
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                try
+                {
+                    callback(state);
+                }
+                catch (Exception ex)
+                {
+                    Errors.Add(ex);
                 }
             }
         }

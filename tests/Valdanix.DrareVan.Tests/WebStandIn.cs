@@ -25,7 +25,7 @@ namespace Valdanix.DrareVan.Tests
             DataFolder = Path.Combine(Path.GetTempPath(), "WebStandIn-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
             BaseAddress = _server.Start(DataFolder);
-            _previousUrls = SetServicesUrls(BaseAddress, BaseAddress);
+            _previousUrls = SetSettings(ServicesUrls, BaseAddress, BaseAddress);
         }
 
         /// <summary>The data folder the server serves (file names: see stubs/WebServices/WebServicesServer.cs).</summary>
@@ -65,7 +65,7 @@ namespace Valdanix.DrareVan.Tests
 
         public void Dispose()
         {
-            SetServicesUrls(_previousUrls);
+            SetSettings(ServicesUrls, _previousUrls);
             _server.Stop();
             try
             {
@@ -76,16 +76,19 @@ namespace Valdanix.DrareVan.Tests
             }
         }
 
-        private static string[] SetServicesUrls(params string[] urls)
+        private static readonly string[] ServicesUrls = { "WebServicesUrl", "LicensingServicesUrl" };
+
+        /// <summary>Sets settings in the appSettings of Valdanix.DrareVan.Themes.dll.config; returns their previous values.</summary>
+        public static string[] SetSettings(string[] keys, params string[] values)
         {
             var path = typeof(ThemeManager).Assembly.Location + ".config";
             var document = XDocument.Load(path);
-            var settings = new[] { "WebServicesUrl", "LicensingServicesUrl" }
+            var settings = keys
                 .Select(key => document.Root.Element("appSettings").Elements("add").First(e => (string)e.Attribute("key") == key)).ToArray();
             var previous = settings.Select(setting => (string)setting.Attribute("value")).ToArray();
             for (var i = 0; i < settings.Length; i++)
             {
-                settings[i].SetAttributeValue("value", urls[i]);
+                settings[i].SetAttributeValue("value", values[i]);
             }
             var temp = path + "." + Guid.NewGuid().ToString("N");
             document.Save(temp);

@@ -6,8 +6,6 @@ namespace Ac.Licensing.Models
     public interface ILicenseItem
     {
         string ActivationKey { get; }
-        string ProductName { get; }
-        string ProductVersion { get; }
         string ProductGuid { get; }
         string LicenseType { get; }
         bool IsTrial { get; }

@@ -18,7 +18,6 @@ namespace Valdanix.DrareVan.Activation
         private ActivatedAppsRepository _activatedAppsRepository;
         private string _licenseFilePath;
         private string _message;
-        private bool _isActivated;
 
         #endregion
 
@@ -55,16 +54,6 @@ namespace Valdanix.DrareVan.Activation
             }
         }
 
-        public bool IsActivated
-        {
-            get { return _isActivated; }
-            private set
-            {
-                _isActivated = value;
-                OnPropertyChanged(nameof(IsActivated));
-            }
-        }
-
         public ICommand BrowseLicenseFileCommand { get; private set; }
         public RelayCommandWithRS InstallLicenseCommand { get; private set; }
 
@@ -93,13 +82,11 @@ namespace Valdanix.DrareVan.Activation
                 SpAgentDecorator.InstallLicenseManually(File.ReadAllBytes(LicenseFilePath));
                 LoggerInternal.WriteLine("InfoId:3c1f0d52-8a77-4d0e-9f55-52b8e0f2a6d1\nLicense file installed manually");
                 _activatedAppsRepository?.ReadLicenses();
-                IsActivated = true;
                 Message = MuiHelper.TranslateText("messageActivationSuccessfull", "Activation successful");
             }
             catch (Exception ex)
             {
                 LoggerInternal.WriteLine("ErrId:9d6e1c4b-2f1a-4b7e-8c3d-1e5f7a9b0c2d" + "\nUnexpected error occurred", ex);
-                IsActivated = false;
                 Message = ex.Message;
             }
         }

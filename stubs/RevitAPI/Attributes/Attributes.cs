@@ -12,7 +12,6 @@ namespace Autodesk.Revit.Attributes
 
     public enum JournalingMode
     {
-        UsingCommandData,
         NoCommandData
     }
 

@@ -6,9 +6,7 @@ namespace Autodesk.Revit.UI
 {
     public enum Result
     {
-        Failed = -1,
-        Succeeded = 0,
-        Cancelled = 1
+        Succeeded = 0
     }
 
     /// <summary>An add-in Revit starts and stops (named in the .addin manifest, Type="Application").</summary>

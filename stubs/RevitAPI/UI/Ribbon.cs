@@ -125,8 +125,6 @@ namespace Autodesk.Revit.UI
             AdWindowsPanel = ribbonPanel;
         }
 
-        public string Name => AdWindowsPanel.Source.Title;
-
         /// <summary>Host side: the panel as it stands in ComponentManager.Ribbon.</summary>
         public Autodesk.Windows.RibbonPanel AdWindowsPanel { get; }
 

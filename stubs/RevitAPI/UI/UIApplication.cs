@@ -32,13 +32,10 @@ namespace Autodesk.Revit.UI
 
     public class UIDocument
     {
-        public UIDocument(Document document, View activeView)
+        public UIDocument(View activeView)
         {
-            Document = document;
             ActiveView = activeView;
         }
-
-        public Document Document { get; }
 
         public View ActiveView { get; }
     }

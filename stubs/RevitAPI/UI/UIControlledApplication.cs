@@ -107,7 +107,7 @@ namespace Autodesk.Revit.UI
         public Document OpenDocument(string pathName, string activeViewName = "{3D}")
         {
             var document = new Document(pathName);
-            UIApplication.ActiveUIDocument = new UIDocument(document, new View(activeViewName));
+            UIApplication.ActiveUIDocument = new UIDocument(new View(activeViewName));
             ControlledApplication.RaiseDocumentOpened(document);
             return document;
         }

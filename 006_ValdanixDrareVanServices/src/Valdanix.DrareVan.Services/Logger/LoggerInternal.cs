@@ -13,7 +13,6 @@ namespace Valdanix.DrareVan.Services.Logger
         public enum MessageTypes
         {
             Error = 1,
-            Warning = 2,
             Information = 4
         }
 

@@ -15,6 +15,12 @@ namespace Valdanix.DrareVan.Models
         private bool? _newsletter;
         private string _phone;
         private string _company;
+        private string _whatBestDescribesYourBusiness;
+        private string _whatBestDescribesYourBusinessCode;
+        private string _companySizeBasedOnRevenue;
+        private string _companySizeBasedOnRevenueCode;
+        private string _numberOfRevitUsersAtYourCompany;
+        private string _numberOfRevitUsersAtYourCompanyCode;
 
         public string ComputerID { get => _computerID; set => _computerID = value; }
         public string SessionUserName { get => _sessionUserName; set => _sessionUserName = value; }
@@ -28,11 +34,11 @@ namespace Valdanix.DrareVan.Models
         public string Phone { get => _phone; set => _phone = value; }
         public string Company { get => _company; set => _company = value; }
         public bool? Newsletter { get => _newsletter; set => _newsletter = value; }
-        public string WhatBestDescribesYourBusiness { get; set; }
-        public string WhatBestDescribesYourBusinessCode { get; set; }
-        public string CompanySizeBasedOnRevenue { get; set; }
-        public string CompanySizeBasedOnRevenueCode { get; set; }
-        public string NumberOfRevitUsersAtYourCompany { get; set; }
-        public string NumberOfRevitUsersAtYourCompanyCode { get; set; }
+        public string WhatBestDescribesYourBusiness { get => _whatBestDescribesYourBusiness; set => _whatBestDescribesYourBusiness = value; }
+        public string WhatBestDescribesYourBusinessCode { get => _whatBestDescribesYourBusinessCode; set => _whatBestDescribesYourBusinessCode = value; }
+        public string CompanySizeBasedOnRevenue { get => _companySizeBasedOnRevenue; set => _companySizeBasedOnRevenue = value; }
+        public string CompanySizeBasedOnRevenueCode { get => _companySizeBasedOnRevenueCode; set => _companySizeBasedOnRevenueCode = value; }
+        public string NumberOfRevitUsersAtYourCompany { get => _numberOfRevitUsersAtYourCompany; set => _numberOfRevitUsersAtYourCompany = value; }
+        public string NumberOfRevitUsersAtYourCompanyCode { get => _numberOfRevitUsersAtYourCompanyCode; set => _numberOfRevitUsersAtYourCompanyCode = value; }
     }
 }
