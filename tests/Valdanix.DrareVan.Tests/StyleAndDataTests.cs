@@ -135,14 +135,14 @@ namespace Valdanix.DrareVan.Tests
 
         #region Helpers
 
-        private static AppModel Registered(string name, string version)
+        internal static AppModel Registered(string name, string version)
         {
             var app = new AppModel { Guid = Guid.NewGuid().ToString(), Name = name + " h6", Version = version, AppCommerceType = AppCommercialType.Free };
             new RegistryController().CreateUpdateAppRegistryValues(app, app.Name, new List<string>());
             return app;
         }
 
-        private static void Unregister(AppModel app)
+        internal static void Unregister(AppModel app)
         {
             string error = "";
             RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), RegistyConstants.CurrentRevitVersion, true, ref error)?.DeleteSubKeyTree(app.Guid, false);

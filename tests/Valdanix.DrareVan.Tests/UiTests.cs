@@ -227,8 +227,7 @@ namespace Valdanix.DrareVan.Tests
         {
             var events = new EventAggregator();
             var registry = new RegistryController();
-            var app = new AppModel { Guid = Guid.NewGuid().ToString(), Name = "Removed h9", Version = "1.0", AppCommerceType = AppCommercialType.Free };
-            registry.CreateUpdateAppRegistryValues(app, app.Name, new List<string>());
+            var app = StyleAndDataTests.Registered("Removed", "1.0");
             var folder = Path.Combine(AppInstallConstants.GetRootFolderForInstall(false, Environment.SpecialFolderOption.Create), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion, app.Name);
             Directory.CreateDirectory(folder);
             var installed = new InstalledAppRepository(events);
@@ -250,8 +249,7 @@ namespace Valdanix.DrareVan.Tests
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(previousContext);
-                string error = "";
-                RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), RegistyConstants.CurrentRevitVersion, true, ref error)?.DeleteSubKeyTree(app.Guid, false);
+                StyleAndDataTests.Unregister(app);
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
             }
