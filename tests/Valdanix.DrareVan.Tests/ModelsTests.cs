@@ -60,6 +60,11 @@ namespace Valdanix.DrareVan.Tests
             list = new List<ProductModel> { single, bigger };
             list.RemoveDuplicateProducts();
             Assert.Equal(new[] { bigger }, list);
+
+            var namesake = Product("p3", single.Name, true, a, b); // same name as the duplicate, not one itself
+            list = new List<ProductModel> { single, namesake };
+            list.RemoveDuplicateProducts();
+            Assert.Equal(new[] { namesake }, list);
         }
 
         [Fact]

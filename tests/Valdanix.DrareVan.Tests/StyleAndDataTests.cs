@@ -52,6 +52,10 @@ namespace Valdanix.DrareVan.Tests
                     Assert.False(products.Single(p => p.Guid == current.Guid).NeedsUpdate());
                     Assert.True(products.Single(p => p.Guid == older.Guid).NeedsUpdate());
                     Assert.False(products.Single(p => p.Guid == other.Guid).IsInstalled());
+
+                    // marked for uninstall, it no longer counts as installed, updatable or not
+                    new RegistryController().SetAppForUninstall(older, null);
+                    Assert.False(all.GetAllProducts().Single(p => p.Guid == older.Guid).IsInstalled());
                 }
                 finally
                 {

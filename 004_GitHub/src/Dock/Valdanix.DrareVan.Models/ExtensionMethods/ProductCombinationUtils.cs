@@ -27,7 +27,7 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
             }
 
             // Remove the duplicate products identified.
-            products.RemoveAll(p => duplicateProducts.Any(t => t.Guid == p.Guid || t.Name == p.Name));
+            products.RemoveAll(p => duplicateProducts.Any(t => t.Guid == p.Guid));
         }
     }
 }

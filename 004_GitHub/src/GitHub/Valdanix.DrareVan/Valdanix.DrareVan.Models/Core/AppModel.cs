@@ -325,7 +325,7 @@ namespace Valdanix.DrareVan.Models
 
         public bool IsInstalled()
         {
-            return Uninstall == false && AppInstallStatus == AppStoreStatus.InstalledOnPcLatest || AppInstallStatus == AppStoreStatus.InstalledOnPcNeedsUpdate || (Guid == AppGuid.HolixaForRevit && ExternalToolExtension.IsHolixaVELRIVIAExternalInstalled());
+            return Uninstall == false && (AppInstallStatus == AppStoreStatus.InstalledOnPcLatest || AppInstallStatus == AppStoreStatus.InstalledOnPcNeedsUpdate) || (Guid == AppGuid.HolixaForRevit && ExternalToolExtension.IsHolixaVELRIVIAExternalInstalled());
         }
 
         public bool NeedsUpdate()
