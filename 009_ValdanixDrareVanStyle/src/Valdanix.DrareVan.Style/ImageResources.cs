@@ -30,7 +30,8 @@ namespace Valdanix.DrareVan.Style
         private static Bitmap GetBitmap(string name)
         {
             using var stream = typeof(ImageResources).Assembly.GetManifestResourceStream("Valdanix.DrareVan.Style.Resources." + name + ".png");
-            return new Bitmap(stream);
+            using var image = new Bitmap(stream);
+            return new Bitmap(image); // a copy: a bitmap read from a stream needs the stream as long as it lives
         }
     }
 }

@@ -206,6 +206,7 @@ namespace Valdanix.DrareVan.Style.Converters
 
                 //dispose the Graphics object
                 g.Dispose();
+                attributes.Dispose();
 
                 return newBitmap;
             }

@@ -17,7 +17,7 @@ namespace Valdanix.DrareVan.Style.Converters
 
             if (value != DependencyProperty.UnsetValue)
             {
-                myvalue = bvalue ? Visibility.Visible : Visibility.Collapsed;
+                myvalue = bvalue != Inverse ? Visibility.Visible : Visibility.Collapsed;
             }
 
             return myvalue;

@@ -36,7 +36,9 @@ namespace Valdanix.DrareVan.Style.ValidationUtils
             if (fe == null)
                 throw new ArgumentException("IsUIValidationErrorSink property could be attached only to FrameworkElement descendants");
 
-            fe.AddHandler(System.Windows.Controls.Validation.ErrorEvent, new RoutedEventHandler(HandleErrorEvent));
+            fe.RemoveHandler(System.Windows.Controls.Validation.ErrorEvent, new RoutedEventHandler(HandleErrorEvent));
+            if ((bool)e.NewValue)
+                fe.AddHandler(System.Windows.Controls.Validation.ErrorEvent, new RoutedEventHandler(HandleErrorEvent));
         }
 
 
