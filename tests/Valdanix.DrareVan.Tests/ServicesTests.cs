@@ -110,6 +110,29 @@ namespace Valdanix.DrareVan.Tests
             }
         }
 
+        [Fact]
+        public void ReadsMenuSettingsAndRibbonTabOfAToolWhoseAppIdHasTheReleaseMarker()
+        {
+            var guid = Guid.NewGuid().ToString();
+            var folder = Path.Combine(Path.GetTempPath(), "rl-" + guid);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "AppId.txt"), guid + "//PS_RL");
+            File.WriteAllText(Path.Combine(folder, "Package.dtx"), $@"<Package><Components><Component><Definition Id=""{guid}"" Name=""Tool"" VersionMajor=""24"" />
+<Parameters><Parameter Name=""RibbonTabName"" Value=""Tool Tab"" /></Parameters></Component></Components></Package>");
+            File.WriteAllText(Path.Combine(folder, "Tool.dll"), "MZ");
+            try
+            {
+                var reader = new ReadAppFromDtx(new EventAggregator());
+
+                Assert.Equal(new[] { guid, "", "Tool Tab" }, reader.ReadAppsMenuSettings(Path.Combine(folder, "Tool.dll")));
+                Assert.Equal("Tool Tab", reader.ReadRibbonTabName(Path.Combine(folder, "Tool.dll")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         #endregion
 
         #region J13 dockable menu
@@ -161,9 +184,13 @@ namespace Valdanix.DrareVan.Tests
         {
             using (var web = new WebStandIn())
             {
+                await new LicenseMaintenanceDatesWebRequestService().CreateGuidMapModelsAsync();
                 web.Write("guidmap.json", @"[{""Guid"":""g-1"",""AppShortName"":""AB""}]");
 
-                await new LicenseMaintenanceDatesWebRequestService().CreateGuidMapModelsAsync();
+                // the first load found no map; the next lookup loads it again
+                RepositoryOptionProvider.GetProductGuidMapList();
+                for (var i = 0; i < 100 && RepositoryOptionProvider.ProductGuidMapList == null; i++)
+                    await Task.Delay(100);
 
                 Assert.Equal("g-1", RepositoryOptionProvider.ProductGuidMapList.Single().Guid);
             }

@@ -65,11 +65,11 @@ namespace Valdanix.DrareVan.Services.Installation
                 foreach (var app in product.GetSingleApps())
                 {
                     LoggerInternal.WriteLine($"MessageId:93611147334540f88f0c986acd34d51b:Single app in product: {app}");
-                    if (isUpdate.GetValueOrDefault() && app.AppInstallStatus == AppStoreStatus.Update)
+                    if (isUpdate.GetValueOrDefault() && app != null && app.AppInstallStatus == AppStoreStatus.Update)
                     {
                         app.IsSelectedForInstall = true;
                     }
-                    if (isAutoInstall && app.AppInstallStatus != AppStoreStatus.Installed)
+                    if (isAutoInstall && app != null && app.AppInstallStatus != AppStoreStatus.Installed)
                     {
                         app.IsSelectedForInstall = true;
                     }
@@ -376,7 +376,7 @@ namespace Valdanix.DrareVan.Services.Installation
                 {
                     _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs() { Message = MuiHelper.TranslateText("messageOperationCancelledByUser", "Operation cancelled by user") });
                 }
-                _tcs?.SetResult(true);
+                _tcs?.TrySetResult(true);
             }
             catch (Exception ex)
             {

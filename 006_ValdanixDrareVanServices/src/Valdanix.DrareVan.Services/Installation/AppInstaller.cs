@@ -155,7 +155,7 @@ namespace Valdanix.DrareVan.Services.Installation
                 {
                     foreach (var app in product.GetSingleApps())
                     {
-                        if (string.IsNullOrWhiteSpace(app.AppInstallerLocation) || !File.Exists(app.AppInstallerLocation)
+                        if (app == null || string.IsNullOrWhiteSpace(app.AppInstallerLocation) || !File.Exists(app.AppInstallerLocation)
                             || installedApps.Any(x => x.Guid == app.Guid))
                         {
                             continue;
@@ -196,17 +196,20 @@ namespace Valdanix.DrareVan.Services.Installation
             Directory.CreateDirectory(installFolder);
 
             LoggerInternal.WriteLine($"InfoId:b5d93e27-48a1-4c6f-9e02-7a1f8c3d5b64\nInstalling {app} from {app.AppInstallerLocation} to {installFolder}");
-            var process = new Process();
-            process.StartInfo.FileName = "msiexec";
-            process.StartInfo.Arguments = $"/i \"{app.AppInstallerLocation}\" TARGETDIR=\"{installFolder}\" /norestart /qn";
-            process.StartInfo.UseShellExecute = false;
-            process.StartInfo.CreateNoWindow = true;
-            process.Start();
-            process.WaitForExit();
-            if (process.ExitCode != 0)
+            using (var process = new Process())
             {
-                LoggerInternal.WriteLine($"ErrId:c49e0b73-5a2d-4f18-b6e9-0d3a7f2c1e85\nInstaller of {app} exited with {process.ExitCode}");
-                return false;
+                process.StartInfo.FileName = "msiexec";
+                process.StartInfo.Arguments = $"/i \"{app.AppInstallerLocation}\" TARGETDIR=\"{installFolder}\" /norestart /qn";
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.CreateNoWindow = true;
+                process.Start();
+                process.WaitForExit();
+                // 3010 and 1641: installed, a restart is required or was started
+                if (process.ExitCode != 0 && process.ExitCode != 3010 && process.ExitCode != 1641)
+                {
+                    LoggerInternal.WriteLine($"ErrId:c49e0b73-5a2d-4f18-b6e9-0d3a7f2c1e85\nInstaller of {app} exited with {process.ExitCode}");
+                    return false;
+                }
             }
 
             app.InstallPathFinal = installFolder;
@@ -229,7 +232,7 @@ namespace Valdanix.DrareVan.Services.Installation
         private string FindMainAssembly(AppModel app, string installFolder)
         {
             var addin = Directory.GetFiles(installFolder, "*.addin", SearchOption.AllDirectories).FirstOrDefault();
-            if (addin != null)
+            if (addin != null && GetValueFromXml(addin, "Assembly") != string.Empty)
                 return Path.Combine(Path.GetDirectoryName(addin), GetValueFromXml(addin, "Assembly").Replace(".\\", ""));
 
             var appId = Directory.GetFiles(installFolder, "AppId.txt", SearchOption.AllDirectories).FirstOrDefault();

@@ -60,8 +60,9 @@ namespace Valdanix.DrareVan.Services
                     return app.Menu;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.LoggerInternal.WriteLine("ErrId:c3800e4d-71f2-4f77-9342-1880a0c11707\nUnexpected error occurred", ex);
             }
 
             return null;

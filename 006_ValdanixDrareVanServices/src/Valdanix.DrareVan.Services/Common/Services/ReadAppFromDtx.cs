@@ -233,6 +233,8 @@ namespace Valdanix.DrareVan.Services
                         string lib = Path.GetDirectoryName(fullPathToMainDll);
                         string ident = File.ReadAllText(Path.Combine(lib, "AppId.txt"));
                         ident = ident.Replace(System.Environment.NewLine, "");
+                        ident = ident.Replace("//PS_RL", "");
+                        ident = ident.Replace("//ps_rl", "");
                         var comp = package.Components.GetComponent(ident);
 
                         if (comp != null)
@@ -244,8 +246,9 @@ namespace Valdanix.DrareVan.Services
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LoggerInternal.WriteLine("ErrId:d576cde6-1899-40f5-a1ab-f341dbef595b\nUnexpected error occurred", ex);
             }
             return menuSettingsList;
         }
@@ -264,6 +267,8 @@ namespace Valdanix.DrareVan.Services
                         string lib = Path.GetDirectoryName(fullPathToMainDll);
                         string ident = File.ReadAllText(Path.Combine(lib, "AppId.txt"));
                         ident = ident.Replace(System.Environment.NewLine, "");
+                        ident = ident.Replace("//PS_RL", "");
+                        ident = ident.Replace("//ps_rl", "");
                         var comp = package.Components.GetComponent(ident);
 
                         if (comp != null)

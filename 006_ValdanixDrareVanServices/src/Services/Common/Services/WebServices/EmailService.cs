@@ -18,28 +18,30 @@ namespace Valdanix.DrareVan.Services.WebServices
         {
             
 
-            HttpClient client = new HttpClient();
-
-            client.DefaultRequestHeaders.Add("RevitVersion", DockConstant.CurrentRevitVersion);
-            client.DefaultRequestHeaders.Add("DockVersion", DockConstant.DockVersion);
-                    
-            var stringContent = new StringContent(string.Format("Vendor={0}&{1}", ThemeManager.GetVendorValue(), data), System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-
-            HttpResponseMessage response = null;
-
-            try
+            using (HttpClient client = new HttpClient())
             {
-                 response = await client.PostAsync(url, stringContent);    
+                client.DefaultRequestHeaders.Add("RevitVersion", DockConstant.CurrentRevitVersion);
+                client.DefaultRequestHeaders.Add("DockVersion", DockConstant.DockVersion);
 
-            }
-            catch (Exception ex)
-            {
-                Logger.LoggerInternal.WriteLine($"ErrId:251b7b9ee5a4460fb225b14471bd442d\nUnexpected error occurred\nSend mail error: {ex}");                
-                Logger.LoggerInternal.WriteLine("Send mail error:");
-                Logger.LoggerInternal.WriteLine(ex.ToString());
-            }
+                using (var stringContent = new StringContent(string.Format("Vendor={0}&{1}", ThemeManager.GetVendorValue(), data), System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"))
+                {
+                    HttpResponseMessage response = null;
 
-            return response;
+                    try
+                    {
+                        response = await client.PostAsync(url, stringContent);
+
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.LoggerInternal.WriteLine($"ErrId:251b7b9ee5a4460fb225b14471bd442d\nUnexpected error occurred\nSend mail error: {ex}");
+                        Logger.LoggerInternal.WriteLine("Send mail error:");
+                        Logger.LoggerInternal.WriteLine(ex.ToString());
+                    }
+
+                    return response;
+                }
+            }
 
         }
 

@@ -18,7 +18,7 @@ namespace Valdanix.DrareVan.Services.WebServices
     {        
         public async Task CreateGuidMapModelsAsync()
         {
-            List<ProductGuidMapModel> result = new List<ProductGuidMapModel>();
+            List<ProductGuidMapModel> result = null;
 
             LoggerInternal.WriteLine("MessageId:35ce08bd-7efa-4f7b-b7e4-c2ae4a46ef22\nReading  Guid Map Data from WEB API");
 
