@@ -196,20 +196,18 @@ namespace Valdanix.DrareVan.Services.Installation
             Directory.CreateDirectory(installFolder);
 
             LoggerInternal.WriteLine($"InfoId:b5d93e27-48a1-4c6f-9e02-7a1f8c3d5b64\nInstalling {app} from {app.AppInstallerLocation} to {installFolder}");
-            using (var process = new Process())
+            using var process = new Process();
+            process.StartInfo.FileName = "msiexec";
+            process.StartInfo.Arguments = $"/i \"{app.AppInstallerLocation}\" TARGETDIR=\"{installFolder}\" /norestart /qn";
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.Start();
+            process.WaitForExit();
+            // 3010 and 1641: installed, a restart is required or was started
+            if (process.ExitCode != 0 && process.ExitCode != 3010 && process.ExitCode != 1641)
             {
-                process.StartInfo.FileName = "msiexec";
-                process.StartInfo.Arguments = $"/i \"{app.AppInstallerLocation}\" TARGETDIR=\"{installFolder}\" /norestart /qn";
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.CreateNoWindow = true;
-                process.Start();
-                process.WaitForExit();
-                // 3010 and 1641: installed, a restart is required or was started
-                if (process.ExitCode != 0 && process.ExitCode != 3010 && process.ExitCode != 1641)
-                {
-                    LoggerInternal.WriteLine($"ErrId:c49e0b73-5a2d-4f18-b6e9-0d3a7f2c1e85\nInstaller of {app} exited with {process.ExitCode}");
-                    return false;
-                }
+                LoggerInternal.WriteLine($"ErrId:c49e0b73-5a2d-4f18-b6e9-0d3a7f2c1e85\nInstaller of {app} exited with {process.ExitCode}");
+                return false;
             }
 
             app.InstallPathFinal = installFolder;

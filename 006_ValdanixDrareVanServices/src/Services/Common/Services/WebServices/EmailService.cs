@@ -18,30 +18,28 @@ namespace Valdanix.DrareVan.Services.WebServices
         {
             
 
-            using (HttpClient client = new HttpClient())
+            using HttpClient client = new HttpClient();
+
+            client.DefaultRequestHeaders.Add("RevitVersion", DockConstant.CurrentRevitVersion);
+            client.DefaultRequestHeaders.Add("DockVersion", DockConstant.DockVersion);
+                    
+            using var stringContent = new StringContent(string.Format("Vendor={0}&{1}", ThemeManager.GetVendorValue(), data), System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+
+            HttpResponseMessage response = null;
+
+            try
             {
-                client.DefaultRequestHeaders.Add("RevitVersion", DockConstant.CurrentRevitVersion);
-                client.DefaultRequestHeaders.Add("DockVersion", DockConstant.DockVersion);
+                 response = await client.PostAsync(url, stringContent);    
 
-                using (var stringContent = new StringContent(string.Format("Vendor={0}&{1}", ThemeManager.GetVendorValue(), data), System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"))
-                {
-                    HttpResponseMessage response = null;
-
-                    try
-                    {
-                        response = await client.PostAsync(url, stringContent);
-
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.LoggerInternal.WriteLine($"ErrId:251b7b9ee5a4460fb225b14471bd442d\nUnexpected error occurred\nSend mail error: {ex}");
-                        Logger.LoggerInternal.WriteLine("Send mail error:");
-                        Logger.LoggerInternal.WriteLine(ex.ToString());
-                    }
-
-                    return response;
-                }
             }
+            catch (Exception ex)
+            {
+                Logger.LoggerInternal.WriteLine($"ErrId:251b7b9ee5a4460fb225b14471bd442d\nUnexpected error occurred\nSend mail error: {ex}");                
+                Logger.LoggerInternal.WriteLine("Send mail error:");
+                Logger.LoggerInternal.WriteLine(ex.ToString());
+            }
+
+            return response;
 
         }
 
