@@ -113,9 +113,13 @@ namespace Valdanix.DrareVan.UI.Controllers
                 await _client.DownloadFileTaskAsync(new Uri(installerUrl), downloadPath);
                 return downloadPath;
             }
-            catch
+            catch (Exception ex)
             {
-                // Do nothing.
+                LoggerInternal.WriteLine("ErrId:2c281c4baca54456a53ab1b88e72379a\nUnexpected error occurred", ex);
+            }
+            finally
+            {
+                _client.Dispose();
             }
             return String.Empty;
         }
@@ -127,16 +131,18 @@ namespace Valdanix.DrareVan.UI.Controllers
         /// <returns> the exitCode of the process </returns>
         public int InstallDockUpdate(string installerLocation)
         {
-            Process process = new Process();
-            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            process.StartInfo.UseShellExecute = true;
-            process.StartInfo.FileName = @"msiexec";
-            process.StartInfo.Verb = "runas";
-            process.StartInfo.Arguments = "/i \"" + installerLocation + "\" /norestart /qn";
-            process.Start();
-            process.WaitForExit();
+            using (Process process = new Process())
+            {
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                process.StartInfo.UseShellExecute = true;
+                process.StartInfo.FileName = @"msiexec";
+                process.StartInfo.Verb = "runas";
+                process.StartInfo.Arguments = "/i \"" + installerLocation + "\" /norestart /qn";
+                process.Start();
+                process.WaitForExit();
 
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
 
         private void OnDownloadCompleted(object sender, AsyncCompletedEventArgs e)

@@ -142,13 +142,19 @@ namespace Valdanix.DrareVan.UI.Controllers
 
         public void Enqueue(Action task)
         {
-            _tasks.Enqueue(task);
+            lock (_tasks)
+            {
+                _tasks.Enqueue(task);
+            }
         }
 
 
         public void ExecuteWithExternalEvent(Action task)
         {
-            _tasks.Enqueue(() => { ExternalEventExecutor.EnqueueTask(task); });
+            lock (_tasks)
+            {
+                _tasks.Enqueue(() => { ExternalEventExecutor.EnqueueTask(task); });
+            }
         }
 
         private void ProceedTasks(bool runAll = false)
@@ -295,10 +301,10 @@ namespace Valdanix.DrareVan.UI.Controllers
         }
         public static IntPtr FindChildWindow(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszTitle)
         {
-            IntPtr wnd = FindWindowEx(hwndParent, IntPtr.Zero, lpszClass, lpszTitle);
+            IntPtr wnd = FindWindowEx(hwndParent, hwndChildAfter, lpszClass, lpszTitle);
             if (wnd == IntPtr.Zero)
             {
-                IntPtr child_wnd = FindWindowEx(hwndParent, IntPtr.Zero, null, null);
+                IntPtr child_wnd = FindWindowEx(hwndParent, hwndChildAfter, null, null);
                 while (child_wnd != IntPtr.Zero && wnd == IntPtr.Zero)
                 {
                     try

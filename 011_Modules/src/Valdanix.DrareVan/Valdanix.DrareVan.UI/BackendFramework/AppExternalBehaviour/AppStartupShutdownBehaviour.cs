@@ -31,7 +31,10 @@ namespace Valdanix.DrareVan.UI.AppExternalBehaviour
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LoggerInternal.WriteLine("ErrId:ecd25519c0d949df96dc9f155220943f\nUnexpected error occurred", ex, 1);
+            }
         }
 
         public void TryCallOnStartup(UIControlledApplication application)
