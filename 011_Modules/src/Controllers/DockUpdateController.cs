@@ -131,18 +131,16 @@ namespace Valdanix.DrareVan.UI.Controllers
         /// <returns> the exitCode of the process </returns>
         public int InstallDockUpdate(string installerLocation)
         {
-            using (Process process = new Process())
-            {
-                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                process.StartInfo.UseShellExecute = true;
-                process.StartInfo.FileName = @"msiexec";
-                process.StartInfo.Verb = "runas";
-                process.StartInfo.Arguments = "/i \"" + installerLocation + "\" /norestart /qn";
-                process.Start();
-                process.WaitForExit();
+            using Process process = new Process();
+            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            process.StartInfo.UseShellExecute = true;
+            process.StartInfo.FileName = @"msiexec";
+            process.StartInfo.Verb = "runas";
+            process.StartInfo.Arguments = "/i \"" + installerLocation + "\" /norestart /qn";
+            process.Start();
+            process.WaitForExit();
 
-                return process.ExitCode;
-            }
+            return process.ExitCode;
         }
 
         private void OnDownloadCompleted(object sender, AsyncCompletedEventArgs e)

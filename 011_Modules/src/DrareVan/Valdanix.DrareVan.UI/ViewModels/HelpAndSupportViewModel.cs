@@ -239,27 +239,25 @@ namespace Valdanix.DrareVan.UI.ViewModels
             var messageService = new MessageService();
             var webResponseReader = new WebResponseReader();
             LoggerInternal.WriteLine("Sending support email");
-            using (var responseMessage = await _emailService.SendEmail(url, requestModel.GetRequestFormat()))
+            using var responseMessage = await _emailService.SendEmail(url, requestModel.GetRequestFormat());
+            if (responseMessage == null)
             {
-                if (responseMessage == null)
-                {
-                    LoggerInternal.WriteLine("Help support response is null");
-                    messageService.ShowMessage(messageError, caption);
-                    return;
-                }
-                else if (responseMessage.IsSuccessStatusCode)
-                {
-                    string responseMail = string.Empty;
-                    responseMail = await responseMessage.Content.ReadAsStringAsync();
-                    CurrentViewTemplate = HelpSupportTemplate.HelpSupportRequestSent;
-                    return;
-                }
-                else
-                {
-                    LoggerInternal.WriteLine($"Help support response is not null. Response StatusCode is - {responseMessage.StatusCode}");
-                    messageService.ShowMessage(messageError, caption);
-                    return;
-                }
+                LoggerInternal.WriteLine("Help support response is null");
+                messageService.ShowMessage(messageError, caption);
+                return;
+            }
+            else if (responseMessage.IsSuccessStatusCode)
+            {
+                string responseMail = string.Empty;
+                responseMail = await responseMessage.Content.ReadAsStringAsync();
+                CurrentViewTemplate = HelpSupportTemplate.HelpSupportRequestSent;
+                return;
+            }
+            else
+            {
+                LoggerInternal.WriteLine($"Help support response is not null. Response StatusCode is - {responseMessage.StatusCode}");
+                messageService.ShowMessage(messageError, caption);
+                return;
             }
         }
        
