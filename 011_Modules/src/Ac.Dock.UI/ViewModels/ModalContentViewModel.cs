@@ -312,6 +312,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     MarkAppsToInstall(DownloadFeatureAction.SelectAll);                    
                     break;
                 case DownloadFeatureAction.SelectDefault:
+                    MarkAppsToInstall(DownloadFeatureAction.SelectNone);
                     MarkAppsToInstall(DownloadFeatureAction.SelectDefault);
                     break;
                 case DownloadFeatureAction.InstallSelected:

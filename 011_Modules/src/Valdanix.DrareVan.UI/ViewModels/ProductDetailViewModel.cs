@@ -641,8 +641,8 @@ namespace Valdanix.DrareVan.UI.ViewModels
                         }
                         else
                         {
-                            name = subProductsToInstall[0].Name;
-                            guid = subProductsToInstall[0].Guid;
+                            name = subProductsToInstall.FirstOrDefault()?.Name;
+                            guid = subProductsToInstall.FirstOrDefault()?.Guid;
                         }
 
                         _eventAggregator.GetEvent<DownloadAndInstallSingleProductEvent>().Publish(new DownloadAndInstallSingleProductEventArgs()
@@ -697,7 +697,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     {
                         CurrentProduct.Features.Clear();
                     }
-                    _eventAggregator.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs() { ViewModelType = typeof(AppsViewModel) });
+                    if (!OpenedFromLicenseList)
+                    {
+                        _eventAggregator.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs() { ViewModelType = typeof(AppsViewModel) });
+                    }
                 }
             }
             IsLicenseBorrowingMode = false;

@@ -227,7 +227,14 @@ namespace Valdanix.DrareVan.UI.ViewModels
                                         && app.CreateRevitToolbar
                                         )
                                     {
-                                        createToolbarLogMsg += $"{_revitToolbarController.CreateToolbarWithoutActivatingTab(app)}\n";
+                                        try
+                                        {
+                                            createToolbarLogMsg += $"{_revitToolbarController.CreateToolbarWithoutActivatingTab(app)}\n";
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            LoggerInternal.WriteLine("ErrId:207ca9fe79bc4c32833e2da070670be9\nUnexpected error occurred", ex);
+                                        }
                                     }
                                 }
                             }
@@ -339,6 +346,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             catch (Exception ex)
             {
                 LoggerInternal.WriteLine("ErrId:09ab15683d9249fea09c6f5376332868\nUnexpected error occurred", ex);
+                this.ProductCollection = this.ProductCollection ?? CollectionViewSource.GetDefaultView(new List<ProductModel>());
             }
         }
 
@@ -428,8 +436,8 @@ namespace Valdanix.DrareVan.UI.ViewModels
             }
 
             if (product.IsFree() && product.IsInstalled() &&
-                (product.Name == Constants.AppName.SmartBrowserFree || product.Guid.ToLower() == Constants.AppGuid.SmartBrowserFree)
-                || (product.Name == Constants.AppName.SmartSelect || product.Guid.ToLower() == Constants.AppGuid.SmartSelect
+                (product.Name == Constants.AppName.SmartBrowserFree || product.Guid.ToLower() == Constants.AppGuid.SmartBrowserFree
+                || product.Name == Constants.AppName.SmartSelect || product.Guid.ToLower() == Constants.AppGuid.SmartSelect
                 || product.Name == Constants.AppName.CutOpeningFree || product.Guid.ToLower() == Constants.AppGuid.CutOpeningFree))
             {
                 var dockLoadingSettings = this._dockLoadingSettingsProvider.Load();

@@ -134,15 +134,11 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
         private void UpdateAll(object obj)
         {
-            if (_dockUpdateController.IsUpdateCritical)
+            if (_dockUpdateController.IsUpdateCritical && !AppsWithUpdates.Any(a => a.Type is ProductType.Dock))
             {
-                if (!AppsWithUpdates.Any(a => a.Type is ProductType.Dock))
-                {
-                    _eventAggregator.GetEvent<ShowDockUpdateAvailableEvent>().Publish();
-                }
+                _eventAggregator.GetEvent<ShowDockUpdateAvailableEvent>().Publish();
             }
-
-            if (AppsWithUpdates.Any(a => a.Type is ProductType.Dock))
+            else if (AppsWithUpdates.Any(a => a.Type is ProductType.Dock))
             {
                 _eventAggregator.GetEvent<DownloadAndInstallDockUpdate>().Publish();
             }

@@ -112,8 +112,8 @@ namespace Valdanix.DrareVan.UI.ViewModels
             _dockCriticalUpdate = bool.Parse(_latestDock.IsCriticalUpdate);
             _eventAggregator = eventAggregator;
 
-            CurrentlyDisplayedData = _dockUpdateController.LatestDock.CriticalUpdateMessage;
             _dockCriticalUpdate = true;
+            CurrentlyDisplayedData = _dockUpdateController.LatestDock.CriticalUpdateMessage;
 
             SkipUpdateCommand = new RelayCommand(SkipDockUpdate);
             UpdateCommand = new RelayCommand(StartDockUpdate);

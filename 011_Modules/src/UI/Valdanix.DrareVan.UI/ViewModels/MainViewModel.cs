@@ -515,7 +515,11 @@ namespace Valdanix.DrareVan.UI.ViewModels
                         {
                             CurrentViewModel = _appsViewModel;
                         }
-                    });
+                    }).ContinueWith(t =>
+                    {
+                        LoggerInternal.WriteLine("ErrId:67c30c4c-9e0f-41d0-a5ee-7ec07cf9894d" + "\nUnexpected error occurred\nFailed to Load Current View Model", t.Exception, LoggerInternal.MessageTypes.Error);
+                        CurrentViewModel = _appsViewModel;
+                    }, TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
             catch (Exception ex)
@@ -1341,7 +1345,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
             {
                 _registryController.SetAppForUninstall(appToUninstall, product);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                LoggerInternal.WriteLine("ErrId:8a75b76ec06f4508b52317ff98752d21" + "\nUnexpected error occurred", ex, LoggerInternal.MessageTypes.Error);
+            }
         }
 
         private void UninstallDelayedApps()
@@ -1511,6 +1518,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
             catch (Exception ex)
             {
                 LoggerInternal.WriteLine("ErrId:436251664c1946639a5e8da40478f40e" + "\nUnexpected error occurred", ex, LoggerInternal.MessageTypes.Error);
+                ModalContentModel = ModalContentUtilities.ShowMessage(String.Format(MuiHelper.TranslateText("messageUnexpectedError", "Unexpected error occurred:\n{0}"), ex.Message));
             }
         }
 
