@@ -795,9 +795,18 @@ namespace Valdanix.DrareVan.UI.ViewModels
         {
             if (menuItem != null)
             {
-                var currentAssembly = Assembly.LoadFrom(menuItem.AssemblyPath);
-                Type type = currentAssembly.GetType(menuItem.ClassName);
-                var instanceObject = Activator.CreateInstance(type);
+                object instanceObject;
+                try
+                {
+                    var currentAssembly = Assembly.LoadFrom(menuItem.AssemblyPath);
+                    Type type = currentAssembly.GetType(menuItem.ClassName);
+                    instanceObject = Activator.CreateInstance(type);
+                }
+                catch (Exception ex)
+                {
+                    LoggerInternal.WriteLine("ErrId:5e0b7c3a9d414f6ea2b87c1d3e9f0a64\nUnexpected error occurred", ex, 1);
+                    return;
+                }
                 ISmartRevitAppWithResult startInstanceDockApi = null;
                 IExternalCommand startInstanceRevitAPI = null;
                 if (instanceObject is ISmartRevitAppWithResult)

@@ -1830,7 +1830,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     await Task.Run(() =>
                     {
                         installCompletionCode = _dockUpdateController.InstallDockUpdate(installerLocation);
-                        if (installCompletionCode == 0)
+                        if (installCompletionCode == 0 || installCompletionCode == 3010 || installCompletionCode == 1641) // 3010, 1641: updated, a restart is required or was started
                         {
                             installationSuccessful = true;
                         }
