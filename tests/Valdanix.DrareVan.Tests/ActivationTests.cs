@@ -136,6 +136,9 @@ namespace Valdanix.DrareVan.Tests
                 activation.LicenseListModel.SelectedLicenses.Add(new LicenseListItemModel { LicenseKey = Key, Features = new List<string> { "tool" } });
                 Assert.Empty(activation.Deactivate());
                 Assert.False(await activation.RemoveLicenseAsync(Key));
+                var licences = new ActivatedAppsRepository(new EventAggregator());
+                licences.ReadLicenses();
+                Assert.Empty(licences.GetActivatedFeaturesByLicenseKey(Key));
                 InternetConnectionService.WasChecked = false;
             }
         }

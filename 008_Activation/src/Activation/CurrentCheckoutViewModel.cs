@@ -37,6 +37,10 @@ namespace Valdanix.DrareVan.Activation
             catch (Exception ex)
             {
                 LoggerInternal.WriteLine("ErrId:5b2e8f1c-7d43-4a9e-b6c1-0f3d2e8a7c54" + "\nUnexpected error occurred", ex);
+                _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs
+                {
+                    Message = MuiHelper.TranslateText("messageLicenseServerContactIssue", "There has been an issue contacting your licence server. Please try again. If the problem persists, please contact your system administrator.")
+                });
             }
 
             CheckinCommand = new RelayCommand(CheckinAndClose);

@@ -285,7 +285,7 @@ namespace Valdanix.DrareVan.Activation
             {
                 if (license.IsNetworkLicence)
                 {
-                    app.LicenseType = LicenseType.Standalone;
+                    app.LicenseType = LicenseType.Network;
                 }
                 else if (license.IsSubscription)
                 {
@@ -314,7 +314,7 @@ namespace Valdanix.DrareVan.Activation
 
         public IEnumerable<String> GetActivatedFeaturesByLicenseKey(String key)
         {
-            return GetLicenceByActivationKey(key).Features;
+            return GetLicenceByActivationKey(key)?.Features ?? Enumerable.Empty<String>();
         }
 
         void Reload()

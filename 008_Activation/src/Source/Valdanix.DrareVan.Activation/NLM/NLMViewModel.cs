@@ -365,7 +365,7 @@ namespace Valdanix.DrareVan.Activation.NLM
                     }
                     else
                     {
-                        var allProductFeaturesBorrowed = product.Features.All(x => x.LicenseType == LicenseType.Borrowed && x.ActivationStatus == AppActivationStatus.NetworkActivated );
+                        var allProductFeaturesBorrowed = product.Features.Any() && product.Features.All(x => x.LicenseType == LicenseType.Borrowed && x.ActivationStatus == AppActivationStatus.NetworkActivated );
                         if (allProductFeaturesBorrowed)
                         {
                             product.ActivationStatus = AppActivationStatus.NetworkActivated;
@@ -560,7 +560,7 @@ namespace Valdanix.DrareVan.Activation.NLM
 
         private void CloseNlm(object obj)
         {
-            _useNetworkLicenses = SettingsModel.UseNetworkLicences;
+            UseNetworkLicenses = SettingsModel.UseNetworkLicences;
             EditNlmData = _useNetworkLicenses;
             _eventAggregator.GetEvent<OpenLicenseManagerEvent>().Publish();
         }
@@ -597,7 +597,7 @@ namespace Valdanix.DrareVan.Activation.NLM
             }
             catch (Exception e)
             {
-
+                LoggerInternal.WriteLine("ErrId:1de1a9b8dc9744f5b6205c51e161b2b6\nUnexpected error occurred", e);
             }
         }
 
@@ -618,7 +618,7 @@ namespace Valdanix.DrareVan.Activation.NLM
             }
             catch (Exception e)
             {
-
+                LoggerInternal.WriteLine("ErrId:88ab0e5657cf43f98f96bd63ca83c93f\nUnexpected error occurred", e);
             }
             _eventAggregator.GetEvent<ReloadActivatedAppsEvent>().Publish();
             LoadNetworkLicenseList();

@@ -348,7 +348,7 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 			{
 				return _defaultLicenseName;
 			}
-			string name = _allAppsRepo.AllProducts.FirstOrDefault((ProductModel x) => x.Guid == maintenanceLicenseModel.Guid)?.Name;
+			string name = _allAppsRepo.AllProducts.FirstOrDefault((ProductModel x) => string.Equals(x.Guid, maintenanceLicenseModel.Guid, StringComparison.OrdinalIgnoreCase))?.Name;
 			if (!string.IsNullOrEmpty(name))
 			{
 				return name;
@@ -452,15 +452,15 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 						}
 						foreach (ProductModel product in prod.Products)
 						{
-							prod.LicenseType = list[0].LicenseType;
-							prod.ActivationStatus = list[0].ActivationStatus;
-							if (prod.ActivationStatus == AppActivationStatus.Maintenance)
+							product.LicenseType = list[0].LicenseType;
+							product.ActivationStatus = list[0].ActivationStatus;
+							if (product.ActivationStatus == AppActivationStatus.Maintenance)
 							{
-								prod.MaintenanceValidUntil = list[0].LicExpirationDate;
+								product.MaintenanceValidUntil = list[0].LicExpirationDate;
 							}
 							else
 							{
-								prod.ValidUntil = list[0].LicExpirationDate;
+								product.ValidUntil = list[0].LicExpirationDate;
 							}
 						}
 					}
@@ -491,10 +491,10 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 							}
 							foreach (ProductModel product2 in prod.Products)
 							{
-								prod.LicenseType = licenseListItemModel2.LicenseType;
-								prod.ActivationStatus = licenseListItemModel2.ActivationStatus;
+								product2.LicenseType = licenseListItemModel2.LicenseType;
+								product2.ActivationStatus = licenseListItemModel2.ActivationStatus;
 							}
-							if (prod.ActivationStatus == AppActivationStatus.Maintenance)
+							if (licenseListItemModel2.ActivationStatus == AppActivationStatus.Maintenance)
 							{
 								prod.MaintenanceValidUntil = licenseListItemModel2.LicExpirationDate;
 							}
