@@ -285,7 +285,7 @@ namespace Valdanix.DrareVan.Activation
             {
                 if (license.IsNetworkLicence)
                 {
-                    app.LicenseType = LicenseType.Network;
+                    app.LicenseType = LicenseType.Standalone;
                 }
                 else if (license.IsSubscription)
                 {

@@ -365,7 +365,7 @@ namespace Valdanix.DrareVan.Activation.NLM
                     }
                     else
                     {
-                        var allProductFeaturesBorrowed = product.Features.Any() && product.Features.All(x => x.LicenseType == LicenseType.Borrowed && x.ActivationStatus == AppActivationStatus.NetworkActivated );
+                        var allProductFeaturesBorrowed = product.Features.All(x => x.LicenseType == LicenseType.Borrowed && x.ActivationStatus == AppActivationStatus.NetworkActivated );
                         if (allProductFeaturesBorrowed)
                         {
                             product.ActivationStatus = AppActivationStatus.NetworkActivated;

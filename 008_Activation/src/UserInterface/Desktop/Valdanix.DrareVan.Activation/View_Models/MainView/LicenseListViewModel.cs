@@ -452,15 +452,15 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 						}
 						foreach (ProductModel product in prod.Products)
 						{
-							product.LicenseType = list[0].LicenseType;
-							product.ActivationStatus = list[0].ActivationStatus;
-							if (product.ActivationStatus == AppActivationStatus.Maintenance)
+							prod.LicenseType = list[0].LicenseType;
+							prod.ActivationStatus = list[0].ActivationStatus;
+							if (prod.ActivationStatus == AppActivationStatus.Maintenance)
 							{
-								product.MaintenanceValidUntil = list[0].LicExpirationDate;
+								prod.MaintenanceValidUntil = list[0].LicExpirationDate;
 							}
 							else
 							{
-								product.ValidUntil = list[0].LicExpirationDate;
+								prod.ValidUntil = list[0].LicExpirationDate;
 							}
 						}
 					}
@@ -491,10 +491,10 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 							}
 							foreach (ProductModel product2 in prod.Products)
 							{
-								product2.LicenseType = licenseListItemModel2.LicenseType;
-								product2.ActivationStatus = licenseListItemModel2.ActivationStatus;
+								prod.LicenseType = licenseListItemModel2.LicenseType;
+								prod.ActivationStatus = licenseListItemModel2.ActivationStatus;
 							}
-							if (licenseListItemModel2.ActivationStatus == AppActivationStatus.Maintenance)
+							if (prod.ActivationStatus == AppActivationStatus.Maintenance)
 							{
 								prod.MaintenanceValidUntil = licenseListItemModel2.LicExpirationDate;
 							}
