@@ -10,6 +10,7 @@ using Valdanix.DrareVan.Data.DataProviders;
 using Valdanix.DrareVan.Data.Interfaces;
 using Valdanix.DrareVan.Data.Repositories;
 using Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge;
+using Valdanix.DrareVan.Events;
 using Valdanix.DrareVan.Models;
 using Valdanix.DrareVan.Services;
 using Valdanix.MsiAppInstaller;
@@ -64,6 +65,23 @@ namespace Valdanix.DrareVan.Tests
                     Unregister(older);
                 }
             }
+        }
+
+        #endregion
+
+        #region J9 uninstall a product
+
+        [Fact]
+        public void UninstallErrorOfAnAppWithNoNameIsReported()
+        {
+            var events = new EventAggregator();
+            var errors = new List<string>();
+            events.GetEvent<ErrorOccuredEvent>().Subscribe(e => errors.Add(e.Message));
+            var app = new AppModel { Guid = Guid.NewGuid().ToString() };
+
+            new UninstallAppController(new ListRepository(new ProductModel { Features = { app } }), events).UninstallApp(app.Guid);
+
+            Assert.Single(errors);
         }
 
         #endregion
@@ -150,6 +168,16 @@ namespace Valdanix.DrareVan.Tests
         {
             string error = "";
             RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), RegistyConstants.CurrentRevitVersion, true, ref error)?.DeleteSubKeyTree(app.Guid, false);
+        }
+
+        /// <summary>A repository holding the given products.</summary>
+        private sealed class ListRepository : IAppRepository
+        {
+            public ListRepository(params ProductModel[] products) => AllProducts = products;
+            public IEnumerable<ProductModel> AllProducts { get; }
+            public RepositoryType RepositorySource => RepositoryType.Registry;
+            public IEnumerable<ProductModel> GetAllProducts() => AllProducts;
+            public void Reload() { }
         }
 
         private static string Catalogue(params AppModel[] apps)

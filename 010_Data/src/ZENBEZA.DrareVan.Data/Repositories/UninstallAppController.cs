@@ -154,20 +154,17 @@ namespace Valdanix.DrareVan.Data.Repositories
             }
             catch (Exception ex)
             {
-                if (installedApp != null && !String.IsNullOrWhiteSpace(installedApp.Name))
+                if (installedApp != null && !string.IsNullOrWhiteSpace(installedApp.Name))
                 {
-                    if (!string.IsNullOrWhiteSpace(installedApp.Name))
-                    {
-                        LoggerInternal.WriteLine("ErrId:bb07eb2752e440e48e14583292ea8a84\nUnexpected app " + installedApp.Name + " uninstall error occurred", ex);
-                        _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs()
-                        { Message = String.Format(MuiHelper.TranslateText("messageUninstallError", "Unexpected app {0} uninstall error occurred:\n{1}"), installedApp.Name, ex.Message) });
-                    }
-                    else
-                    {
-                        LoggerInternal.WriteLine("ErrId:9ba560daff794606b4dabd82272d6240\nUnexpected app uninstall error occurred", ex);
-                        _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs()
-                        {Message = String.Format( MuiHelper.TranslateText("messageUnexpectedUninstallError","Unexpected app uninstall error occurred:\n{0}"), ex.Message) });
-                    }
+                    LoggerInternal.WriteLine("ErrId:bb07eb2752e440e48e14583292ea8a84\nUnexpected app " + installedApp.Name + " uninstall error occurred", ex);
+                    _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs()
+                    { Message = String.Format(MuiHelper.TranslateText("messageUninstallError", "Unexpected app {0} uninstall error occurred:\n{1}"), installedApp.Name, ex.Message) });
+                }
+                else
+                {
+                    LoggerInternal.WriteLine("ErrId:9ba560daff794606b4dabd82272d6240\nUnexpected app uninstall error occurred", ex);
+                    _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs()
+                    {Message = String.Format( MuiHelper.TranslateText("messageUnexpectedUninstallError","Unexpected app uninstall error occurred:\n{0}"), ex.Message) });
                 }
             }
         }

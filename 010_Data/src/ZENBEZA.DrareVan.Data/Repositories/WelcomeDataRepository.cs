@@ -15,11 +15,11 @@ namespace Valdanix.DrareVan.Data.Repositories
         {
             try
             {
-                var http = new HttpClient();
+                using var http = new HttpClient();
                 http.DefaultRequestHeaders.Add("RevitVersion", DockConstant.CurrentRevitVersion);
                 http.DefaultRequestHeaders.Add("DockVersion", DockConstant.DockVersion);
 
-                var response =await http.GetAsync(AppStoreSourceConstants.GetIntroUrl());
+                using var response =await http.GetAsync(AppStoreSourceConstants.GetIntroUrl());
 
                 response.EnsureSuccessStatusCode();
 

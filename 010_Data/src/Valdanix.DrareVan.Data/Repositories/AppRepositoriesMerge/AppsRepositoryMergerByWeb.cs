@@ -143,7 +143,7 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                 var compareRemote = appFromWeb.VersionHash ?? "b";
                 var sameHashInstalled = string.Compare(compareInstalled, compareRemote) == 0;
                 var versionsSame = installedApp.Version == appFromWeb.Version;
-                var isInPath = installedApp.AppConfigLocation.Split('\\')
+                var isInPath = (installedApp.AppConfigLocation ?? "").Split('\\')
                     .ToList()
                     .Any(x => x == appFromWeb.Version);
 
@@ -161,7 +161,10 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                 }
                 #endregion
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LoggerInternal.WriteLine("ErrId:62a556b1cc6a48eab86318b2819a3f4e\nUnexpected error occurred", ex);
+            }
         }
     }
 }

@@ -134,12 +134,14 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                     //Calculate size for products 
                     if (product.Type == ProductType.App)
                     {
+                        product.Size = 0;
                         product.Features.ForEach(s => {
                             product.Size += s.Size;
                         });
                     }
                     else if (product.Type == ProductType.Subscription)
                     {
+                        product.Size = 0;
                         product.Products.ForEach(p=> {
                             p.Features.ForEach(f => {
                                 product.Size += f.Size;
@@ -199,7 +201,7 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                                     var p = mergedProductList.Where(n => n.Guid == product.Guid).FirstOrDefault();
                                     if (p != null && !installedProductGroups[i].Products.Any(a => a.Name == product.Name))
                                         mergedProductList[matchingIndex].Products.Add(p);
-                                    if (!installedProductGroups[i].Products.Any(a => a.Name == product.Name))
+                                    else if (!installedProductGroups[i].Products.Any(a => a.Name == product.Name))
                                         mergedProductList[matchingIndex].Products.Add(product);
                                 }
                             }
