@@ -201,7 +201,7 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                                     var p = mergedProductList.Where(n => n.Guid == product.Guid).FirstOrDefault();
                                     if (p != null && !installedProductGroups[i].Products.Any(a => a.Name == product.Name))
                                         mergedProductList[matchingIndex].Products.Add(p);
-                                    else if (!installedProductGroups[i].Products.Any(a => a.Name == product.Name))
+                                    if (!installedProductGroups[i].Products.Any(a => a.Name == product.Name))
                                         mergedProductList[matchingIndex].Products.Add(product);
                                 }
                             }
