@@ -92,7 +92,18 @@ namespace Valdanix.DrareVan.Tests
             }
             var temp = path + "." + Guid.NewGuid().ToString("N");
             document.Save(temp);
-            File.Copy(temp, path, true);
+            for (var attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    File.Copy(temp, path, true);
+                    break;
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                    System.Threading.Thread.Sleep(20); // the code under test may be reading the settings on a background thread
+                }
+            }
             File.Delete(temp);
             return previous;
         }
