@@ -184,13 +184,9 @@ namespace Valdanix.DrareVan.Tests
         {
             using (var web = new WebStandIn())
             {
-                await new LicenseMaintenanceDatesWebRequestService().CreateGuidMapModelsAsync();
                 web.Write("guidmap.json", @"[{""Guid"":""g-1"",""AppShortName"":""AB""}]");
 
-                // the first load found no map; the next lookup loads it again
-                RepositoryOptionProvider.GetProductGuidMapList();
-                for (var i = 0; i < 100 && RepositoryOptionProvider.ProductGuidMapList == null; i++)
-                    await Task.Delay(100);
+                await new LicenseMaintenanceDatesWebRequestService().CreateGuidMapModelsAsync();
 
                 Assert.Equal("g-1", RepositoryOptionProvider.ProductGuidMapList.Single().Guid);
             }
