@@ -230,8 +230,9 @@ namespace Valdanix.DrareVan.Services.Installation
         private string FindMainAssembly(AppModel app, string installFolder)
         {
             var addin = Directory.GetFiles(installFolder, "*.addin", SearchOption.AllDirectories).FirstOrDefault();
-            if (addin != null && GetValueFromXml(addin, "Assembly") != string.Empty)
-                return Path.Combine(Path.GetDirectoryName(addin), GetValueFromXml(addin, "Assembly").Replace(".\\", ""));
+            var assembly = addin != null ? GetValueFromXml(addin, "Assembly") : string.Empty;
+            if (assembly != string.Empty)
+                return Path.Combine(Path.GetDirectoryName(addin), assembly.Replace(".\\", ""));
 
             var appId = Directory.GetFiles(installFolder, "AppId.txt", SearchOption.AllDirectories).FirstOrDefault();
             if (appId == null)

@@ -154,7 +154,7 @@ namespace Valdanix.DrareVan.Data.Repositories
             }
             catch (Exception ex)
             {
-                if (installedApp != null && !string.IsNullOrWhiteSpace(installedApp.Name))
+                if (installedApp != null && !String.IsNullOrWhiteSpace(installedApp.Name))
                 {
                     LoggerInternal.WriteLine("ErrId:bb07eb2752e440e48e14583292ea8a84\nUnexpected app " + installedApp.Name + " uninstall error occurred", ex);
                     _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs()
