@@ -55,7 +55,7 @@ namespace Valdanix.MsiAppInstaller.Controllers
             catch { }
         }
 
-        private static bool RetrieveBoolValue(RegistryKey baseKey, string keyName, bool settingsModelKey, Session session = null)
+        private static bool RetrieveBoolValue(RegistryKey baseKey, string keyName, bool defaultValue, Session session = null)
         {
             try
             {
@@ -74,7 +74,7 @@ namespace Valdanix.MsiAppInstaller.Controllers
                     }
                     else
                     {
-                        return settingsModelKey;
+                        return defaultValue;
                     }
                 }
                 else
@@ -87,10 +87,10 @@ namespace Valdanix.MsiAppInstaller.Controllers
                 // do nothing
             }
 
-            return settingsModelKey;
+            return defaultValue;
         }
 
-        private static string RetrieveStringValue(RegistryKey baseKey, string keyName, string settingsModelKey, Session session = null)
+        private static string RetrieveStringValue(RegistryKey baseKey, string keyName, string defaultValue, Session session = null)
         {
             try
             {
@@ -109,7 +109,7 @@ namespace Valdanix.MsiAppInstaller.Controllers
                     }
                     else
                     {
-                        return settingsModelKey;
+                        return defaultValue;
                     }
                 }
                 else
@@ -122,10 +122,10 @@ namespace Valdanix.MsiAppInstaller.Controllers
                 // do nothing
             }
 
-            return settingsModelKey;
+            return defaultValue;
         }
 
-        static UpdateAction RetrieveEnumValue(RegistryKey BaseKey, string KeyName, UpdateAction SettingsModelKey)
+        static UpdateAction RetrieveEnumValue(RegistryKey BaseKey, string KeyName, UpdateAction defaultValue)
         {
             try
             {
@@ -143,13 +143,13 @@ namespace Valdanix.MsiAppInstaller.Controllers
                     }
                     else
                     {
-                        return SettingsModelKey;
+                        return defaultValue;
                     }
                 }
 
             }
             catch { }
-            return SettingsModelKey;
+            return defaultValue;
         }
 
         public static void WriteOptionsToRegister()
@@ -318,7 +318,7 @@ namespace Valdanix.MsiAppInstaller.Controllers
         public static void SetValrizoToolsPathValue(string value)
         {
             var dockKey = GetDockSettingsKey(writable: true, SettingsModel.GetRegistryHive());
-             CreateUpdateValueKey(dockKey, "UpdateRegistryEntryForValrizoToolsPath", value.ToString());
+             CreateUpdateValueKey(dockKey, "UpdateRegistryEntryForValrizoToolsPath", value);
         }
 
 
@@ -335,8 +335,7 @@ namespace Valdanix.MsiAppInstaller.Controllers
                     return registerKey;
                 }
 
-                registerKey = BaseKey.CreateSubKey(KeyName);
-                return registerKey;
+                return BaseKey.CreateSubKey(KeyName);
             }
             catch (Exception e)
             {
