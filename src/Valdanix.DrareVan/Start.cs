@@ -64,7 +64,7 @@ namespace Valdanix.DrareVan
                 RevitEventsController revitEventsController = new RevitEventsController(application);
                 revitEventsController.RegisterEvents(application);
                 _installedAppsRepo = new InstalledAppRepository(eventAggregator);
-                IEnumerable<ProductModel> storeAppsRepository = new StoreAppsRepository().GetAllProducts();
+                IEnumerable<ProductModel> storeProducts = new StoreAppsRepository().GetAllProducts();
                 var dockLicensingValidationTask = Task.Run(async () => await new LicenseMaintenanceDatesWebRequestService().CreateGuidMapModelsAsync());
 
                 //BEGIN ToolBar and FeatureManager Implementation
@@ -79,7 +79,7 @@ namespace Valdanix.DrareVan
                     try {
                             LoggerInternal.WriteLine("InfoId:ccae24a6-24f0-498b-89f8-94ff8e1b3f2b" +
                         "\nUpdate Registry Entry For Holixa Tools");
-                            UpdateRegistryEntryForHolixaTools(appinstaller, storeAppsRepository, eventAggregator);
+                            UpdateRegistryEntryForHolixaTools(appinstaller, storeProducts, eventAggregator);
                             LoggerInternal.WriteLine("InfoId:ccae24a6-24f0-498b-89f8-94ff8e1b3f2b" +
                                 "\nRegistry Entry For Holixa Tools Updated");
                     }
@@ -212,8 +212,8 @@ namespace Valdanix.DrareVan
         {
             try
             {
-                var appsInStore = installedAppRepo.GetAllProducts();
-                var installedApps = appsInStore?.SelectMany(p => p.Features).ToList();
+                var installedProducts = installedAppRepo.GetAllProducts();
+                var installedApps = installedProducts?.SelectMany(p => p.Features).ToList();
                 if (installedApps != null && installedApps.Any())
                 {
                     string message = "InfoId:4707fbcb-c886-4b34-b556-53e9af6dcf31" +
@@ -315,8 +315,8 @@ namespace Valdanix.DrareVan
         {
             try
             {
-                var appsInStore = _installedAppsRepo?.GetAllProducts()?.ToList();
-                var installedApps = appsInStore?.SelectMany(p => p.Features)?.ToList();
+                var installedProducts = _installedAppsRepo?.GetAllProducts()?.ToList();
+                var installedApps = installedProducts?.SelectMany(p => p.Features)?.ToList();
                 if (installedApps != null)
                     foreach (var app in installedApps)
                         new AppStartupShutdownBehaviour(app.Assembly)?.TryCallOnShutdown(application);
@@ -328,9 +328,9 @@ namespace Valdanix.DrareVan
             }
         }
 
-        private void UpdateRegistryEntryForHolixaTools(AppInstaller appinstaller, IEnumerable<ProductModel> storeAppsRepository, EventAggregator eventAggregator)
+        private void UpdateRegistryEntryForHolixaTools(AppInstaller appinstaller, IEnumerable<ProductModel> storeProducts, EventAggregator eventAggregator)
         {
-            var product = storeAppsRepository.ToList().FirstOrDefault(x => x.Guid == Models.Constants.AppGuid.HolixaForRevit);
+            var product = storeProducts.ToList().FirstOrDefault(x => x.Guid == Models.Constants.AppGuid.HolixaForRevit);
             var appHolixa = product?.Features.FirstOrDefault();
             if (appHolixa != null)
             {

@@ -21,7 +21,6 @@ namespace Valdanix.DrareVan.Commands
         // the Execute methods will be called when the buttons will be pressed
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Result result = Result.Succeeded;
             try
             {
                 if (message == "PreloadUpdates" && DockToggleButton.ToggleState == ToggleStatus.Hidden)
@@ -40,7 +39,7 @@ namespace Valdanix.DrareVan.Commands
                 LoggerInternal.WriteLine("ErrId:1ba23a7a9045430e93223aa72774e9ef" +
                    "\nUnexpected error occurred" , ex);
             }
-            return result;
+            return Result.Succeeded;
         }
     }
 }
