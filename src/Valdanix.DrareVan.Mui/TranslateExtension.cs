@@ -46,12 +46,12 @@ namespace Valdanix.DrareVan.Mui
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            string keyString = _defaultValue != null ? Localization.GetString(_key, _defaultValue) + _postfix : Localization.GetString(_key) + _postfix;
+            string translatedText = _defaultValue != null ? Localization.GetString(_key, _defaultValue) + _postfix : Localization.GetString(_key) + _postfix;
             if (ToUpper)
             {
-                keyString = keyString.ToUpper();
+                translatedText = translatedText.ToUpper();
             }
-            return keyString;
+            return translatedText;
         }
     }
 }
