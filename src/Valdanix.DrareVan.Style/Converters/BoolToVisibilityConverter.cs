@@ -13,14 +13,14 @@ namespace Valdanix.DrareVan.Style.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var bvalue = value is bool && (bool)value;
-            var myvalue = Visibility.Collapsed;
+            var visibility = Visibility.Collapsed;
 
             if (value != DependencyProperty.UnsetValue)
             {
-                myvalue = bvalue != Inverse ? Visibility.Visible : Visibility.Collapsed;
+                visibility = bvalue != Inverse ? Visibility.Visible : Visibility.Collapsed;
             }
 
-            return myvalue;
+            return visibility;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
