@@ -32,11 +32,11 @@ namespace Valdanix.DrareVan.Style.Converters
                 if (Reduce != 0)
                 {
                     int res = 0;
-                    int calc = realHeight - Reduce;
+                    int reducedHeight = realHeight - Reduce;
 
-                    if (calc > 0)
+                    if (reducedHeight > 0)
                     {
-                        res = calc;
+                        res = reducedHeight;
                     }
 
                     return res;
