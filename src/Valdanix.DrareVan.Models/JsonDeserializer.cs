@@ -36,15 +36,15 @@ namespace Valdanix.DrareVan.Models
         //deserialize json from .json file
         public static List<T> DeserializeJsonFromPathList(string path)
         {
-            var file = File.ReadAllText(path);
-            return JsonConvert.DeserializeObject<List<T>>(file);
+            var json = File.ReadAllText(path);
+            return JsonConvert.DeserializeObject<List<T>>(json);
         }
 
         //deserialize json from .json file
         public static T DeserializeJsonFromPath(string path)
         {
-            var file = File.ReadAllText(path);
-            return JsonConvert.DeserializeObject<T>(file);
+            var json = File.ReadAllText(path);
+            return JsonConvert.DeserializeObject<T>(json);
         }
 
         // deserialize content from json string
