@@ -295,14 +295,14 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
                 else
                 {
                     // is single app
-                    var foundApps = new List<ProductModel>();
+                    var foundProducts = new List<ProductModel>();
 
                     if (product.Features.Any(x => x.Guid.ToLower() == app.Guid.ToLower()))
                     {
-                        foundApps.Add(product);
+                        foundProducts.Add(product);
                     }
 
-                    return foundApps;
+                    return foundProducts;
                 }
             }
             catch { }
@@ -318,7 +318,7 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
         /// <returns>List of root products containing the specified app.</returns>
         public static List<ProductModel> GetProductsByAppModel(this IEnumerable<ProductModel> products, AppModel app)
         {
-            var foundApps = new List<ProductModel>();
+            var foundProducts = new List<ProductModel>();
 
             try
             {
@@ -329,7 +329,7 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
             }
             catch { }
 
-            return foundApps;
+            return foundProducts;
         }
 
         /// <summary>
