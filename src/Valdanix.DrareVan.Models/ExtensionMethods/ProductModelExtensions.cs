@@ -11,16 +11,16 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
         /// <summary>
         /// Determines whether two AppModel objects are equal by comparing their GUIDs.
         /// </summary>
-        /// <param name="a1">First AppModel.</param>
-        /// <param name="a2">Second AppModel.</param>
+        /// <param name="app1">First AppModel.</param>
+        /// <param name="app2">Second AppModel.</param>
         /// <returns>True if AppModels are equal; otherwise, false.</returns>
-        public bool Equals(AppModel a1, AppModel a2)
+        public bool Equals(AppModel app1, AppModel app2)
         {
-            if (a1 == null && a2 == null)
+            if (app1 == null && app2 == null)
                 return true;
-            if (a1 != null && a2 != null)
+            if (app1 != null && app2 != null)
             {
-                return a1?.Guid == a2?.Guid;
+                return app1?.Guid == app2?.Guid;
             }
 
             return false;
@@ -28,11 +28,11 @@ namespace Valdanix.DrareVan.Models.ExtensionMethods
         /// <summary>
         /// Returns a hash code for the specified object based on its GUID.
         /// </summary>
-        /// <param name="a">AppModel object.</param>
+        /// <param name="app">AppModel object.</param>
         /// <returns>Hash code value for the object.</returns>
-        public int GetHashCode(AppModel a)
+        public int GetHashCode(AppModel app)
         {
-            return a?.Guid.GetHashCode() ?? -1;
+            return app?.Guid.GetHashCode() ?? -1;
         }
     }
 
