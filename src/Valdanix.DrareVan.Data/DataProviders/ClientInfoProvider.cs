@@ -19,8 +19,7 @@ namespace Valdanix.DrareVan.Data.DataProviders
             string location = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), DockConstant.FolderDockTools, "Dock"), "ClientInfo.xml");
             IXmlReader<ClientInfoProvider> reader = new XmlFullReader<ClientInfoProvider>(location);
             IFactory<ClientInfoProvider> factory = new DefaultClientInfoFactory();
-            var repository = new XmlFileRepository<ClientInfoProvider>(location, reader, factory);
-            return repository;
+            return new XmlFileRepository<ClientInfoProvider>(location, reader, factory);
         }
     }
 

@@ -23,10 +23,7 @@ namespace Valdanix.DrareVan.Data.Repositories
 
                 response.EnsureSuccessStatusCode();
 
-                var result = JsonDeserializer<List<string>>.DeserializeJson(await response.Content.ReadAsStringAsync());
-               
-
-                return result;
+                return JsonDeserializer<List<string>>.DeserializeJson(await response.Content.ReadAsStringAsync());
             }
             catch
             {
