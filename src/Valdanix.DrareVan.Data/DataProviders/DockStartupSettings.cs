@@ -16,16 +16,16 @@ namespace Valdanix.DrareVan.Data.DataProviders
 
         public static IRepository<DockStartupSettings> ConstructRepository()
         {
-            var dockStartupSettings = Path.Combine(
+            var dockStartupSettingsPath = Path.Combine(
                 AppInstallConstants.GetRootFolderForInstall(SettingsModel.InstallAppsInProgramData,
                     Environment.SpecialFolderOption.Create),
                 AppInstallConstants.FolderDockTools,
                 AppInstallConstants.CurrentRevitVersion,
                 "DockStartupSettings.xml");
-            IXmlReader<DockStartupSettings> xmlReader = new XmlFullReader<DockStartupSettings>(dockStartupSettings);
+            IXmlReader<DockStartupSettings> xmlReader = new XmlFullReader<DockStartupSettings>(dockStartupSettingsPath);
             IFactory<DockStartupSettings> settingsFactory = new DefaultDockSartupSettingsFactory();
 
-            return new XmlFileRepository<DockStartupSettings>(dockStartupSettings, xmlReader, settingsFactory);
+            return new XmlFileRepository<DockStartupSettings>(dockStartupSettingsPath, xmlReader, settingsFactory);
         }
     }
 
