@@ -121,20 +121,20 @@ namespace Valdanix.DrareVan.Data.Repositories
                         }
                     }
 
-                    string ex = "";
-                    RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), installedApp.RevitVersion, false, ref ex);
+                    string error = "";
+                    RegistryUtils.GetAppsRegistryKey(SettingsModel.GetRegistryHive(), installedApp.RevitVersion, false, ref error);
 
-                    if (!String.IsNullOrWhiteSpace(ex))
+                    if (!String.IsNullOrWhiteSpace(error))
                     {
                         if (!string.IsNullOrWhiteSpace(installedApp.Name))
                         {
                             _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs()
-                            { Message = String.Format(MuiHelper.TranslateText("messageUninstallError","Unexpected app's {0} uninstall error occurred:\n{1}"), installedApp.Name, ex) });
+                            { Message = String.Format(MuiHelper.TranslateText("messageUninstallError","Unexpected app's {0} uninstall error occurred:\n{1}"), installedApp.Name, error) });
                         }
                         else
                         {
                             _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs()
-                            { Message = String.Format(MuiHelper.TranslateText("messageUnexpectedUninstallError","Unexpected app uninstall error occurred:\n{0}"), ex)});
+                            { Message = String.Format(MuiHelper.TranslateText("messageUnexpectedUninstallError","Unexpected app uninstall error occurred:\n{0}"), error)});
                         }
                         return;
                     }
