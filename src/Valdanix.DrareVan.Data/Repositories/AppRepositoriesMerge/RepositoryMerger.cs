@@ -198,9 +198,9 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                             {
                                 foreach (var product in matchingGroupFromSource.Products)
                                 {
-                                    var p = mergedProductList.Where(n => n.Guid == product.Guid).FirstOrDefault();
-                                    if (p != null && !installedProductGroups[i].Products.Any(a => a.Name == product.Name))
-                                        mergedProductList[matchingIndex].Products.Add(p);
+                                    var mergedProduct = mergedProductList.Where(n => n.Guid == product.Guid).FirstOrDefault();
+                                    if (mergedProduct != null && !installedProductGroups[i].Products.Any(a => a.Name == product.Name))
+                                        mergedProductList[matchingIndex].Products.Add(mergedProduct);
                                     if (!installedProductGroups[i].Products.Any(a => a.Name == product.Name))
                                         mergedProductList[matchingIndex].Products.Add(product);
                                 }
@@ -290,8 +290,8 @@ namespace Valdanix.DrareVan.Data.Repositories.AppRepositoriesMerge
                         RegistryController registry = new RegistryController();
                         try
                         {
-                            var l = product.ProductGroups.Select(s => s.Name).ToList();
-                            registry.CreateUpdateAppRegistryValues(feature, product.Name, l);
+                            var productGroupNames = product.ProductGroups.Select(s => s.Name).ToList();
+                            registry.CreateUpdateAppRegistryValues(feature, product.Name, productGroupNames);
                         }
                         catch { 
                         
