@@ -138,11 +138,11 @@ namespace Valdanix.DrareVan.Data.Repositories
 
                             foreach (var productId in productDescription.Products)
                             {
-                                var prodFirstOrDefault = allProducts.Where(a => a.Guid == productId.ToLower()).FirstOrDefault();
+                                var groupProduct = allProducts.Where(a => a.Guid == productId.ToLower()).FirstOrDefault();
 
-                                if (prodFirstOrDefault != null)
+                                if (groupProduct != null)
                                 {
-                                    productGroup.Products.Add(prodFirstOrDefault);
+                                    productGroup.Products.Add(groupProduct);
 
 
                                 }
@@ -187,15 +187,15 @@ namespace Valdanix.DrareVan.Data.Repositories
             if (productsFromSource != null)
             {
 
-                var listReturn = new List<ProductModel>();
+                var productModels = new List<ProductModel>();
 
                 foreach (var productDesc in productsFromSource)
                 {
                     var productModel = new ProductModel(productDesc);
-                    listReturn.Add(productModel);
+                    productModels.Add(productModel);
                 }
 
-                return listReturn;
+                return productModels;
             }
             return null;
         }
@@ -209,9 +209,9 @@ namespace Valdanix.DrareVan.Data.Repositories
 
             foreach (var app in product.Features)
             {
-                if (DateTime.TryParse(app.Date, out var d)) // filter incorrect dates e.g. now on server all xx.xx.xxxx
+                if (DateTime.TryParse(app.Date, out var date)) // filter incorrect dates e.g. now on server all xx.xx.xxxx
                 {
-                    dates.Add(d);
+                    dates.Add(date);
                 }
             }
 
