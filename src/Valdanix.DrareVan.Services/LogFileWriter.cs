@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Valdanix.DrareVan.Services
 {
-    public static class LoggerTmp1
+    public static class LogFileWriter
     {
        private static string filePath = InputOutputUtils.GetTemporaryPath() + @"DockLog.xml";
        

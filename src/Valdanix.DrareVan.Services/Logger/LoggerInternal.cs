@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace Valdanix.DrareVan.Services.Logger
 {
     /// <summary>
-    /// The Dock's log: each line goes with its time and type to the Dock's log file (<see cref="LoggerTmp1"/>).
+    /// The Dock's log: each line goes with its time and type to the Dock's log file (<see cref="LogFileWriter"/>).
     /// </summary>
     public static class LoggerInternal
     {
@@ -60,7 +60,7 @@ namespace Valdanix.DrareVan.Services.Logger
                     text += Environment.NewLine + ex;
 
                 Trace.WriteLine(text);
-                LoggerTmp1.Log(text);
+                LogFileWriter.Log(text);
             }
             finally
             {
