@@ -45,7 +45,7 @@ namespace Valdanix.DrareVan.Services
                         {
                             LoggerInternal.WriteLine($"LogId:51fea82b-5843-4362-9240-5f744d113abb\nApplication  {app.AppShortName}  dtx file was not found.\ntrying to build missed instalation files.");
                             AppInstaller installer = new AppInstaller(_eventAggregator, null);
-                            installer.GenerateMissingFilesForUnsupportedTool(app, out string  dtxFile);
+                            installer.GenerateMissingFilesForUnsupportedTool(app, out string  addinFile);
                             package = Load(fullPathToMainDll, out dataFile);
                             createNewDtx = true;
                             continue;
