@@ -39,7 +39,7 @@ namespace Valdanix.DrareVan.Services.Logger
 
         public static void WriteLine(string message, Exception ex, EventLogEntryType type)
         {
-            WriteLine(message, ex, (MessageTypes)(int)type);
+            WriteLine(message, ex, (MessageTypes)type);
         }
 
         public static void WriteLine(string message, Exception ex, int type)
