@@ -311,15 +311,14 @@ namespace Valdanix.DrareVan.Services.Installation
                     {
                         _client.Headers.Add("RevitVersion", $"{Constants.CurrentRevitVersion}");
                         _client.Headers.Add("DockVersion", $"{Constants.DockVersion}");
-                        string fileUrl = productIconUrl;
                         try
                         {
-                            if (!Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(fileUrl)), fileUrl))
+                            if (!Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(productIconUrl)), productIconUrl))
                             {
                                 //https://stackoverflow.com/questions/3582748/creating-a-working-proxy-for-c-sharp-webrequest
                                 //https://stackoverflow.com/questions/804020/cant-connect-to-website-behind-proxy
                                 //https://learn.microsoft.com/en-us/dotnet/api/system.net.webrequest.proxy?view=netframework-4.7.2
-                                WebProxy proxy = new WebProxy(WebRequest.DefaultWebProxy.GetProxy(new Uri(fileUrl)), false);
+                                WebProxy proxy = new WebProxy(WebRequest.DefaultWebProxy.GetProxy(new Uri(productIconUrl)), false);
                                 proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
                                 _client.Proxy = proxy;
                             }
@@ -340,7 +339,7 @@ namespace Valdanix.DrareVan.Services.Installation
                             Directory.CreateDirectory(appIconFolder);
                             if (Directory.Exists(appIconFolder) && !File.Exists(fullPathToIcon))
                             {
-                                await _client.DownloadFileTaskAsync(new Uri(fileUrl), fullPathToIcon);
+                                await _client.DownloadFileTaskAsync(new Uri(productIconUrl), fullPathToIcon);
                             }
                         }
                         catch (Exception exception)
