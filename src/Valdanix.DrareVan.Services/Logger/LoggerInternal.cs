@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace Valdanix.DrareVan.Services.Logger
 {
     /// <summary>
-    /// The Dock's log: each line goes with its time and type to the Dock's log file (<see cref="LoggerTmp1"/>).
+    /// The Dock's log: each line goes with its time and type to the Dock's log file (<see cref="LogFileWriter"/>).
     /// </summary>
     public static class LoggerInternal
     {
@@ -39,7 +39,7 @@ namespace Valdanix.DrareVan.Services.Logger
 
         public static void WriteLine(string message, Exception ex, EventLogEntryType type)
         {
-            WriteLine(message, ex, (MessageTypes)(int)type);
+            WriteLine(message, ex, (MessageTypes)type);
         }
 
         public static void WriteLine(string message, Exception ex, int type)
@@ -60,7 +60,7 @@ namespace Valdanix.DrareVan.Services.Logger
                     text += Environment.NewLine + ex;
 
                 Trace.WriteLine(text);
-                LoggerTmp1.Log(text);
+                LogFileWriter.Log(text);
             }
             finally
             {
