@@ -339,7 +339,7 @@ namespace Valdanix.DrareVan.UI.Controllers
             // returns total character count in the window text
             SendMessage(hWn, WM_GETTEXT, numeric, title);
             // returns title of the window
-            GetWindowText(hWn, theWinTitle, (int)theWinTitle.Capacity);
+            GetWindowText(hWn, theWinTitle, theWinTitle.Capacity);
             return theWinTitle.ToString();
         }
     }

@@ -594,11 +594,11 @@ namespace Valdanix.DrareVan.UI.Controllers
                     }
                 }
 
-                if (ri as RibbonListButton is RibbonListButton rlb)
+                if (ri is RibbonListButton rlb)
                 {
                     Hide(rlb.Items);
                 }
-                else if (ri as RibbonRowPanel is RibbonRowPanel rb)
+                else if (ri is RibbonRowPanel rb)
                 {
                     Hide(rb.Items);
                 }

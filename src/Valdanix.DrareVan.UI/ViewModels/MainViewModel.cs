@@ -547,7 +547,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
         private void SetCurrentViewModel(OpenViewEventArgs args)
         {
             Type viewType = args.ViewModelType;
-            ProductModel product = args.Pack is ProductModel ? args.Pack as ProductModel : null;
+            ProductModel product = args.Pack;
 
             if (product == null)
             {
