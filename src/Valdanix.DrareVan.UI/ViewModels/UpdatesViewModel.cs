@@ -92,10 +92,9 @@ namespace Valdanix.DrareVan.UI.ViewModels
                 if (product.IsAnyActivated() || product.IsFree() && product.IsInstalled())
                 {
                     //Calculate package total size
-                    double tempSize = product.Features
+                    product.Size = product.Features
                         .Where(f => f.NeedsUpdate())
                         .Select(s => s.Size).Sum();
-                    product.Size = tempSize;
 
                     AppsWithUpdates.Add(product);
                 }
