@@ -47,10 +47,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
                     if (RecentlyUsedPacks.Any(p => p.Guid == packGuid.ToLower() || p.AppShortName == packShortName))
                     {
-                        ProductModel temp = RecentlyUsedPacks.Where(p => p.Guid == packGuid.ToLower() || p.AppShortName == packShortName).FirstOrDefault();
-                        int tempIndex = RecentlyUsedPacks.IndexOf(temp);
+                        ProductModel recentPack = RecentlyUsedPacks.Where(p => p.Guid == packGuid.ToLower() || p.AppShortName == packShortName).FirstOrDefault();
+                        int recentPackIndex = RecentlyUsedPacks.IndexOf(recentPack);
 
-                        RecentlyUsedPacks.Move(tempIndex, 0);
+                        RecentlyUsedPacks.Move(recentPackIndex, 0);
                     }
                     else
                     {
@@ -77,8 +77,8 @@ namespace Valdanix.DrareVan.UI.ViewModels
                 {
                     if (RecentlyUsedPacks.Any(a => a.Guid == packGuid.ToLower() || a.Name == packName))
                     {
-                        ProductModel temp = RecentlyUsedPacks.Where(p => p.Guid == packGuid.ToLower() || p.Name == packName).FirstOrDefault();
-                        RecentlyUsedPacks.Remove(temp);
+                        ProductModel recentPack = RecentlyUsedPacks.Where(p => p.Guid == packGuid.ToLower() || p.Name == packName).FirstOrDefault();
+                        RecentlyUsedPacks.Remove(recentPack);
                     }
                 }
 
@@ -95,11 +95,11 @@ namespace Valdanix.DrareVan.UI.ViewModels
         {
             try
             {
-                var temp = _recentlyUsedAppsOrderProvider.Load().RecentlyUsedApps;
-                for (int i = 0; i < temp.Count; i++)
+                var recentlyUsedApps = _recentlyUsedAppsOrderProvider.Load().RecentlyUsedApps;
+                for (int i = 0; i < recentlyUsedApps.Count; i++)
                 {
-                    AppNameAndGuid tempKey = temp.Where(a => a.Value == i).FirstOrDefault().Key;
-                    ProductModel product = _allAppsViewModel.GetProductByName(tempKey.Guid, null, null);
+                    AppNameAndGuid appNameAndGuid = recentlyUsedApps.Where(a => a.Value == i).FirstOrDefault().Key;
+                    ProductModel product = _allAppsViewModel.GetProductByName(appNameAndGuid.Guid, null, null);
                     if (product is not null)
                     {
                         RecentlyUsedPacks.Add(product);
