@@ -333,11 +333,11 @@ namespace Valdanix.DrareVan.UI.Controllers
         private static string GetWindowTitle(IntPtr hWn)
         {
             Object title = new Object();
-            int numeric = 0;
+            int wParam = 0;
             // variable to hold title of the window
             StringBuilder theWinTitle = new System.Text.StringBuilder(1024);
             // returns total character count in the window text
-            SendMessage(hWn, WM_GETTEXT, numeric, title);
+            SendMessage(hWn, WM_GETTEXT, wParam, title);
             // returns title of the window
             GetWindowText(hWn, theWinTitle, theWinTitle.Capacity);
             return theWinTitle.ToString();
@@ -377,10 +377,10 @@ namespace Valdanix.DrareVan.UI.Controllers
                     {
                         while (Tasks.Count > 0)
                         {
-                            var queues = Tasks.Dequeue();
+                            var task = Tasks.Dequeue();
                             try
                             {
-                                queues();
+                                task();
                             }
                             catch (Exception ex)
                             {
