@@ -594,13 +594,13 @@ namespace Valdanix.DrareVan.UI.Controllers
                     }
                 }
 
-                if (ri is RibbonListButton rlb)
+                if (ri is RibbonListButton listButton)
                 {
-                    Hide(rlb.Items);
+                    Hide(listButton.Items);
                 }
-                else if (ri is RibbonRowPanel rb)
+                else if (ri is RibbonRowPanel rowPanel)
                 {
-                    Hide(rb.Items);
+                    Hide(rowPanel.Items);
                 }
             }
         }
