@@ -104,10 +104,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
         public void CheckIfNewsAvailable()
         {
-            NewsFeedIdProvider easFromConfig = _newsFeedIdsProvider.Load();
-            if(easFromConfig != null)
+            NewsFeedIdProvider newsFeedIdsFromConfig = _newsFeedIdsProvider.Load();
+            if(newsFeedIdsFromConfig != null)
             {
-                List<string> ids = easFromConfig.NewsfeedIds;
+                List<string> ids = newsFeedIdsFromConfig.NewsfeedIds;
                 if (ids.Count > 0 && NewsItems.Count > 0)
                 {
                     //If missing in saved config but exists in feed then it's new one meaning it's not seen.
@@ -125,18 +125,18 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
         public void SaveNewsFeedList()
         {
-            NewsFeedIdProvider easFromConfig = _newsFeedIdsProvider.Load();
-            if (easFromConfig != null)
+            NewsFeedIdProvider newsFeedIdsFromConfig = _newsFeedIdsProvider.Load();
+            if (newsFeedIdsFromConfig != null)
             {
                 //Get currently loaded NewsFeed Ids.
                 List<string> newsfeedIds = NewsItems.Select(i => i.id).ToList();
 
                 //Clear older ids in config and put new ones.
-                easFromConfig.NewsfeedIds.Clear();
-                easFromConfig.NewsfeedIds.AddRange(newsfeedIds);
+                newsFeedIdsFromConfig.NewsfeedIds.Clear();
+                newsFeedIdsFromConfig.NewsfeedIds.AddRange(newsfeedIds);
 
                 //Save ids.
-                _newsFeedIdsProvider.Save(easFromConfig);
+                _newsFeedIdsProvider.Save(newsFeedIdsFromConfig);
             }
         }
 
