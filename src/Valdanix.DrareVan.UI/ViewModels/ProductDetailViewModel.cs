@@ -847,7 +847,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     {
                         try
                         {
-                            string tmpMessage = "";
+                            string message = "";
                             var constructor = typeof(ExternalCommandData).GetConstructor(
                                 BindingFlags.NonPublic | BindingFlags.Instance,
                                 null, new Type[0], null);
@@ -855,16 +855,16 @@ namespace Valdanix.DrareVan.UI.ViewModels
                             commandData.Application = _revitEventsController.UiApp;
                             _revitEventsController.ExecuteWithExternalEvent(() =>
                             {
-                                startInstanceRevitAPI.Execute(commandData, ref tmpMessage, new ElementSet());
+                                startInstanceRevitAPI.Execute(commandData, ref message, new ElementSet());
                             });
                         }
                         catch (TargetInvocationException tie)
                         {
                             LoggerInternal.WriteLine("ErrId:967944a2fa6f4ff18eeb7f2f6cd2b09b\nTargetInvocationException", tie, 1);
                         }
-                        catch (Exception ieme)
+                        catch (Exception e)
                         {
-                            LoggerInternal.WriteLine("ErrId:6cd0b4ade5b249d6ac9d3fd5ffb10243\nUnexpected error occurred\nUnexpected error occurred", ieme, 1);
+                            LoggerInternal.WriteLine("ErrId:6cd0b4ade5b249d6ac9d3fd5ffb10243\nUnexpected error occurred\nUnexpected error occurred", e, 1);
                         }
                     }
                 }
