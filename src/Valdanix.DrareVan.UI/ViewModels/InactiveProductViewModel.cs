@@ -21,7 +21,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
         private IEventAggregator _eventAggregator;
         private IActivationViewModel _activationViewModel;
         private ProductModel _currentProduct;
-        private IViewModel _currentViewModel;
+        private IViewModel _contentViewModel;
         private bool _activationComplete;
 
         private DockUpdateController _dockUpdateController;
@@ -45,10 +45,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
         }
         public IViewModel ContentViewModel
         {
-            get { return _currentViewModel; }
+            get { return _contentViewModel; }
             set
             {
-                _currentViewModel = value;
+                _contentViewModel = value;
                 OnPropertyChanged(nameof(ContentViewModel));
             }
         }
