@@ -815,12 +815,12 @@ namespace Valdanix.DrareVan.UI.ViewModels
                         {
                             try
                             {
-                                var act = _appsViewModel.GetProductByName(activatedProducts[0].Guid, activatedProducts[0].Name, activatedProducts[0].AppShortName);
+                                var reloadedProduct = _appsViewModel.GetProductByName(activatedProducts[0].Guid, activatedProducts[0].Name, activatedProducts[0].AppShortName);
 
-                                if (act.IsRootProduct)
+                                if (reloadedProduct.IsRootProduct)
                                 {
-                                    _recentProductsViewModel.AddPackToRecentlyUsedPacks(act.Guid, act.Name, act.AppShortName);
-                                    CurrentViewModel = new ProductDetailViewModel(null, act, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
+                                    _recentProductsViewModel.AddPackToRecentlyUsedPacks(reloadedProduct.Guid, reloadedProduct.Name, reloadedProduct.AppShortName);
+                                    CurrentViewModel = new ProductDetailViewModel(null, reloadedProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
                                         _revitToolbarController, _recentProductsViewModel);
                                 }
                                 else
@@ -1030,7 +1030,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                         });
                     }
 
-                    var act = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
+                    var reloadedProduct = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
 
                     if (installationSuccess)
                     {
@@ -1041,7 +1041,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                                 message = String.Format(MuiHelper.TranslateText("messageSucessfullyInstalled", "{0} was sucessfully installed."), productToInstallName);
                                 var isRestartRequired = false;
 
-                                foreach (AppModel appModel in act.Features)
+                                foreach (AppModel appModel in reloadedProduct.Features)
                                 {
                                     if (isRestartRequired)
                                     {
@@ -1076,7 +1076,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
                             CurrentViewModel = _appsViewModel;
 
-                            foreach (var app in act.Features)
+                            foreach (var app in reloadedProduct.Features)
                             {
                                 app.RecentlyInstalled = true;
 
@@ -1139,10 +1139,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     ModalContentModel = ModalContentUtilities.ShowMessage(message);
                     ReloadAllProducts();
 
-                    var act = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
+                    var reloadedProduct = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
                     try
                     {
-                        CurrentViewModel = new ProductDetailViewModel(null, act, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
+                        CurrentViewModel = new ProductDetailViewModel(null, reloadedProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
                             _revitToolbarController, _recentProductsViewModel);
                     }
                     catch (Exception ex)
