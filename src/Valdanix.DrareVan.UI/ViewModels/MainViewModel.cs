@@ -1334,9 +1334,9 @@ namespace Valdanix.DrareVan.UI.ViewModels
             _revitToolbarController.CreateToolbar(app);
         }
 
-        private void HideToolbar(AppModel a)
+        private void HideToolbar(AppModel app)
         {
-            _revitToolbarController.HideToolbar(a);
+            _revitToolbarController.HideToolbar(app);
         }
 
         private void UninstallApp(AppModel appToUninstall, ProductModel product)
@@ -1715,10 +1715,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
                             }
                             else
                             {
-                                ProductDetailViewModel temp = new ProductDetailViewModel(null, prev.CurrentProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
+                                ProductDetailViewModel productDetailViewModel = new ProductDetailViewModel(null, prev.CurrentProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
                                     _revitToolbarController, _recentProductsViewModel);
-                                temp.ParentProduct = prev.ParentProduct;
-                                CurrentViewModel = temp;
+                                productDetailViewModel.ParentProduct = prev.ParentProduct;
+                                CurrentViewModel = productDetailViewModel;
 
                                 if (prev.CurrentTemplate is HelpAndSupportViewModel)
                                 {
@@ -1732,7 +1732,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
                                 if (prev.ProductInfoVisible)
                                 {
-                                    temp.OpenProductInfo(null);
+                                    productDetailViewModel.OpenProductInfo(null);
                                 }
                             }
                         }
@@ -1796,14 +1796,14 @@ namespace Valdanix.DrareVan.UI.ViewModels
             CurrentViewModel = productInfo;
         }
 
-        private void OpenProductInfoWindow(OpenProductDetailsFromActivationEventArgs obj)
+        private void OpenProductInfoWindow(OpenProductDetailsFromActivationEventArgs args)
         {
-            ProductModel product = obj.Product;
+            ProductModel product = args.Product;
 
             if (product.Type != ProductType.License)
             {
                 SetAppActivationStatus(product);
-                var productInfo = new ProductDetailViewModel(obj.License, product, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
+                var productInfo = new ProductDetailViewModel(args.License, product, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
                     _revitToolbarController, _recentProductsViewModel);
                 productInfo.OpenProductInfo(null);
                 productInfo.OpenedFromLicenseList = true;
