@@ -260,7 +260,7 @@ namespace Valdanix.DrareVan.UI.Controllers
         private static void ClickOnPoint(System.IntPtr wndHandle, Point clientPoint)
         {
             //translate the client point to a screen point
-            Point pointTarget = Cursor.Position;
+            Point previousCursorPosition = Cursor.Position;
             ClientToScreen(wndHandle, ref clientPoint);
 
             Cursor.Position = new Point(clientPoint.X, clientPoint.Y);
@@ -292,7 +292,7 @@ namespace Valdanix.DrareVan.UI.Controllers
             }
 
 
-            Cursor.Position = pointTarget;
+            Cursor.Position = previousCursorPosition;
         }
 
         public static IntPtr FindChildWindow(IntPtr hwndParent, string lpszClass, string lpszTitle)
