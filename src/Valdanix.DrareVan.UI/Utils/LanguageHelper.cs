@@ -13,7 +13,7 @@ namespace Valdanix.DrareVan.UI.Utils
             var result = string.Empty;
             try
             {
-                var item = ThemeManager.GetValue("LanguageTwoLetters");
+                var themeLanguage = ThemeManager.GetValue("LanguageTwoLetters");
                 var dockProvider = DockSettingsProvider.ConstructRepository().Load();
                 var dockSettingsLanguage = dockProvider?.DockSettings?.LanguageTwoLetters ?? string.Empty;
                 var availableLanguagesArray = GetLanguagesArray(out bool useMultiLanguageDock);
@@ -23,7 +23,7 @@ namespace Valdanix.DrareVan.UI.Utils
                     availableLanguagesKeyValuePairs = GetAvailableLanguages(availableLanguagesArray);
                 }
 
-                result = availableLanguagesKeyValuePairs.Any(x => x.Key.Equals(dockSettingsLanguage, StringComparison.OrdinalIgnoreCase)) ? dockSettingsLanguage : item;
+                result = availableLanguagesKeyValuePairs.Any(x => x.Key.Equals(dockSettingsLanguage, StringComparison.OrdinalIgnoreCase)) ? dockSettingsLanguage : themeLanguage;
             }
             catch
             {
