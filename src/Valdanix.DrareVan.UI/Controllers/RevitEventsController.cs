@@ -260,7 +260,7 @@ namespace Valdanix.DrareVan.UI.Controllers
         private static void ClickOnPoint(System.IntPtr wndHandle, Point clientPoint)
         {
             //translate the client point to a screen point
-            Point pointTarget = Cursor.Position;
+            Point previousCursorPosition = Cursor.Position;
             ClientToScreen(wndHandle, ref clientPoint);
 
             Cursor.Position = new Point(clientPoint.X, clientPoint.Y);
@@ -292,7 +292,7 @@ namespace Valdanix.DrareVan.UI.Controllers
             }
 
 
-            Cursor.Position = pointTarget;
+            Cursor.Position = previousCursorPosition;
         }
 
         public static IntPtr FindChildWindow(IntPtr hwndParent, string lpszClass, string lpszTitle)
@@ -333,13 +333,13 @@ namespace Valdanix.DrareVan.UI.Controllers
         private static string GetWindowTitle(IntPtr hWn)
         {
             Object title = new Object();
-            int numeric = 0;
+            int wParam = 0;
             // variable to hold title of the window
             StringBuilder theWinTitle = new System.Text.StringBuilder(1024);
             // returns total character count in the window text
-            SendMessage(hWn, WM_GETTEXT, numeric, title);
+            SendMessage(hWn, WM_GETTEXT, wParam, title);
             // returns title of the window
-            GetWindowText(hWn, theWinTitle, (int)theWinTitle.Capacity);
+            GetWindowText(hWn, theWinTitle, theWinTitle.Capacity);
             return theWinTitle.ToString();
         }
     }
@@ -377,10 +377,10 @@ namespace Valdanix.DrareVan.UI.Controllers
                     {
                         while (Tasks.Count > 0)
                         {
-                            var queues = Tasks.Dequeue();
+                            var task = Tasks.Dequeue();
                             try
                             {
-                                queues();
+                                task();
                             }
                             catch (Exception ex)
                             {

@@ -547,7 +547,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
         private void SetCurrentViewModel(OpenViewEventArgs args)
         {
             Type viewType = args.ViewModelType;
-            ProductModel product = args.Pack is ProductModel ? args.Pack as ProductModel : null;
+            ProductModel product = args.Pack;
 
             if (product == null)
             {
@@ -815,12 +815,12 @@ namespace Valdanix.DrareVan.UI.ViewModels
                         {
                             try
                             {
-                                var act = _appsViewModel.GetProductByName(activatedProducts[0].Guid, activatedProducts[0].Name, activatedProducts[0].AppShortName);
+                                var reloadedProduct = _appsViewModel.GetProductByName(activatedProducts[0].Guid, activatedProducts[0].Name, activatedProducts[0].AppShortName);
 
-                                if (act.IsRootProduct)
+                                if (reloadedProduct.IsRootProduct)
                                 {
-                                    _recentProductsViewModel.AddPackToRecentlyUsedPacks(act.Guid, act.Name, act.AppShortName);
-                                    CurrentViewModel = new ProductDetailViewModel(null, act, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
+                                    _recentProductsViewModel.AddPackToRecentlyUsedPacks(reloadedProduct.Guid, reloadedProduct.Name, reloadedProduct.AppShortName);
+                                    CurrentViewModel = new ProductDetailViewModel(null, reloadedProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
                                         _revitToolbarController, _recentProductsViewModel);
                                 }
                                 else
@@ -1030,7 +1030,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                         });
                     }
 
-                    var act = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
+                    var reloadedProduct = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
 
                     if (installationSuccess)
                     {
@@ -1041,7 +1041,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
                                 message = String.Format(MuiHelper.TranslateText("messageSucessfullyInstalled", "{0} was sucessfully installed."), productToInstallName);
                                 var isRestartRequired = false;
 
-                                foreach (AppModel appModel in act.Features)
+                                foreach (AppModel appModel in reloadedProduct.Features)
                                 {
                                     if (isRestartRequired)
                                     {
@@ -1076,7 +1076,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
                             CurrentViewModel = _appsViewModel;
 
-                            foreach (var app in act.Features)
+                            foreach (var app in reloadedProduct.Features)
                             {
                                 app.RecentlyInstalled = true;
 
@@ -1139,10 +1139,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
                     ModalContentModel = ModalContentUtilities.ShowMessage(message);
                     ReloadAllProducts();
 
-                    var act = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
+                    var reloadedProduct = _appsViewModel.GetProductByName(product.Guid, product.Name, product.AppShortName);
                     try
                     {
-                        CurrentViewModel = new ProductDetailViewModel(null, act, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
+                        CurrentViewModel = new ProductDetailViewModel(null, reloadedProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
                             _revitToolbarController, _recentProductsViewModel);
                     }
                     catch (Exception ex)
@@ -1334,9 +1334,9 @@ namespace Valdanix.DrareVan.UI.ViewModels
             _revitToolbarController.CreateToolbar(app);
         }
 
-        private void HideToolbar(AppModel a)
+        private void HideToolbar(AppModel app)
         {
-            _revitToolbarController.HideToolbar(a);
+            _revitToolbarController.HideToolbar(app);
         }
 
         private void UninstallApp(AppModel appToUninstall, ProductModel product)
@@ -1715,10 +1715,10 @@ namespace Valdanix.DrareVan.UI.ViewModels
                             }
                             else
                             {
-                                ProductDetailViewModel temp = new ProductDetailViewModel(null, prev.CurrentProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
+                                ProductDetailViewModel productDetailViewModel = new ProductDetailViewModel(null, prev.CurrentProduct, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel,
                                     _revitToolbarController, _recentProductsViewModel);
-                                temp.ParentProduct = prev.ParentProduct;
-                                CurrentViewModel = temp;
+                                productDetailViewModel.ParentProduct = prev.ParentProduct;
+                                CurrentViewModel = productDetailViewModel;
 
                                 if (prev.CurrentTemplate is HelpAndSupportViewModel)
                                 {
@@ -1732,7 +1732,7 @@ namespace Valdanix.DrareVan.UI.ViewModels
 
                                 if (prev.ProductInfoVisible)
                                 {
-                                    temp.OpenProductInfo(null);
+                                    productDetailViewModel.OpenProductInfo(null);
                                 }
                             }
                         }
@@ -1796,14 +1796,14 @@ namespace Valdanix.DrareVan.UI.ViewModels
             CurrentViewModel = productInfo;
         }
 
-        private void OpenProductInfoWindow(OpenProductDetailsFromActivationEventArgs obj)
+        private void OpenProductInfoWindow(OpenProductDetailsFromActivationEventArgs args)
         {
-            ProductModel product = obj.Product;
+            ProductModel product = args.Product;
 
             if (product.Type != ProductType.License)
             {
                 SetAppActivationStatus(product);
-                var productInfo = new ProductDetailViewModel(obj.License, product, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
+                var productInfo = new ProductDetailViewModel(args.License, product, null, _installedAppRepo, _eventAggregator, _revitEventsController, _activationViewModel, 
                     _revitToolbarController, _recentProductsViewModel);
                 productInfo.OpenProductInfo(null);
                 productInfo.OpenedFromLicenseList = true;
