@@ -15,7 +15,7 @@ namespace Valdanix.DrareVan.Activation.Services
         {
         }
 
-        public async Task<HttpResponseMessage> SendClientInfoAndGetResponse(LicenseRequestModel tr, string url)
+        public async Task<HttpResponseMessage> SendClientInfoAndGetResponse(LicenseRequestModel request, string url)
         {
             HttpResponseMessage response = null;
             try
@@ -26,10 +26,10 @@ namespace Valdanix.DrareVan.Activation.Services
                     client.DefaultRequestHeaders.Add("DockVersion", DockConstant.DockVersion);
 
 
-                    string s = JsonConvert.SerializeObject(tr, Formatting.Indented);
-                    s = s.Replace("+", "%2B");
-                    s = s.Replace("&", "%26");
-                    var content = new StringContent("data=" + s, Encoding.UTF8, "application/x-www-form-urlencoded");
+                    string json = JsonConvert.SerializeObject(request, Formatting.Indented);
+                    json = json.Replace("+", "%2B");
+                    json = json.Replace("&", "%26");
+                    var content = new StringContent("data=" + json, Encoding.UTF8, "application/x-www-form-urlencoded");
 
                     response = await client.PostAsync(url, content);
                 }
