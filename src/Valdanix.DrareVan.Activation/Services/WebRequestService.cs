@@ -22,37 +22,37 @@ namespace Valdanix.DrareVan.Activation.Services
             {
                 try
                 {
-                    LicenseRequestModel tr = new LicenseRequestModel();
-                    tr.ClientData = clientInfo;
+                    LicenseRequestModel request = new LicenseRequestModel();
+                    request.ClientData = clientInfo;
                     try
                     {
-                        tr.ClientData.ComputerID = Environment.MachineName;
+                        request.ClientData.ComputerID = Environment.MachineName;
                     }
                     catch { }
 
-                    tr.ActivationKey = activationKey;
+                    request.ActivationKey = activationKey;
 
                     if (activatedLicense != null)
                     {
                         try
                         {
-                            tr.LicenseType = activatedLicense.LicenseType;
-                            tr.ValidUntil = activatedLicense.ValidUntil;
-                            tr.IsTrial = activatedLicense.IsTrial;
-                            tr.IsSubscription = activatedLicense.IsSubscription;
-                            tr.IsNetworkLicence = activatedLicense.IsNetworkLicence;
-                            tr.RequestedFeaturesProductGuid = activatedLicense.ProductGuid;
+                            request.LicenseType = activatedLicense.LicenseType;
+                            request.ValidUntil = activatedLicense.ValidUntil;
+                            request.IsTrial = activatedLicense.IsTrial;
+                            request.IsSubscription = activatedLicense.IsSubscription;
+                            request.IsNetworkLicence = activatedLicense.IsNetworkLicence;
+                            request.RequestedFeaturesProductGuid = activatedLicense.ProductGuid;
                         }
                         catch { }
                     }
                     if (!CollectionUtils.IsNullOrEmptyIList(currentlyActivatedAppNames))
                     {
-                        tr.RequestedFeatures.AddRange(currentlyActivatedAppNames);
+                        request.RequestedFeatures.AddRange(currentlyActivatedAppNames);
                     }
-                    HttpRequestServiceProvider ss = new HttpRequestServiceProvider();
+                    HttpRequestServiceProvider webProvider = new HttpRequestServiceProvider();
 
                     string url = Themes.AppStoreSourceConstants.GetActivationReportUrl();
-                    var response = await ss.SendClientInfoAndGetResponse(tr, url);
+                    var response = await webProvider.SendClientInfoAndGetResponse(request, url);
 
                     if (response != null)
                     {
@@ -60,19 +60,19 @@ namespace Valdanix.DrareVan.Activation.Services
                         {
                             string responseBody = await response.Content.ReadAsStringAsync();
 
-                            var vv = JsonConvert.DeserializeObject<LicenseResponceModel>(responseBody);
+                            var jsonResponseModel = JsonConvert.DeserializeObject<LicenseResponceModel>(responseBody);
 
-                            using (MemoryStream stream1 = new MemoryStream(Encoding.Unicode.GetBytes(responseBody)))
+                            using (MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(responseBody)))
                             {
 
 
-                                DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(LicenseResponceModel));
+                                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(LicenseResponceModel));
 
 
-                                var xx = (LicenseResponceModel)ser.ReadObject(stream1);
+                                var responseModel = (LicenseResponceModel)serializer.ReadObject(stream);
 
 
-                                if (xx.success == 1)
+                                if (responseModel.success == 1)
                                     LoggerInternal.WriteLine($"InfoId:65715c9d-4f45-4121-a71c-205e869abf13\nActivation request sent");
                                 else
                                     LoggerInternal.WriteLine($"InfoId:12cf7ac5-c27a-46d9-9011-3b1e8c716dd2\nActivation request sent error");
