@@ -18,17 +18,17 @@ namespace Valdanix.DrareVan.Activation.Services
             string url = Themes.AppStoreSourceConstants.GetDeactivationUrl();
             bool isDeactivated = false;
 
-            HttpRequestServiceProvider ss = new HttpRequestServiceProvider();
-            var response = await ss.SendClientInfoAndGetResponse(requestModel, url);
+            HttpRequestServiceProvider webProvider = new HttpRequestServiceProvider();
+            var response = await webProvider.SendClientInfoAndGetResponse(requestModel, url);
             if (response == null)
                 return false;
 
             string responseBody = await response.Content.ReadAsStringAsync();
 
-            using (MemoryStream stream1 = new MemoryStream(Encoding.Unicode.GetBytes(responseBody)))
+            using (MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(responseBody)))
             {
-                DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(LicenseResponceModel));
-                isDeactivated = ((LicenseResponceModel)ser.ReadObject(stream1)).success == 1;
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(LicenseResponceModel));
+                isDeactivated = ((LicenseResponceModel)serializer.ReadObject(stream)).success == 1;
 
 
                 if (isDeactivated == true)
