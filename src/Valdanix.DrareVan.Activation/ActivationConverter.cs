@@ -16,7 +16,7 @@ namespace Valdanix.DrareVan.Activation
             if (value == null)
                 return null;
 
-            if (value is System.Collections.Generic.IEnumerable<LicenseListItemModel> liciIEnum && liciIEnum.Count() > 0)
+            if (value is System.Collections.Generic.IEnumerable<LicenseListItemModel> licenses && licenses.Count() > 0)
                 return this.Inverse ? Visibility.Collapsed : Visibility.Visible;
 
             return this.Inverse ? Visibility.Visible : Visibility.Collapsed;
