@@ -65,10 +65,10 @@ namespace Valdanix.DrareVan.Activation
                                         int upperLimit = 20000;
                                         int numberOfLinesToSkip = 0;
 
-                                        int fileCount = File.ReadLines(fullFileName).Count();
-                                        if (fileCount > lowedLimit)
+                                        int lineCount = File.ReadLines(fullFileName).Count();
+                                        if (lineCount > lowedLimit)
                                         {
-                                            numberOfLinesToSkip = fileCount - upperLimit;
+                                            numberOfLinesToSkip = lineCount - upperLimit;
 
                                             var allLines = File.ReadAllLines(fullFileName);
                                             File.WriteAllLines(fullFileName, allLines.Skip(numberOfLinesToSkip));
