@@ -14,7 +14,7 @@ namespace Valdanix.DrareVan.Activation
         void SetAppActivationStatus(ProductModel product);
         Task<List<string>> ActivateAppsAsync();
         List<string> Deactivate();
-        void StartFreeToolRegistration(StartFreeToolActivationEventArgs freePackId);
+        void StartFreeToolRegistration(StartFreeToolActivationEventArgs args);
         void StartTrial(string packForTrialName, string packForTrialGuid, TrialType trialType);
         Task<bool> SendTrialRequest(bool isAutoActivation);
         Task<bool> RemoveLicenseAsync(string licenseKey);
