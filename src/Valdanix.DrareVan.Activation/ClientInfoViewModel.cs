@@ -305,7 +305,7 @@ namespace Valdanix.DrareVan.Activation
             }
             catch (Exception ex)
             {
-                LoggerInternal.WriteLine("ErrId:3136a77dbfa941179b367ee69f4d0404\nUnexpected error occurred", ex, 1);
+                LoggerInternal.WriteLine("ErrId:3136a77dbfa941179b367ee69f4d0404\nUnexpected error occurred", ex, LoggerInternal.MessageTypes.Error);
             }
 
             return false;
