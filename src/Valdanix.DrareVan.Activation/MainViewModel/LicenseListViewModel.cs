@@ -229,7 +229,7 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 				{
 					foreach (ILicenseItem license in _activatedAppsRepository.Licenses)
 					{
-						List<ProductModel> list = null;
+						List<ProductModel> products = null;
 						_activatedAppsRepository.LoadStandaloneKeysProductInformation();
 						string productsLicInfoGuid = string.Empty;
 						if (licsKeysInfos != null && licsKeysInfos.Any((MaintenanceLicenseModel x) => x.Code.ToLower() == license.ActivationKey.ToLower()))
@@ -237,40 +237,40 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 							productsLicInfoGuid = licsKeysInfos.FirstOrDefault((MaintenanceLicenseModel x) => x.Code.ToLower() == license.ActivationKey.ToLower()).Guid;
 							try
 							{
-								List<string> source = license.Features.ToList().FindAll((string f) => !_allAppsRepo.AllProducts.GetProductsByAppShortNames(license.Features).GetAppsByAppShortNames(license.Features)
+								List<string> featuresNotInProducts = license.Features.ToList().FindAll((string f) => !_allAppsRepo.AllProducts.GetProductsByAppShortNames(license.Features).GetAppsByAppShortNames(license.Features)
 										.Any((AppModel a) => a.AppShortNameInternal.ToLower() == f.ToLower()))
 									.Where((string x) => !_allAppsRepo.AllProducts.Any((ProductModel pr) => pr.AppShortName == x)).ToList();
-								if (source.Any())
+								if (featuresNotInProducts.Any())
 								{
-									LoggerInternal.WriteLine("InfoId:60e8abbf-9970-40e7-ac21-b2ce36a3648f\nLicense Key contains Feature(s), does not exist In AppStore:\n" + string.Join("\n", source));
+									LoggerInternal.WriteLine("InfoId:60e8abbf-9970-40e7-ac21-b2ce36a3648f\nLicense Key contains Feature(s), does not exist In AppStore:\n" + string.Join("\n", featuresNotInProducts));
 								}
 							}
 							catch (Exception ex)
 							{
 								LoggerInternal.WriteLine("ErrId:d7b0a1c4-0bf7-42e5-bc26-bf9a0500ca50\nUnexpected error occurred\nLicense check FeaturesNotInProducts failed", ex);
 							}
-							list = _allAppsRepo.AllProducts.GetProductsFromLicKeyWithCompleteListOfFeatures(license.Features.ToList(), null, productsLicInfoGuid);
+							products = _allAppsRepo.AllProducts.GetProductsFromLicKeyWithCompleteListOfFeatures(license.Features.ToList(), null, productsLicInfoGuid);
 						}
 						else
 						{
-							list = _allAppsRepo.AllProducts.GetProductsFromLicKeyWithCompleteListOfFeatures(license.Features.ToList(), null, productsLicInfoGuid);
+							products = _allAppsRepo.AllProducts.GetProductsFromLicKeyWithCompleteListOfFeatures(license.Features.ToList(), null, productsLicInfoGuid);
 						}
-						if (list?.Count > 1)
+						if (products?.Count > 1)
 						{
-							IEnumerable<AppModel> source2 = list.SelectMany((ProductModel x) => x.Features);
-							List<AppModel> list3 = new List<AppModel>();
-							list = list.OrderByDescending((ProductModel x) => x.Features.Count).ToList();
-							ProductModel productModel = list.FirstOrDefault().ShallowCopy();
+							IEnumerable<AppModel> productApps = products.SelectMany((ProductModel x) => x.Features);
+							List<AppModel> licensedApps = new List<AppModel>();
+							products = products.OrderByDescending((ProductModel x) => x.Features.Count).ToList();
+							ProductModel productModel = products.FirstOrDefault().ShallowCopy();
 							productModel.AppShortName = _defaultLicenseName;
 							foreach (string licenseFeature in license.Features)
 							{
-								AppModel appModel = source2.FirstOrDefault((AppModel x) => x.AppShortName == licenseFeature);
+								AppModel appModel = productApps.FirstOrDefault((AppModel x) => x.AppShortName == licenseFeature);
 								if (appModel != null)
 								{
-									list3.Add(appModel);
+									licensedApps.Add(appModel);
 								}
 							}
-							productModel.Features = list3;
+							productModel.Features = licensedApps;
 							productModel.Name = GetProductNameFromLicKeysInfo(licsKeysInfos, license);
 							LicenseListItemModel licenseListItemModel = CreateLicenseListItem(license, productModel.Name, productModel);
 							if (licenseListItemModel != null)
@@ -279,19 +279,19 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 							}
 							continue;
 						}
-						if (list?.Count == 1)
+						if (products?.Count == 1)
 						{
-							foreach (ProductModel item in list)
+							foreach (ProductModel item in products)
 							{
-								LicenseListItemModel licenseListItemModel2 = CreateLicenseListItem(license, item.Name, item);
-								if (licenseListItemModel2 != null)
+								LicenseListItemModel licenseListItemModel = CreateLicenseListItem(license, item.Name, item);
+								if (licenseListItemModel != null)
 								{
-									AllActiveLicenses.Add(licenseListItemModel2);
+									AllActiveLicenses.Add(licenseListItemModel);
 								}
 							}
 							continue;
 						}
-						LicenseListItemModel licenseListItemModel3 = new LicenseListItemModel();
+						LicenseListItemModel licenseItem = new LicenseListItemModel();
 						MaintenanceLicenseModel maintenanceLicenseModel = licsKeysInfos?.FirstOrDefault((MaintenanceLicenseModel x) => x.Code.ToLower() == license.ActivationKey.ToLower());
 						if (maintenanceLicenseModel == null)
 						{
@@ -302,35 +302,35 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 						{
 							continue;
 						}
-						ProductModel productModel2 = _allAppsRepo.AllProducts.FirstOrDefault((ProductModel x) => x.Guid.ToLower() == productsLicInfoGuid.ToLower());
-						if (productModel2 != null)
+						ProductModel productByGuid = _allAppsRepo.AllProducts.FirstOrDefault((ProductModel x) => x.Guid.ToLower() == productsLicInfoGuid.ToLower());
+						if (productByGuid != null)
 						{
-							List<AppModel> features = productModel2.Features;
-							List<AppModel> list4 = new List<AppModel>();
-							ProductModel productModel3 = productModel2.ShallowCopy();
-							productModel3.AppShortName = "Custom License";
+							List<AppModel> features = productByGuid.Features;
+							List<AppModel> licensedApps = new List<AppModel>();
+							ProductModel productModel = productByGuid.ShallowCopy();
+							productModel.AppShortName = "Custom License";
 							foreach (string licenseFeature in license.Features)
 							{
-								AppModel appModel2 = features.FirstOrDefault((AppModel x) => x.AppShortName == licenseFeature);
-								if (appModel2 != null)
+								AppModel appModel = features.FirstOrDefault((AppModel x) => x.AppShortName == licenseFeature);
+								if (appModel != null)
 								{
-									list4.Add(appModel2);
+									licensedApps.Add(appModel);
 								}
 							}
-							productModel3.Features = list4;
-							productModel3.Name = GetProductNameFromLicKeysInfo(licsKeysInfos, license);
-							licenseListItemModel3 = CreateLicenseListItem(license, productModel3.Name, productModel3);
-							if (licenseListItemModel3 != null)
+							productModel.Features = licensedApps;
+							productModel.Name = GetProductNameFromLicKeysInfo(licsKeysInfos, license);
+							licenseItem = CreateLicenseListItem(license, productModel.Name, productModel);
+							if (licenseItem != null)
 							{
-								AllActiveLicenses.Add(licenseListItemModel3);
+								AllActiveLicenses.Add(licenseItem);
 							}
 							continue;
 						}
-						string text2 = (from x in RepositoryOptionProvider.GetProductGuidMapList().ToList()
+						string productName = (from x in RepositoryOptionProvider.GetProductGuidMapList().ToList()
 							where x.Guid.ToLower() == productsLicInfoGuid.ToLower()
 							select x).FirstOrDefault()?.AppShortName ?? _defaultLicenseName;
-						licenseListItemModel3 = CreateLicenseListItem(license, text2, new ProductModel());
-						AllActiveLicenses.Add(licenseListItemModel3);
+						licenseItem = CreateLicenseListItem(license, productName, new ProductModel());
+						AllActiveLicenses.Add(licenseItem);
 					}
 					return;
 				}
