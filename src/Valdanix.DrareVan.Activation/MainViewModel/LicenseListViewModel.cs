@@ -308,7 +308,7 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 							List<AppModel> features = productByGuid.Features;
 							List<AppModel> licensedApps = new List<AppModel>();
 							ProductModel productModel = productByGuid.ShallowCopy();
-							productModel.AppShortName = "Custom License";
+							productModel.AppShortName = _defaultLicenseName;
 							foreach (string licenseFeature in license.Features)
 							{
 								AppModel appModel = features.FirstOrDefault((AppModel x) => x.AppShortName == licenseFeature);
