@@ -110,7 +110,7 @@ namespace Valdanix.DrareVan.Activation.MainViewModel
 			DisableSelectionCommand = new RelayCommand(DisableSelection);
 			OpenProductDetailsCommand = new RelayCommand<LicenseListItemModel>(OpenProductDetails);
 			_canSelectItems = false;
-			_eventAggregator.GetEvent<ReloadLicenseListEvent>().Subscribe((Action)LoadAllActiveLicenses);
+			_eventAggregator.GetEvent<ReloadLicenseListEvent>().Subscribe(LoadAllActiveLicenses);
 		}
 
 		private void OpenProductDetails(LicenseListItemModel lic)
